@@ -42,7 +42,7 @@ namespace Wrench_Gateway
                 // The guest login is opened with the IPv6 loopback address as its client address,
                 // not the caller's real address. If it fails, the method returns with no token and
                 // a NotOkay status.
-                if (((int)objCAccessControl.ManageGuestLogin(out astrToken, "::1")) == (int)CEnumerator.ReturnCode.NotOkay)
+                if (((int)objCAccessControl.ManageGuestLogin(ref astrToken, "::1")) == (int)CEnumerator.ReturnCode.NotOkay)
                 {
                     moBaton.Messages.ProcessStatus = (int)rcRet;
                     return oProcessResponse;
@@ -50,7 +50,7 @@ namespace Wrench_Gateway
                 oProcessResponse.Token = astrToken;
                 // The new guest token is checked against the location-refresh submodule, which is
                 // the submodule every guest-backed call in this class uses for access control.
-                if (((int)objCAccessControl.ManageLogin(oProcessResponse.Token, out blnNewLogin, true,
+                if (((int)objCAccessControl.ManageLogin(oProcessResponse.Token, ref blnNewLogin, true,
                     CEnumerator.Modules.LOC, CEnumerator.SubModules.LOC_LOCATION_REFRESH, false)) ==
                     (int)CEnumerator.ReturnCode.NotOkay)
                 {
@@ -158,13 +158,13 @@ namespace Wrench_Gateway
                 objCDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.StartTransaction);
                 // The guest session again uses the loopback address. A failure here returns with
                 // no token and no data.
-                if (((int)objCAccessControl.ManageGuestLogin(out astrToken, "::1")) == (int)CEnumerator.ReturnCode.NotOkay)
+                if (((int)objCAccessControl.ManageGuestLogin(ref astrToken, "::1")) == (int)CEnumerator.ReturnCode.NotOkay)
                 {
                     moBaton.Messages.ProcessStatus = (int)rcRet;
                     return oDataResponse;
                 }
                 oDataResponse.Token = astrToken;
-                if (((int)objCAccessControl.ManageLogin(oDataResponse.Token, out blnNewLogin, true,
+                if (((int)objCAccessControl.ManageLogin(oDataResponse.Token, ref blnNewLogin, true,
                     CEnumerator.Modules.LOC, CEnumerator.SubModules.LOC_LOCATION_REFRESH, false)) ==
                     (int)CEnumerator.ReturnCode.NotOkay)
                 {
@@ -381,7 +381,7 @@ namespace Wrench_Gateway
                 oDataResponse.Token = oDataRequest.Token;
                 // The caller's token is checked against the location-refresh submodule. A refused
                 // newly created login has its token blanked, so no unusable session is returned.
-                if (((int)objCAccessControl.ManageLogin(oDataResponse.Token, out blnNewLogin, true,
+                if (((int)objCAccessControl.ManageLogin(oDataResponse.Token, ref blnNewLogin, true,
                     CEnumerator.Modules.LOC, CEnumerator.SubModules.LOC_LOCATION_REFRESH, false)) ==
                     (int)CEnumerator.ReturnCode.NotOkay)
                 {
@@ -437,13 +437,13 @@ namespace Wrench_Gateway
                 objCDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.StartTransaction);
                 // A failed guest login returns an empty response with a NotOkay status, and no
                 // prerequisites are sent.
-                if (((int)objCAccessControl.ManageGuestLogin(out astrToken, "::1")) == (int)CEnumerator.ReturnCode.NotOkay)
+                if (((int)objCAccessControl.ManageGuestLogin(ref astrToken, "::1")) == (int)CEnumerator.ReturnCode.NotOkay)
                 {
                     moBaton.Messages.ProcessStatus = (int)rcRet;
                     return oDataResponse;
                 }
                 oDataResponse.Token = astrToken;
-                if (((int)objCAccessControl.ManageLogin(oDataResponse.Token, out blnNewLogin, true,
+                if (((int)objCAccessControl.ManageLogin(oDataResponse.Token, ref blnNewLogin, true,
                     CEnumerator.Modules.LOC, CEnumerator.SubModules.LOC_LOCATION_REFRESH, false)) ==
                     (int)CEnumerator.ReturnCode.NotOkay)
                 {

@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.Threading;
+
+namespace Wrench_Shared
+{
+    /// <summary>
+    /// Carries one call's state from the gateway through the business layer: the session that the
+    /// token names and the messages and statuses of every process in the call.
+    /// </summary>
+    public class CBaton
+    {
+        public CMessages Messages { get; } = new CMessages();
+        public CSession Session { get; set; } = new CSession();
+    }
+
+    /// <summary>The session that ManageLogin found for the call's token.</summary>
+    public class CSession
+    {
+        public CEnumerator.Modules ModuleId { get; set; }
+        public string Token { get; set; }
+        public long? UserId { get; set; }
+        public string UserName { get; set; }
+        public bool IsGuest { get; set; }
+    }
+
+    /// <summary>
+    /// Messages and statuses of a call, kept per process id. Setting ProcessStatus records it
+    /// against the process id current at that moment.
+    /// </summary>
+    public class CMessages
+    {
+        private int miProcessId = 1;
+        private readonly Dictionary<int, List<string>> moMessages = new Dictionary<int, List<string>>();
+
+        public int ProcessId
+        {
+            get { return miProcessId; }
+            set { miProcessId = value; }
+        }
+
+        public int ProcessStatus
+        {
+            get { return ResponseProcessStatus.TryGetValue(miProcessId, out int iStatus) ? iStatus : 0; }
+            set { ResponseProcessStatus[miProcessId] = value; }
+        }
+
+        /// <summary>Status per process id.</summary>
+        public Dictionary<int, int> ResponseProcessStatus { get; } = new Dictionary<int, int>();
+
+        /// <summary>Messages per process id.</summary>
+        public Dictionary<int, List<string>> ProcessMessages => moMessages;
+
+        /// <summary>
+        /// Adds a message to the current process. A field name, row or column given with it is
+        /// put in front of the text.
+        /// </summary>
+        public void Add(string sMessage, string sFieldName = "", int iRow = -1, int iColumn = -1, string sFieldValue = "",
+            int iSeverity = 0, object oSource = null, CEnumerator.MessageType eMessageType = CEnumerator.MessageType.Error,
+            object oData = null, CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Default, object oTag = null)
+        {
+            string sText = sMessage ?? string.Empty;
+            if (!string.IsNullOrEmpty(sFieldName)) sText = sFieldName + ": " + sText;
+            if (iRow >= 0) sText = "Row " + iRow + (iColumn >= 0 ? ", column " + iColumn : "") + ": " + sText;
+            if (!moMessages.TryGetValue(miProcessId, out List<string> lstMessages))
+            {
+                lstMessages = new List<string>();
+                moMessages[miProcessId] = lstMessages;
+            }
+            lstMessages.Add(sText);
+        }
+    }
+
+    /// <summary>Public constants; imported by the notification gateway.</summary>
+    public class CPublic { }
+
+    /// <summary>The caller's settings, per call.</summary>
+    public static class UserInfo
+    {
+        private static readonly AsyncLocal<int> moLanguage = new AsyncLocal<int>();
+        public static int Language { get { return moLanguage.Value; } set { moLanguage.Value = value; } }
+    }
+}

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net.Mail;
+using Wrench_DataContract.Utilities;
+using Wrench_Shared;
+
+namespace Wrench_Utilities
+{
+    /// <summary>
+    /// Helpers of every gateway: the exit handler that turns the baton's messages into process
+    /// details, the conversion of read rows for the client, and sending mail.
+    /// </summary>
+    public class CTools
+    {
+        private CBaton moBaton;
+
+        public CTools(ref CBaton oBaton)
+        {
+            moBaton = oBaton;
+        }
+
+        #region Exit handling
+        /// <summary>
+        /// Writes one process detail per process id that has a status or a message. A process with
+        /// messages but no status failed (its exception was caught); one with neither never ran.
+        /// </summary>
+        public void ExitHandler(object oRequest, ref List<ProcessDetail> lstProcessDetails)
+        {
+            lstProcessDetails = lstProcessDetails ?? new List<ProcessDetail>();
+            CMessages oMessages = moBaton.Messages;
+            foreach (int iProcessId in oMessages.ResponseProcessStatus.Keys.Union(oMessages.ProcessMessages.Keys).OrderBy(x => x))
+            {
+                bool bHasMessages = oMessages.ProcessMessages.TryGetValue(iProcessId, out List<string> lstMessages);
+                lstProcessDetails.Add(new ProcessDetail()
+                {
+                    ProcessId = iProcessId,
+                    ProcessStatus = oMessages.ResponseProcessStatus.TryGetValue(iProcessId, out int iStatus) ? iStatus : (int)CEnumerator.ReturnCode.Failure,
+                    Messages = bHasMessages ? lstMessages : new List<string>()
+                });
+            }
+        }
+
+        /// <summary>Hands out every message of the call as plain text.</summary>
+        public void ExitHandler(object oRequest, ref List<string> lstMessages, bool bWithProcessId)
+        {
+            lstMessages = lstMessages ?? new List<string>();
+            foreach (KeyValuePair<int, List<string>> oProcess in moBaton.Messages.ProcessMessages.OrderBy(x => x.Key))
+            {
+                lstMessages.AddRange(oProcess.Value.Select(x => bWithProcessId ? oProcess.Key + ": " + x : x));
+            }
+        }
+
+        /// <summary>The table in which batch methods report each process's outcome.</summary>
+        public DataTable CreateTableProcessDetails()
+        {
+            DataTable dtProcessDetails = new DataTable("PROCESS_DETAILS");
+            dtProcessDetails.Columns.Add("PROCESS_ID", typeof(int));
+            dtProcessDetails.Columns.Add("PROCESS_STATUS", typeof(int));
+            dtProcessDetails.Columns.Add("MESSAGE", typeof(string));
+            return dtProcessDetails;
+        }
+        #endregion
+
+        #region Conversion
+        /// <summary>Turns each table into a list of rows, each row a list of named, typed fields.</summary>
+        public Dictionary<string, List<List<BaseDataType>>> DataSetToList(DataSet dsInput)
+        {
+            Dictionary<string, List<List<BaseDataType>>> dicResult = new Dictionary<string, List<List<BaseDataType>>>();
+            foreach (DataTable dtTable in dsInput.Tables)
+            {
+                dicResult[dtTable.TableName] = dtTable.Rows.Cast<DataRow>().Select(oRow => dtTable.Columns.Cast<DataColumn>().Select(oColumn => new BaseDataType()
+                {
+                    FieldName = oColumn.ColumnName,
+                    ValueType = oRow[oColumn] is long || oRow[oColumn] is int || oRow[oColumn] is double || oRow[oColumn] is decimal ? 0 : oRow[oColumn] is string ? 1 : 2,
+                    Value = oRow[oColumn] == DBNull.Value ? null : oRow[oColumn]
+                }).ToList()).ToList();
+            }
+            return dicResult;
+        }
+        #endregion
+
+        #region Mail
+        /// <summary>
+        /// Sends a mail through the setting WRENCH_SMTP: a folder (the mail is dropped there as a
+        /// file) or an SMTP server as host[:port]. The sender is WRENCH_MAIL_FROM.
+        /// </summary>
+        public void SendMail(string sTo, string sSubject, string sBody)
+        {
+            string sSmtp = Environment.GetEnvironmentVariable("WRENCH_SMTP") ?? "localhost:25";
+            using SmtpClient oClient = new SmtpClient();
+            if (Directory.Exists(sSmtp))
+            {
+                oClient.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
+                oClient.PickupDirectoryLocation = sSmtp;
+            }
+            else
+            {
+                oClient.Host = sSmtp.Split(':')[0];
+                oClient.Port = sSmtp.Contains(':') ? int.Parse(sSmtp.Split(':')[1]) : 25;
+            }
+            oClient.Send(new MailMessage(Environment.GetEnvironmentVariable("WRENCH_MAIL_FROM") ?? "wrench@localhost", sTo, sSubject, sBody));
+        }
+        #endregion
+    }
+}

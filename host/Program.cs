@@ -5,6 +5,7 @@ using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
+System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener());
 WebApplication app = WebApplication.CreateBuilder(args).Build();
 Assembly gateways = typeof(Wrench_Gateway.AccessControl).Assembly;
 

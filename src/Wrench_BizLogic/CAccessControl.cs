@@ -46,7 +46,7 @@ namespace Wrench_BizLogic
             CEnumerator.Modules eModule = CEnumerator.Modules.NONE, CEnumerator.SubModules eSubModule = CEnumerator.SubModules.NONE, bool screenLoad = false)
         {
             DataTable dtSession = moData.GetDataSet(
-                "SELECT S.TOKEN, S.USER_ID, S.IS_GUEST, U.USER_NAME FROM SESSIONS S LEFT JOIN USERS U ON U.USER_ID = S.USER_ID " +
+                "SELECT S.USER_ID, S.IS_GUEST FROM SESSIONS S LEFT JOIN USERS U ON U.USER_ID = S.USER_ID " +
                 "WHERE S.TOKEN = @TOKEN AND S.ENDED_ON IS NULL AND S.EXPIRES_ON > datetime('now') AND (S.IS_GUEST = 1 OR U.IS_ACTIVE = 1)",
                 new Dictionary<string, object> { { "@TOKEN", sToken ?? string.Empty } }).Tables[0];
             if (dtSession.Rows.Count == 0)
@@ -60,9 +60,7 @@ namespace Wrench_BizLogic
             bool bGuest = Convert.ToInt64(oSession["IS_GUEST"]) == 1;
             moBaton.Session = new CSession()
             {
-                Token = sToken,
                 UserId = oSession["USER_ID"] == DBNull.Value ? null : Convert.ToInt64(oSession["USER_ID"]),
-                UserName = Convert.ToString(oSession["USER_NAME"]),
                 IsGuest = bGuest,
                 ModuleId = eModule
             };

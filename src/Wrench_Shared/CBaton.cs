@@ -17,9 +17,7 @@ namespace Wrench_Shared
     public class CSession
     {
         public CEnumerator.Modules ModuleId { get; set; }
-        public string Token { get; set; }
         public long? UserId { get; set; }
-        public string UserName { get; set; }
         public bool IsGuest { get; set; }
     }
 
@@ -29,26 +27,19 @@ namespace Wrench_Shared
     /// </summary>
     public class CMessages
     {
-        private int miProcessId = 1;
-        private readonly Dictionary<int, List<string>> moMessages = new Dictionary<int, List<string>>();
-
-        public int ProcessId
-        {
-            get { return miProcessId; }
-            set { miProcessId = value; }
-        }
+        public int ProcessId { get; set; } = 1;
 
         public int ProcessStatus
         {
-            get { return ResponseProcessStatus.TryGetValue(miProcessId, out int iStatus) ? iStatus : 0; }
-            set { ResponseProcessStatus[miProcessId] = value; }
+            get { return ResponseProcessStatus.TryGetValue(ProcessId, out int iStatus) ? iStatus : 0; }
+            set { ResponseProcessStatus[ProcessId] = value; }
         }
 
         /// <summary>Status per process id.</summary>
         public Dictionary<int, int> ResponseProcessStatus { get; } = new Dictionary<int, int>();
 
         /// <summary>Messages per process id.</summary>
-        public Dictionary<int, List<string>> ProcessMessages => moMessages;
+        public Dictionary<int, List<string>> ProcessMessages { get; } = new Dictionary<int, List<string>>();
 
         /// <summary>
         /// Adds a message to the current process. A field name, row or column given with it is
@@ -61,10 +52,10 @@ namespace Wrench_Shared
             string sText = sMessage ?? string.Empty;
             if (!string.IsNullOrEmpty(sFieldName)) sText = sFieldName + ": " + sText;
             if (iRow >= 0) sText = "Row " + iRow + (iColumn >= 0 ? ", column " + iColumn : "") + ": " + sText;
-            if (!moMessages.TryGetValue(miProcessId, out List<string> lstMessages))
+            if (!ProcessMessages.TryGetValue(ProcessId, out List<string> lstMessages))
             {
                 lstMessages = new List<string>();
-                moMessages[miProcessId] = lstMessages;
+                ProcessMessages[ProcessId] = lstMessages;
             }
             lstMessages.Add(sText);
         }

@@ -105,14 +105,5 @@ namespace Wrench_Utilities
             using SqliteCommand oCommand = Command(oConnection, sSql, dicParameters);
             return oCommand.ExecuteNonQuery();
         }
-
-        /// <summary>Runs a query and gives the first column of its first row, or null.</summary>
-        public object GetValue(string sSql, Dictionary<string, object> dicParameters = null)
-        {
-            using SqliteConnection oConnection = Open();
-            using SqliteCommand oCommand = Command(oConnection, sSql, dicParameters);
-            object oValue = oCommand.ExecuteScalar();
-            return oValue == DBNull.Value ? null : oValue;
-        }
     }
 }

@@ -17,13 +17,6 @@ namespace Wrench_Tests
     {
         private readonly AccessControl gateway = new AccessControl();
 
-        private static int Status(List<ProcessDetail> details) => details.Single().ProcessStatus;
-
-        private static object Field(DataResponse response, string table, string field) =>
-            response.DataList[table].Single().Single(x => x.FieldName == field).Value;
-
-        private string SignIn() => gateway.Login(new LoginRequest { UserName = "admin", Password = "Admin@123" }).Token;
-
         private static CEnumerator.ReturnCode Check(string token, out bool newToken)
         {
             CBaton baton = new CBaton();
@@ -88,11 +81,9 @@ namespace Wrench_Tests
         [Fact]
         public void GenerateOTPMailsACodeThatGetOTPLists()
         {
-            string pickup = Directory.CreateTempSubdirectory().FullName;
-            Environment.SetEnvironmentVariable("WRENCH_SMTP", pickup);
             ProcessResponse response = gateway.GenerateOTP(new WrenchOTP { UserName = "admin", OTP = "mail" });
             Assert.Equal(1, Status(response.ProcessDetails));
-            string mail = File.ReadAllText(Directory.GetFiles(pickup).Single());
+            string mail = SentMails().Single();
             Assert.Contains("To: admin@localhost", mail);
             string code = System.Text.RegularExpressions.Regex.Match(mail, @"code is (\d{6})").Groups[1].Value;
             Assert.Equal(Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(code))), response.ObjectInfo.Single().Info);

@@ -1,20 +1,43 @@
 using System.Data;
+using Wrench_DataContract.AccessControl;
+using Wrench_DataContract.Utilities;
+using Wrench_Gateway;
 using Wrench_Utilities;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Wrench_Tests
 {
-    /// <summary>Gives each test class instance a database file of its own.</summary>
+    /// <summary>
+    /// Gives each test class instance a database file of its own and a folder that takes the
+    /// mails sent (Mails), and the helpers that every module's tests share.
+    /// </summary>
     public abstract class DatabaseTest
     {
+        protected readonly string Mails = Directory.CreateTempSubdirectory().FullName;
+
         protected DatabaseTest()
         {
             Environment.SetEnvironmentVariable("WRENCH_DB", "Data Source=" + Path.Combine(Path.GetTempPath(), "wrench-test-" + Guid.NewGuid().ToString("N") + ".db"));
+            Environment.SetEnvironmentVariable("WRENCH_SMTP", Mails);
         }
 
         protected static int Sql(string sql, Dictionary<string, object> parameters = null) => new CDataAccess().Execute(sql, parameters);
 
         protected static DataTable Query(string sql) => new CDataAccess().GetDataSet(sql).Tables[0];
+
+        /// <summary>Signs in as the given user (default: the seeded administrator) and gives the token.</summary>
+        protected static string SignIn(string user = "admin", string password = "Admin@123") =>
+            new AccessControl().Login(new LoginRequest { UserName = user, Password = password }).Token;
+
+        /// <summary>The status of the single process of a call.</summary>
+        protected static int Status(List<ProcessDetail> details) => details.Single().ProcessStatus;
+
+        /// <summary>A field of the single row of a table of a read.</summary>
+        protected static object Field(DataResponse response, string table, string field) =>
+            response.DataList[table].Single().Single(x => x.FieldName == field).Value;
+
+        /// <summary>The text of every mail sent so far.</summary>
+        protected string[] SentMails() => Directory.GetFiles(Mails).Select(File.ReadAllText).ToArray();
     }
 }

@@ -30,10 +30,12 @@ namespace Wrench_BizLogic
 
         private CBaton moBaton;
         private CDataAccess moData = new CDataAccess();
+        private CTools moTools;
 
         public CAccessControl(ref CBaton oBaton)
         {
             moBaton = oBaton;
+            moTools = new CTools(ref oBaton);
         }
 
         #region Session check
@@ -124,13 +126,6 @@ namespace Wrench_BizLogic
                 new Dictionary<string, object> { { "@VALUE", sValue ?? string.Empty } }, "USER");
         }
 
-        /// <summary>Puts a refusal on the baton.</summary>
-        private CEnumerator.ReturnCode Refuse(string sMessage)
-        {
-            moBaton.Messages.Add(sMessage);
-            moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.NotOkay;
-            return CEnumerator.ReturnCode.NotOkay;
-        }
         #endregion
 
         #region Sign-in and sign-out
@@ -145,14 +140,14 @@ namespace Wrench_BizLogic
                     Rfc2898DeriveBytes.Pbkdf2(oLoginRequest.Password ?? string.Empty, Convert.FromHexString((string)oUser["PASSWORD_SALT"]), 100000, HashAlgorithmName.SHA256, 32),
                     Convert.FromHexString((string)oUser["PASSWORD_HASH"])))
                 {
-                    Refuse("The user name or password is wrong.");
+                    moTools.Refuse("The user name or password is wrong.");
                     return new DataResponse();
                 }
                 return SignIn(ReadUser("USER_NAME", (string)oUser["USER_NAME"]));
             }
             catch (Exception ex)
             {
-                Refuse(ex.Message);
+                moTools.Refuse(ex.Message);
                 return new DataResponse();
             }
         }
@@ -165,13 +160,13 @@ namespace Wrench_BizLogic
                 if (moData.Execute("UPDATE SESSIONS SET ENDED_ON = datetime('now') WHERE TOKEN = @TOKEN AND ENDED_ON IS NULL AND EXPIRES_ON > datetime('now')",
                     new Dictionary<string, object> { { "@TOKEN", oLogoutRequest.Token ?? string.Empty } }) == 0)
                 {
-                    return Refuse("The session is unknown or has already ended.");
+                    return moTools.Refuse("The session is unknown or has already ended.");
                 }
                 return CEnumerator.ReturnCode.Okay;
             }
             catch (Exception ex)
             {
-                return Refuse(ex.Message);
+                return moTools.Refuse(ex.Message);
             }
         }
 
@@ -236,11 +231,11 @@ namespace Wrench_BizLogic
                 DataSet dsUser = ReadAssertionUser(oLoginRequest);
                 if (dsUser.Tables[0].Rows.Count == 0)
                 {
-                    Refuse("The signed-in identity has no active user here.");
+                    moTools.Refuse("The signed-in identity has no active user here.");
                 }
                 else if (dsUser.Tables[0].Rows[0]["PRIVACY_ACCEPTED_ON"] == DBNull.Value)
                 {
-                    Refuse("The privacy policy must be accepted before signing in.");
+                    moTools.Refuse("The privacy policy must be accepted before signing in.");
                 }
                 else
                 {
@@ -249,7 +244,7 @@ namespace Wrench_BizLogic
             }
             catch (Exception ex)
             {
-                Refuse(ex.Message);
+                moTools.Refuse(ex.Message);
             }
             return new DataResponse();
         }
@@ -262,7 +257,7 @@ namespace Wrench_BizLogic
                 DataSet dsUser = ReadAssertionUser(oLoginRequest);
                 if (dsUser.Tables[0].Rows.Count == 0)
                 {
-                    return Refuse("The signed-in identity has no active user here.");
+                    return moTools.Refuse("The signed-in identity has no active user here.");
                 }
                 moData.Execute("UPDATE USERS SET PRIVACY_ACCEPTED_ON = datetime('now') WHERE USER_ID = @USER_ID",
                     new Dictionary<string, object> { { "@USER_ID", dsUser.Tables[0].Rows[0]["USER_ID"] } });
@@ -270,7 +265,7 @@ namespace Wrench_BizLogic
             }
             catch (Exception ex)
             {
-                return Refuse(ex.Message);
+                return moTools.Refuse(ex.Message);
             }
         }
 
@@ -287,20 +282,20 @@ namespace Wrench_BizLogic
                     oLoginRequest).GetAwaiter().GetResult();
                 if (!oAnswer.IsSuccessStatusCode)
                 {
-                    Refuse("The domain refused the account or its password.");
+                    moTools.Refuse("The domain refused the account or its password.");
                     return new DataResponse();
                 }
                 DataSet dsUser = ReadUser("DOMAIN_ACCOUNT", oLoginRequest.Domain + "\\" + oLoginRequest.UserName);
                 if (dsUser.Tables[0].Rows.Count == 0)
                 {
-                    Refuse("The domain account has no active user here.");
+                    moTools.Refuse("The domain account has no active user here.");
                     return new DataResponse();
                 }
                 return SignIn(dsUser);
             }
             catch (Exception ex)
             {
-                Refuse(ex.Message);
+                moTools.Refuse(ex.Message);
                 return new DataResponse();
             }
         }
@@ -319,58 +314,68 @@ namespace Wrench_BizLogic
                 DataSet dsUser = ReadUser("USER_NAME", oGenerateOTP.UserName);
                 if (dsUser.Tables[0].Rows.Count == 0 || dsUser.Tables[0].Rows[0]["EMAIL"] == DBNull.Value)
                 {
-                    return Refuse("No active user with a mail address has this user name.");
+                    return moTools.Refuse("No active user with a mail address has this user name.");
                 }
                 DataRow oUser = dsUser.Tables[0].Rows[0];
-                string sCode = RandomNumberGenerator.GetInt32(0, 1000000).ToString("D6");
-                string sHash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(sCode)));
-                moData.Execute("INSERT INTO OTP (USER_ID, SENT_TO, CODE_HASH, CREATED_ON, EXPIRES_ON) VALUES (@USER_ID, @SENT_TO, @HASH, datetime('now'), datetime('now', @TTL))",
-                    new Dictionary<string, object> { { "@USER_ID", oUser["USER_ID"] }, { "@SENT_TO", oUser["EMAIL"] }, { "@HASH", sHash }, { "@TTL", OTP_TTL } });
-                new CTools(ref moBaton).SendMail((string)oUser["EMAIL"], "Your one-time code", "Your one-time code is " + sCode + ". It is valid for 10 minutes.");
-                sEncryptedOTP = sHash;
+                sEncryptedOTP = IssueOTP(Convert.ToInt64(oUser["USER_ID"]), (string)oUser["EMAIL"]);
                 return CEnumerator.ReturnCode.Okay;
             }
             catch (Exception ex)
             {
-                return Refuse(ex.Message);
+                return moTools.Refuse(ex.Message);
             }
+        }
+
+        /// <summary>
+        /// Makes a six-digit code, keeps its hash for CheckOTP and mails the code to sSentTo, for
+        /// the user given or for an address alone. Every code-making job goes through here; the
+        /// hash is handed back as the code's encrypted form.
+        /// </summary>
+        internal string IssueOTP(long? lUserId, string sSentTo)
+        {
+            string sCode = RandomNumberGenerator.GetInt32(0, 1000000).ToString("D6");
+            string sHash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(sCode)));
+            moData.Execute("INSERT INTO OTP (USER_ID, SENT_TO, CODE_HASH, CREATED_ON, EXPIRES_ON) VALUES (@USER_ID, @SENT_TO, @HASH, datetime('now'), datetime('now', @TTL))",
+                new Dictionary<string, object> { { "@USER_ID", lUserId }, { "@SENT_TO", sSentTo }, { "@HASH", sHash }, { "@TTL", OTP_TTL } });
+            moTools.SendMail(sSentTo, "Your one-time code", "Your one-time code is " + sCode + ". It is valid for 10 minutes.");
+            return sHash;
+        }
+
+        /// <summary>
+        /// Checks a code against those sent to sIdentity (the address, or the user name of the user
+        /// it was sent to): it must match one that is neither used nor expired, which is then
+        /// marked used. A refusal is put on the baton.
+        /// </summary>
+        internal bool CheckOTP(string sIdentity, string sCode)
+        {
+            if (moData.Execute("UPDATE OTP SET USED_ON = datetime('now') WHERE OTP_ID = (SELECT O.OTP_ID FROM OTP O LEFT JOIN USERS U ON U.USER_ID = O.USER_ID " +
+                "WHERE (O.SENT_TO = @ID COLLATE NOCASE OR U.USER_NAME = @ID) AND O.CODE_HASH = @HASH AND O.USED_ON IS NULL AND O.EXPIRES_ON > datetime('now') LIMIT 1)",
+                new Dictionary<string, object> { { "@ID", sIdentity ?? string.Empty }, { "@HASH", Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(sCode ?? string.Empty))) } }) == 0)
+            {
+                moTools.Refuse("The one-time code is wrong, used or expired.");
+                return false;
+            }
+            return true;
         }
         #endregion
 
         #region Reads
-        /// <summary>Runs a filtered read and marks it successful, or puts the failure on the baton.</summary>
-        private DataResponse Read(string sSql, string sTableName, DataRequest oRequest, Dictionary<string, object> dicParameters = null)
-        {
-            try
-            {
-                DataResponse oResponse = new DataResponse();
-                oResponse.DataList = new CTools(ref moBaton).DataSetToList(moData.GetFiltered(sSql, sTableName, oRequest?.objectProperties, dicParameters));
-                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Okay;
-                return oResponse;
-            }
-            catch (Exception ex)
-            {
-                Refuse(ex.Message);
-                return new DataResponse();
-            }
-        }
-
         /// <summary>The one-time codes sent, without the codes, by the request's filters.</summary>
         public DataResponse GetOTP(DataRequest oRequest)
         {
-            return Read("SELECT O.OTP_ID, U.USER_NAME, O.CREATED_ON, O.EXPIRES_ON, O.USED_ON FROM OTP O JOIN USERS U ON U.USER_ID = O.USER_ID", "OTP", oRequest);
+            return moTools.Read("SELECT O.OTP_ID, U.USER_NAME, O.CREATED_ON, O.EXPIRES_ON, O.USED_ON FROM OTP O JOIN USERS U ON U.USER_ID = O.USER_ID", "OTP", oRequest);
         }
 
         /// <summary>What the login screen needs before sign-in, by the request's filters.</summary>
         public DataResponse GetLoginPrerequisites(DataRequest oRequest)
         {
-            return Read("SELECT NAME, VALUE FROM LOGIN_PREREQUISITE", "LOGIN_PREREQUISITE", oRequest);
+            return moTools.Read("SELECT NAME, VALUE FROM LOGIN_PREREQUISITE", "LOGIN_PREREQUISITE", oRequest);
         }
 
         /// <summary>The servers open to the session's user, by the request's filters.</summary>
         public DataResponse GetAccessibleServerDetails(DataRequest oRequest)
         {
-            return Read("SELECT S.SERVER_ID, S.SERVER_NAME, S.SERVER_URL FROM SERVERS S JOIN USER_SERVER US ON US.SERVER_ID = S.SERVER_ID WHERE US.USER_ID = @USER_ID",
+            return moTools.Read("SELECT S.SERVER_ID, S.SERVER_NAME, S.SERVER_URL FROM SERVERS S JOIN USER_SERVER US ON US.SERVER_ID = S.SERVER_ID WHERE US.USER_ID = @USER_ID",
                 "SERVERS", oRequest, new Dictionary<string, object> { { "@USER_ID", moBaton.Session.UserId } });
         }
         #endregion

@@ -67,4 +67,12 @@ namespace Wrench_DataContract.Utilities
         public string OTP { get; set; }
         public string UserName { get; set; }
     }
+
+    /// <summary>A one-time code sent to AUTHENTICATION_ID (an address or user name), with the password it may set.</summary>
+    public class OTPAuthentication : BaseRequest
+    {
+        public string AUTHENTICATION_ID { get; set; }
+        public string OTP { get; set; }
+        public string PASSWORD { get; set; }
+    }
 }

@@ -98,6 +98,15 @@ namespace Wrench_Utilities
             return GetDataSet("SELECT * FROM (" + sSql + ")" + sWhere, dicParameters, sTableName);
         }
 
+        /// <summary>Runs sSql and gives the first column of its first row (null when there is none), e.g. an id from INSERT ... RETURNING.</summary>
+        public object GetValue(string sSql, Dictionary<string, object> dicParameters = null)
+        {
+            using SqliteConnection oConnection = Open();
+            using SqliteCommand oCommand = Command(oConnection, sSql, dicParameters);
+            object oValue = oCommand.ExecuteScalar();
+            return oValue == DBNull.Value ? null : oValue;
+        }
+
         /// <summary>Runs a statement and gives the number of rows it changed.</summary>
         public int Execute(string sSql, Dictionary<string, object> dicParameters = null)
         {

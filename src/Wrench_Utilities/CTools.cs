@@ -62,6 +62,36 @@ namespace Wrench_Utilities
             dtProcessDetails.Columns.Add("MESSAGE", typeof(string));
             return dtProcessDetails;
         }
+
+        /// <summary>Puts a refusal on the baton and marks the current process failed.</summary>
+        public CEnumerator.ReturnCode Refuse(string sMessage)
+        {
+            moBaton.Messages.Add(sMessage);
+            moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Failure;
+            return CEnumerator.ReturnCode.Failure;
+        }
+        #endregion
+
+        #region Reads
+        /// <summary>
+        /// The read of every business class: runs sSql filtered by the request (CDataAccess.GetFiltered)
+        /// as table sTableName, marks the process successful, or puts the failure on the baton.
+        /// </summary>
+        public DataResponse Read(string sSql, string sTableName, DataRequest oRequest, Dictionary<string, object> dicParameters = null)
+        {
+            try
+            {
+                DataResponse oResponse = new DataResponse();
+                oResponse.DataList = DataSetToList(new CDataAccess().GetFiltered(sSql, sTableName, oRequest?.objectProperties, dicParameters));
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Success;
+                return oResponse;
+            }
+            catch (Exception ex)
+            {
+                Refuse(ex.Message);
+                return new DataResponse();
+            }
+        }
         #endregion
 
         #region Conversion
@@ -80,6 +110,12 @@ namespace Wrench_Utilities
             }
             return dicResult;
         }
+        #endregion
+
+        #region Files
+        /// <summary>The folder of the file store, named by the setting WRENCH_FILES (default: files beside the program).</summary>
+        public static string FilesFolder =>
+            Directory.CreateDirectory(Environment.GetEnvironmentVariable("WRENCH_FILES") ?? Path.Combine(AppContext.BaseDirectory, "files")).FullName;
         #endregion
 
         #region Mail

@@ -42,7 +42,7 @@ namespace Wrench_Gateway
                 oDataResponse.Token = oDataRequest.Token;
                 // On a failed login the response carries no data, only the token and the
                 // ProcessDetails filled in by the finally block.
-                if (oAccessControl.ManageLogin(oDataResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
+                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
                 {
                     // Reset token if the token is to be refreshed
                     if (bRefreshRequired)

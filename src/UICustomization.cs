@@ -52,7 +52,7 @@ namespace Wrench_Gateway
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.START);
 
                 oProcessResponse.Token = oCustomUIRequest.Token;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
                 {
                     // Reset token if the token is to be refreshed
                     if (bRefreshRequired)
@@ -148,7 +148,7 @@ namespace Wrench_Gateway
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.START);
 
                 oProcessResponse.Token = oUIObjectLinkRequest.Token;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
                 {
                     // Reset token if the token is to be refreshed
                     if (bRefreshRequired)
@@ -217,7 +217,7 @@ namespace Wrench_Gateway
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.START);
 
                 oProcessResponse.Token = oDataRequest.Token;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
                 {
                     // Reset token if the token is to be refreshed
                     if (bRefreshRequired)
@@ -287,7 +287,7 @@ namespace Wrench_Gateway
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.START);
 
                 oProcessResponse.Token = oDataRequest.Token;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
                 {
                     // Reset token if the token is to be refreshed
                     if (bRefreshRequired)

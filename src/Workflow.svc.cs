@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using System.ServiceModel.Activation;
-using System.Web.Script.Serialization;
-using System.Web.Security;
-using System.Web.UI.WebControls;
 using Wrench_BizLogic;
 using Wrench_Shared;
 using Wrench_DataContract.Utilities;

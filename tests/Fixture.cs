@@ -30,6 +30,10 @@ namespace Wrench_Tests
         protected static string SignIn(string user = "admin", string password = "Admin@123") =>
             new AccessControl().Login(new LoginRequest { UserName = user, Password = password }).Token;
 
+        /// <summary>A read request with the token and the filters given as name, value, ...</summary>
+        protected static DataRequest Request(string token, params object[] filters) => new DataRequest { Token = token,
+            objectProperties = filters.Chunk(2).Select(x => new ObjectProperty { PROPERTY = (string)x[0], PROPERTY_VALUE = x[1] }).ToList() };
+
         /// <summary>The status of the single process of a call.</summary>
         protected static int Status(List<ProcessDetail> details) => details.Single().ProcessStatus;
 

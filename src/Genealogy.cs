@@ -89,7 +89,7 @@ namespace Wrench_Gateway
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oProcessResponse.Token,
-                    out bOpen,
+                    ref bOpen,
                     response,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
@@ -123,7 +123,7 @@ namespace Wrench_Gateway
                     {
                         // Only successful records are echoed back as object info; failed ones
                         // appear only through the messages collected on the shared baton.
-                        oProcessResponse.ObjectInfo.Add(new ObjectInfo()
+                        (oProcessResponse.ObjectInfo ??= new List<ObjectInfo>()).Add(new ObjectInfo()
                         {
                             ObjectId = Convert.ToInt32(oGenealogyRequest.genealogy[iCount].GENO_KEY),
                             ProcessId = Convert.ToInt32(oGenealogyRequest.genealogy[iCount].PROCESS_ID)
@@ -154,7 +154,7 @@ namespace Wrench_Gateway
                 oCUtility.ManageScheduledProcess(false);
                 // The exit handler turns the messages gathered on the baton during this call into
                 // the process details list handed back to the client.
-                oTools.ExitHandler(null, out Process_Details);
+                oTools.ExitHandler(null, ref Process_Details);
               
                 //populating process details object with message table data
                 oProcessResponse.ProcessDetails = Process_Details;
@@ -208,7 +208,7 @@ namespace Wrench_Gateway
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oProcessResponse.Token,
-                    out bOpen,
+                    ref bOpen,
                     response,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
@@ -245,7 +245,7 @@ namespace Wrench_Gateway
                 CTools oTools = new CTools(ref moBaton);
                 CUtility oCUtility = new CUtility(ref moBaton);
                 oCUtility.ManageScheduledProcess(false);
-                oTools.ExitHandler(null, out Process_Details);
+                oTools.ExitHandler(null, ref Process_Details);
                
                 //populating process details object with message table data
                 oProcessResponse.ProcessDetails = Process_Details;
@@ -291,7 +291,7 @@ namespace Wrench_Gateway
                 bool response = true;
                 if (oAccessControl.ManageLogin(
                     oProcessResponse.Token,
-                    out bOpen,
+                    ref bOpen,
                     response,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
@@ -326,7 +326,7 @@ namespace Wrench_Gateway
                 CTools oTools = new CTools(ref moBaton);
                 CUtility oCUtility = new CUtility(ref moBaton);
                 oCUtility.ManageScheduledProcess(false);
-                oTools.ExitHandler(null, out Process_Details);
+                oTools.ExitHandler(null, ref Process_Details);
               
                 //populating process details object with message table data
                 oProcessResponse.ProcessDetails = Process_Details;
@@ -378,7 +378,7 @@ namespace Wrench_Gateway
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oProcessResponse.Token,
-                    out bOpen,
+                    ref bOpen,
                     response,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
@@ -415,7 +415,7 @@ namespace Wrench_Gateway
                 CTools oTools = new CTools(ref moBaton);
                 CUtility oCUtility = new CUtility(ref moBaton);
                 oCUtility.ManageScheduledProcess(false);
-                oTools.ExitHandler(null, out Process_Details);
+                oTools.ExitHandler(null, ref Process_Details);
               
                 //populating process details object with message table data
                 oProcessResponse.ProcessDetails = Process_Details;
@@ -465,7 +465,7 @@ namespace Wrench_Gateway
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oProcessResponse.Token,
-                    out bOpen,
+                    ref bOpen,
                     response,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
@@ -497,7 +497,7 @@ namespace Wrench_Gateway
                 CTools oTools = new CTools(ref moBaton);
                 CUtility oCUtility = new CUtility(ref moBaton);
                 oCUtility.ManageScheduledProcess(false);
-                oTools.ExitHandler(null, out Process_Details);
+                oTools.ExitHandler(null, ref Process_Details);
               
                 //populating process details object with message table data
                 oProcessResponse.ProcessDetails = Process_Details;
@@ -543,7 +543,7 @@ namespace Wrench_Gateway
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oDataResponse.Token,
-                    out bOpen,
+                    ref bOpen,
                     response,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
@@ -581,7 +581,7 @@ namespace Wrench_Gateway
                 CTools oTools = new CTools(ref moBaton);
                 CUtility oCUtility = new CUtility(ref moBaton);
                 oCUtility.ManageScheduledProcess(false);
-                oTools.ExitHandler(null, out Process_Details);
+                oTools.ExitHandler(null, ref Process_Details);
 
                 //populating process details object with message table data
                 oDataResponse.ProcessDetails = Process_Details;
@@ -625,7 +625,7 @@ namespace Wrench_Gateway
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oDataResponse.Token,
-                    out bOpen,
+                    ref bOpen,
                     response,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
@@ -661,7 +661,7 @@ namespace Wrench_Gateway
                 CTools oTools = new CTools(ref moBaton);
                 CUtility oCUtility = new CUtility(ref moBaton);
                 oCUtility.ManageScheduledProcess(false);
-                oTools.ExitHandler(null, out Process_Details);
+                oTools.ExitHandler(null, ref Process_Details);
                 //populating process details object with message table data
                 oDataResponse.ProcessDetails = Process_Details;
 
@@ -711,7 +711,7 @@ namespace Wrench_Gateway
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oGenoSettingRequest.Token,
-                    out bOpen,
+                    ref bOpen,
                     response,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
@@ -745,7 +745,7 @@ namespace Wrench_Gateway
                 CTools oTools = new CTools(ref moBaton);
                 CUtility oCUtility = new CUtility(ref moBaton);
                 oCUtility.ManageScheduledProcess(false);
-                oTools.ExitHandler(null, out Process_Details);
+                oTools.ExitHandler(null, ref Process_Details);
              
                 //populating process details object with message table data
                 oProcessResponse.ProcessDetails = Process_Details;
@@ -797,7 +797,7 @@ namespace Wrench_Gateway
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oGenoSettingRequest.Token,
-                    out bOpen,
+                    ref bOpen,
                     response,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
@@ -833,7 +833,7 @@ namespace Wrench_Gateway
                 CTools oTools = new CTools(ref moBaton);
                 CUtility oCUtility = new CUtility(ref moBaton);
                 oCUtility.ManageScheduledProcess(false);
-                oTools.ExitHandler(null, out Process_Details);
+                oTools.ExitHandler(null, ref Process_Details);
               
                 //Populating process details object with message table data.
                 oProcessResponse.ProcessDetails = Process_Details;
@@ -878,7 +878,7 @@ namespace Wrench_Gateway
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oDataResponse.Token,
-                    out bOpen,
+                    ref bOpen,
                     response,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
@@ -915,7 +915,7 @@ namespace Wrench_Gateway
                 CTools oTools = new CTools(ref moBaton);
                 CUtility oCUtility = new CUtility(ref moBaton);
                 oCUtility.ManageScheduledProcess(false);
-                oTools.ExitHandler(null, out Process_Details);
+                oTools.ExitHandler(null, ref Process_Details);
               
                 //populating process details object with message table data
                 oDataResponse.ProcessDetails = Process_Details;

@@ -48,7 +48,7 @@ namespace Wrench_Gateway
 
         // The request token is copied to the response first, so a failed login still returns it
         // unless ManageLogin reports it blank.
-        if ((int)oCntrlAccLogin.ManageLogin(oDataResponse.Token, out bolIsTokenBlank, true, Modules.NONE, SubModules.NONE, screenLoad: false) == (int)ReturnCode.ERROR)
+        if ((int)oCntrlAccLogin.ManageLogin(oDataResponse.Token, ref bolIsTokenBlank, true, Modules.NONE, SubModules.NONE, screenLoad: false) == (int)ReturnCode.ERROR)
         {
           // A blank token comes back as an empty string in the response.
           if (bolIsTokenBlank == true)
@@ -117,7 +117,7 @@ namespace Wrench_Gateway
 
         oDataResponse.Token = oDataRequest.Token;
 
-        if ((int)oCntrlAccLogin.ManageLogin(oDataResponse.Token, out bolIsTokenBlank, true, Modules.NONE, SubModules.NONE, screenLoad: false) == (int)ReturnCode.ERROR)
+        if ((int)oCntrlAccLogin.ManageLogin(oDataResponse.Token, ref bolIsTokenBlank, true, Modules.NONE, SubModules.NONE, screenLoad: false) == (int)ReturnCode.ERROR)
         {
           if (bolIsTokenBlank == true)
           {
@@ -174,7 +174,7 @@ namespace Wrench_Gateway
 
         oDataResponse.Token = oDataRequest.Token;
 
-        if ((int)oCntrlAccLogin.ManageLogin(oDataResponse.Token, out bolIsTokenBlank, true, Modules.NONE, SubModules.NONE, screenLoad: false) == (int)ReturnCode.ERROR)
+        if ((int)oCntrlAccLogin.ManageLogin(oDataResponse.Token, ref bolIsTokenBlank, true, Modules.NONE, SubModules.NONE, screenLoad: false) == (int)ReturnCode.ERROR)
         {
           if (bolIsTokenBlank == true)
           {
@@ -231,7 +231,7 @@ namespace Wrench_Gateway
 
         oDataResponse.Token = oDataRequest.Token;
 
-        if ((int)oCntrlAccLogin.ManageLogin(oDataResponse.Token, out bolIsTokenBlank, true, Modules.NONE, SubModules.NONE, screenLoad: false) == (int)ReturnCode.ERROR)
+        if ((int)oCntrlAccLogin.ManageLogin(oDataResponse.Token, ref bolIsTokenBlank, true, Modules.NONE, SubModules.NONE, screenLoad: false) == (int)ReturnCode.ERROR)
         {
           if (bolIsTokenBlank == true)
           {
@@ -290,7 +290,7 @@ namespace Wrench_Gateway
         oDiag.WrenchDiagnosis(DiagnosisTrigger.START);
         UserIP = "::1";
         // ManageGuestLogin supplies the token that the next check validates.
-        if ((int)oCntrlAccLogin.ManageGuestLogin(out Token, UserIP) == (int)ReturnCode.ERROR)
+        if ((int)oCntrlAccLogin.ManageGuestLogin(ref Token, UserIP) == (int)ReturnCode.ERROR)
         {
           // No mail call ran, so ERROR is recorded on the baton explicitly.
           oBaton.Messages.ProcessStatus = (int)enmReturnCode;
@@ -298,7 +298,7 @@ namespace Wrench_Gateway
         }
         // The guest token is never copied into the response. Token stays unset unless this check
         // reports it blank.
-        if ((int)oCntrlAccLogin.ManageLogin(Token, out bolIsTokenBlank, true, Modules.NONE, SubModules.NONE, screenLoad: false) == (int)ReturnCode.ERROR)
+        if ((int)oCntrlAccLogin.ManageLogin(Token, ref bolIsTokenBlank, true, Modules.NONE, SubModules.NONE, screenLoad: false) == (int)ReturnCode.ERROR)
         {
           if (bolIsTokenBlank == true)
           {

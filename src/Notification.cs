@@ -466,7 +466,6 @@ namespace Wrench_Gateway
                 // The response is replaced by the business layer's result, so the token set above
                 // survives only if that result carries it.
                 response = oNotification.TimesheetApproversNotification(oDataRequest.objectProperties);
-                moBaton.Messages.ProcessStatus = (int)nReturnCode;
                 
 
                 // moBaton can be populated at the biz level

@@ -5,7 +5,14 @@
 //   POST /domain/authenticate    a Windows domain: answers 200 when {Domain, UserName, Password}
 //                                is one of WRENCH_DOMAIN_ACCOUNTS ("DOMAIN\user=password;..."),
 //                                else 401.
+//   POST /sms/send               an SMS provider: keeps each {From, To, Message} it takes; one
+//                                without a number (To) is refused (400).
+//   GET  /sms/messages?number=N  the messages it holds for the number N.
+//   POST /push/send              a push-notification service: keeps each {DeviceId, Platform,
+//                                Title, Message} it takes; one without a device is refused (400).
+//   GET  /push/messages?device=D the messages it holds for the device D.
 // Start: dotnet run --project stubs -- --urls http://127.0.0.1:5090
+using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
@@ -25,10 +32,30 @@ public static class StandIns
         app.MapPost("/domain/authenticate", (DomainAccount account) =>
             (Environment.GetEnvironmentVariable("WRENCH_DOMAIN_ACCOUNTS") ?? "").Split(';')
                 .Contains(account.Domain + "\\" + account.UserName + "=" + account.Password, StringComparer.Ordinal) ? Results.Ok() : Results.Unauthorized());
+        ConcurrentDictionary<string, ConcurrentQueue<TextMessage>> texts = new();
+        ConcurrentDictionary<string, ConcurrentQueue<PushMessage>> pushes = new();
+        app.MapPost("/sms/send", (TextMessage message) => Keep(texts, message.To, message));
+        app.MapGet("/sms/messages", (string number) => Held(texts, number));
+        app.MapPost("/push/send", (PushMessage message) => Keep(pushes, message.DeviceId, message));
+        app.MapGet("/push/messages", (string device) => Held(pushes, device));
         return app;
     }
 
     public record DomainAccount(string Domain, string UserName, string Password);
+    public record TextMessage(string From, string To, string Message);
+    public record PushMessage(string DeviceId, string Platform, string Title, string Message);
+
+    /// <summary>Keeps a message for its recipient (a number or a device); one without a recipient is refused.</summary>
+    static IResult Keep<T>(ConcurrentDictionary<string, ConcurrentQueue<T>> held, string recipient, T message)
+    {
+        if (string.IsNullOrWhiteSpace(recipient)) return Results.BadRequest("The message names no recipient.");
+        held.GetOrAdd(recipient, _ => new ConcurrentQueue<T>()).Enqueue(message);
+        return Results.Ok();
+    }
+
+    /// <summary>The messages held for one recipient, in the order they came.</summary>
+    static T[] Held<T>(ConcurrentDictionary<string, ConcurrentQueue<T>> held, string recipient) =>
+        held.TryGetValue(recipient, out ConcurrentQueue<T> messages) ? messages.ToArray() : [];
 
     /// <summary>Makes the identity provider's signing certificate and writes it, public part only, to certificatePath.</summary>
     public static X509Certificate2 CreateIdentityProvider(string certificatePath)

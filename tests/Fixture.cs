@@ -34,6 +34,11 @@ namespace Wrench_Tests
         protected static DataRequest Request(string token, params object[] filters) => new DataRequest { Token = token,
             objectProperties = filters.Chunk(2).Select(x => new ObjectProperty { PROPERTY = (string)x[0], PROPERTY_VALUE = x[1] }).ToList() };
 
+        /// <summary>Adds a user with the administrator's password.</summary>
+        protected static void AddUser(string user, string email = null, string mobile = null) =>
+            Sql("INSERT INTO USERS (USER_NAME, PASSWORD_HASH, PASSWORD_SALT, EMAIL, MOBILE_NUMBER) SELECT @NAME, PASSWORD_HASH, PASSWORD_SALT, @EMAIL, @MOBILE FROM USERS WHERE USER_ID = 1",
+                new Dictionary<string, object> { { "@NAME", user }, { "@EMAIL", email }, { "@MOBILE", mobile } });
+
         /// <summary>The status of the single process of a call.</summary>
         protected static int Status(List<ProcessDetail> details) => details.Single().ProcessStatus;
 

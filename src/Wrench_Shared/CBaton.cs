@@ -71,3 +71,7 @@ namespace Wrench_Shared
         public static int Language { get { return moLanguage.Value; } set { moLanguage.Value = value; } }
     }
 }
+
+// Namespaces that the notification gateway imports; nothing is declared in them.
+namespace Wrench_Shared.Security { }
+namespace Wrench_Shared.Notification { }

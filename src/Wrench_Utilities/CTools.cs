@@ -121,7 +121,8 @@ namespace Wrench_Utilities
         #region Mail
         /// <summary>
         /// Sends a mail through the setting WRENCH_SMTP: a folder (the mail is dropped there as a
-        /// file) or an SMTP server as host[:port]. The sender is WRENCH_MAIL_FROM.
+        /// file) or an SMTP server as host[:port]. The sender is WRENCH_MAIL_FROM. The mail is kept
+        /// in the mailbox (MAILBOX) of each user whose address it went to.
         /// </summary>
         public void SendMail(string sTo, string sSubject, string sBody)
         {
@@ -137,7 +138,14 @@ namespace Wrench_Utilities
                 oClient.Host = sSmtp.Split(':')[0];
                 oClient.Port = sSmtp.Contains(':') ? int.Parse(sSmtp.Split(':')[1]) : 25;
             }
-            oClient.Send(new MailMessage(Environment.GetEnvironmentVariable("WRENCH_MAIL_FROM") ?? "wrench@localhost", sTo, sSubject, sBody));
+            using MailMessage oMessage = new MailMessage(Environment.GetEnvironmentVariable("WRENCH_MAIL_FROM") ?? "wrench@localhost", sTo, sSubject, sBody);
+            oClient.Send(oMessage);
+            foreach (MailAddress oTo in oMessage.To)
+            {
+                new CDataAccess().Execute("INSERT INTO MAILBOX (USER_ID, SENDER, RECIPIENT, SUBJECT, BODY, SENT_ON) " +
+                    "SELECT USER_ID, @FROM, @TO, @SUBJECT, @BODY, datetime('now') FROM USERS WHERE EMAIL = @TO COLLATE NOCASE",
+                    new Dictionary<string, object> { { "@FROM", oMessage.From.Address }, { "@TO", oTo.Address }, { "@SUBJECT", sSubject }, { "@BODY", sBody } });
+            }
         }
         #endregion
     }

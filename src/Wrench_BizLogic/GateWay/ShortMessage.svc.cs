@@ -51,7 +51,7 @@ namespace Wrench_BizLogic.GateWay
                 // Session check against the text-message configuration submodule. On NotOkay the
                 // method returns early, but the finally block still runs, so diagnostics end and
                 // the collected messages are still copied into the response.
-                if (((int)objCAccessControl.ManageLogin(oProcessResponse.Token, out blnNewLogin, true,
+                if (((int)objCAccessControl.ManageLogin(oProcessResponse.Token, ref blnNewLogin, true,
                     CEnumerator.Modules.SHM, CEnumerator.SubModules.SHM_SMS_CONFIGURATION, false)) ==
                     (int)CEnumerator.ReturnCode.NotOkay)
                 {
@@ -124,7 +124,7 @@ namespace Wrench_BizLogic.GateWay
             {
                 objCDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.StartTransaction);
                 oDataResponse.Token = oDataRequest.Token;
-                if (((int)objCAccessControl.ManageLogin(oDataResponse.Token, out blnNewLogin,
+                if (((int)objCAccessControl.ManageLogin(oDataResponse.Token, ref blnNewLogin,
                     true, CEnumerator.Modules.SHM, CEnumerator.SubModules.SHM_SMS_CONFIGURATION, false)) == (int)CEnumerator.ReturnCode.NotOkay)
                 {
                     if (blnNewLogin)
@@ -190,7 +190,7 @@ namespace Wrench_BizLogic.GateWay
             {
                 objCDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.StartTransaction);
                 oDataResponse.Token = oDataRequest.Token;
-                if (((int)objCAccessControl.ManageLogin(oDataResponse.Token, out blnNewLogin,
+                if (((int)objCAccessControl.ManageLogin(oDataResponse.Token, ref blnNewLogin,
                     true, CEnumerator.Modules.SHM, CEnumerator.SubModules.SHM_SMS_CONFIGURATION, false)) == (int)CEnumerator.ReturnCode.NotOkay)
                 {
                     if (blnNewLogin)

@@ -87,10 +87,10 @@ namespace Wrench_Gateway
 
                     if (oNotificationConfiguration != null)
                     {
-                        // Items run in request order. Each one overwrites ProcessStatus, so the
-                        // final status reflects only the last item processed.
+                        // Items run in request order, each under its own PROCESS_ID.
                         for (numInt = 0; numInt < oNotificationConfiguration.notificationConfiguration.Count; numInt++)
                         {
+                            moBaton.Messages.ProcessId = Convert.ToInt32(oNotificationConfiguration.notificationConfiguration[numInt].PROCESS_ID);
                             // OPERATION_ID is a nullable value, and .Value throws when it is
                             // empty. The catch below would then end the whole batch, and later
                             // items would not run.

@@ -52,7 +52,7 @@ namespace Wrench_Tests
             Assert.Equal(1, Status(Configure(settings).ProcessDetails));
             Assert.Equal("SMS", Field(gateway.GetNotificationConfiguration(byId), "NOTIFICATION_CONFIGURATION", "CHANNEL"));
 
-            Assert.Equal(-1, Status(Configure(Settings("E", "FAX", "admin", "M")).ProcessDetails));
+            Assert.Equal([1, -1], Configure(Settings("E", "PUSH", "admin", "M"), Settings("E", "FAX", "admin", "M")).ProcessDetails.Select(x => x.ProcessStatus));
             settings.OPERATION_ID = 3;
             Assert.Equal(1, Status(Configure(settings).ProcessDetails));
             Assert.Empty(gateway.GetNotificationConfiguration(byId).DataList["NOTIFICATION_CONFIGURATION"]);

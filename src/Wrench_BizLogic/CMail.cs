@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Mail;
 using Wrench_DataContract.Utilities;
 using Wrench_Shared;
 using Wrench_Utilities;
@@ -88,11 +89,11 @@ namespace Wrench_BizLogic
         {
             try
             {
-                if (string.IsNullOrWhiteSpace(oGenerateOTP?.EMAIL))
+                if (!MailAddress.TryCreate(oGenerateOTP?.EMAIL?.Trim(), out MailAddress oAddress))
                 {
-                    return moTools.Refuse("The mail address to verify (EMAIL) is empty.");
+                    return moTools.Refuse("The mail address to verify (EMAIL) is empty or not a mail address.");
                 }
-                new CAccessControl(ref moBaton).IssueOTP(null, oGenerateOTP.EMAIL.Trim());
+                new CAccessControl(ref moBaton).IssueOTP(null, oAddress.Address);
                 return CEnumerator.ReturnCode.Success;
             }
             catch (Exception ex)

@@ -28,7 +28,7 @@ namespace Wrench_Gateway
         public ProcessResponse GenerateVendorRegistrationOTP(WrenchOTP oGenerateOTP)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
             string lsSQL = string.Empty;
@@ -51,7 +51,7 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
                 oProcessResponse.Token = lsGeneratedKey;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -92,7 +92,7 @@ namespace Wrench_Gateway
         public ProcessResponse CreateVendorRegistrationPassword(OTPAuthentication oOtpAuthentication)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
             string lsSQL = string.Empty;
@@ -116,7 +116,7 @@ namespace Wrench_Gateway
                 }
                 oProcessResponse.Token = lsGeneratedKey;
 
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -157,7 +157,7 @@ namespace Wrench_Gateway
         public ProcessResponse CreateVendorRegistration(VendorRegistrationRequest oCreateVendorRegistration)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
             string lsSQL = string.Empty;
@@ -176,7 +176,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 if (oCreateVendorRegistration.VendorRegistrations != null && oCreateVendorRegistration.VendorRegistrations.Count > 0
-                    && oCreateVendorRegistration.VendorRegistrations[0].vendorAuthentication.SOURCE_ID != null)
+                    && oCreateVendorRegistration.VendorRegistrations[0].vendorAuthentication?.SOURCE_ID != null)
                 {
                     if (oAccessControl.ManageGuestLogin(ref lsGeneratedKey, oCreateVendorRegistration.VendorRegistrations[0].vendorAuthentication.SOURCE_ID) == -1)
                     {
@@ -195,7 +195,7 @@ namespace Wrench_Gateway
 
                 oProcessResponse.Token = lsGeneratedKey;
 
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -258,7 +258,7 @@ namespace Wrench_Gateway
         public ProcessResponse ManageVendorRegistration(VendorRegistrationRequest oManageVendorRegistration)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
             string lsSQL = string.Empty;
@@ -292,7 +292,7 @@ namespace Wrench_Gateway
 
                 oProcessResponse.Token = lsGeneratedKey;
 
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -341,7 +341,7 @@ namespace Wrench_Gateway
         public ProcessResponse RejectVendorRegistration(RejectVendorRegistrationRequest oRejectVendorRegistrationRequest)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
             string lsFunction = string.Empty;
@@ -360,7 +360,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 oProcessResponse.Token = oRejectVendorRegistrationRequest.Token;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -409,7 +409,7 @@ namespace Wrench_Gateway
         public DataResponse GetVendorRegistrationDetails(DataRequest oGetVendorRegistrationDetails)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
 
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
@@ -421,8 +421,9 @@ namespace Wrench_Gateway
 
             try
             {
+                oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 oDataResponse.Token = oGetVendorRegistrationDetails.Token;
-                if (oAccessControl.ManageLogin(oDataResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -464,7 +465,7 @@ namespace Wrench_Gateway
         public DataResponse GetVendorRegistrationList(DataRequest oGetVendorRegistrationList)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
 
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
@@ -478,7 +479,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 oDataResponse.Token = oGetVendorRegistrationList.Token;
-                if (oAccessControl.ManageLogin(oDataResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -522,7 +523,7 @@ namespace Wrench_Gateway
         public ProcessResponse ManageVendorRegistrationNotificationPool(VendorRegistrationNotificationPoolRequest oManageVendorRegistrationNotificationPool)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
             string lsFunction = string.Empty;
@@ -541,7 +542,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 oProcessResponse.Token = oManageVendorRegistrationNotificationPool.Token;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -588,7 +589,7 @@ namespace Wrench_Gateway
         public DataResponse GetVendorRegistrationNotificationPool(DataRequest oGetVendorRegistrationNotificationPoolRequest)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
 
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
@@ -602,7 +603,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 oDataResponse.Token = oGetVendorRegistrationNotificationPoolRequest.Token;
-                if (oAccessControl.ManageLogin(oDataResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -646,7 +647,7 @@ namespace Wrench_Gateway
         public ProcessResponse CertifyVendorRegistration(CertifyVendorRegistrationRequest oManageCertifyVendorRegistration)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
             string lsFunction = string.Empty;
@@ -667,7 +668,7 @@ namespace Wrench_Gateway
 
                 oProcessResponse.Token = oManageCertifyVendorRegistration.Token;
 
-                if (oAccessControl.ManageLogin(oManageCertifyVendorRegistration.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oManageCertifyVendorRegistration.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -715,7 +716,7 @@ namespace Wrench_Gateway
         public DataResponse GetRegistrationDetailsVendor(DataAuthenticationRequest oGetVendorRegistrationVendorDetails)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -726,6 +727,7 @@ namespace Wrench_Gateway
             int lnSourceType = 0;
             try
             {
+                oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 if (oGetVendorRegistrationVendorDetails != null && oGetVendorRegistrationVendorDetails.SOURCE_ID != null && oGetVendorRegistrationVendorDetails.SOURCE_ID.Length > 0)
                 {
                     oAccessControl.ManageGuestLogin(oGetVendorRegistrationVendorDetails.AUTHENTICATION_ID, oGetVendorRegistrationVendorDetails.PASSWORD, 83,
@@ -737,7 +739,7 @@ namespace Wrench_Gateway
                                                                             out lnSourceType, out lsKey, "");
                 }
                 oDataResponse.Token = lsKey;
-                if (oAccessControl.ManageLogin(oDataResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -779,7 +781,7 @@ namespace Wrench_Gateway
         public DataResponse GetVendorRegisterIndexInfo(DataRequest oGetVendorRegistrIndex)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
 
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
@@ -793,7 +795,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 oDataResponse.Token = oGetVendorRegistrIndex.Token;
-                if (oAccessControl.ManageLogin(oDataResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -837,7 +839,7 @@ namespace Wrench_Gateway
         public DataResponse GetPrequalificationDetails(DataRequest getPrequalificationDetailsRequest)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
 
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
@@ -851,7 +853,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 oDataResponse.Token = getPrequalificationDetailsRequest.Token;
-                if (oAccessControl.ManageLogin(oDataResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -893,7 +895,7 @@ namespace Wrench_Gateway
         public DataResponse GetPrequalificationList(DataRequest getPrequalificationListRequest)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
 
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
@@ -907,7 +909,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 oDataResponse.Token = getPrequalificationListRequest.Token;
-                if (oAccessControl.ManageLogin(oDataResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -949,7 +951,7 @@ namespace Wrench_Gateway
         public DataResponse GetVendorList(DataRequest getVendorListRequest)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
 
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
@@ -963,7 +965,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 oDataResponse.Token = getVendorListRequest.Token;
-                if (oAccessControl.ManageLogin(oDataResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -1005,7 +1007,7 @@ namespace Wrench_Gateway
         public ProcessResponse CreatePrequalificationDetails(VendorPrequalificationInfoRequest oCreateVendorPrequalificationInfoRequest)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
             string lsFunction = string.Empty;
@@ -1024,7 +1026,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 oProcessResponse.Token = oCreateVendorPrequalificationInfoRequest.Token;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -1085,7 +1087,7 @@ namespace Wrench_Gateway
         public ProcessResponse UpdatePrequalificationDetails(VendorPrequalificationInfoRequest oUpdateVendorPrequalificationInfoRequest)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
             string lsFunction = string.Empty;
@@ -1104,7 +1106,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 oProcessResponse.Token = oUpdateVendorPrequalificationInfoRequest.Token;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -1165,7 +1167,7 @@ namespace Wrench_Gateway
         public ProcessResponse RemovePrequalificationDetails(VendorPrequalificationInfoRequest oRemoveVendorPrequalificationInfoRequest)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
             string lsFunction = string.Empty;
@@ -1184,7 +1186,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 oProcessResponse.Token = oRemoveVendorPrequalificationInfoRequest.Token;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -1245,7 +1247,7 @@ namespace Wrench_Gateway
         public ProcessResponse GenerateVendorPrequalificationOTP(WrenchOTP oWrenchOTP)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
             string lsSQL = string.Empty;
@@ -1268,7 +1270,7 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
                 oProcessResponse.Token = lsGeneratedKey;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -1309,7 +1311,7 @@ namespace Wrench_Gateway
         public ProcessResponse CreateVendorPrequalificationPassword(OTPAuthentication oOTPAuthentication)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
             string lsSQL = string.Empty;
@@ -1332,7 +1334,7 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
                 oProcessResponse.Token = lsGeneratedKey;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -1372,7 +1374,7 @@ namespace Wrench_Gateway
         public DataResponse GetVendorPrequalificationDetails(DataAuthenticationRequest oGetVendorPrequalificationDetails)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -1406,7 +1408,7 @@ namespace Wrench_Gateway
                 }
 
                 oDataResponse.Token = lsKey;
-                if (oAccessControl.ManageLogin(oDataResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -1502,7 +1504,7 @@ namespace Wrench_Gateway
         public ProcessResponse PublishPrequalificationDetails(VendorPrequalificationInfoRequest oVendorPrequalificationInfo)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
             string lsFunction = string.Empty;
@@ -1521,7 +1523,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 oProcessResponse.Token = oVendorPrequalificationInfo.Token;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -1570,7 +1572,7 @@ namespace Wrench_Gateway
         public ProcessResponse ManagePrequalificationRequest(VendorPrequalificationRequest oVendorPrequalificationRequest)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
             string lsFunction = string.Empty;
@@ -1599,7 +1601,7 @@ namespace Wrench_Gateway
                                                                             out lnSourceType, out lsGeneratedKey, "");
                 }
                 oProcessResponse.Token = lsGeneratedKey;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -1644,7 +1646,7 @@ namespace Wrench_Gateway
         public DataResponse GetPrequalificationProcessDetails(DataRequest oDataRequest)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -1658,7 +1660,7 @@ namespace Wrench_Gateway
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
 
                 oDataResponse.Token = oDataRequest.Token;
-                if (oAccessControl.ManageLogin(oDataResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {
@@ -1702,7 +1704,7 @@ namespace Wrench_Gateway
         public ProcessResponse ProcessPrequalificationRequest(ProcessPrequalificationRequest oProcessPrequalificationRequest)
         {
             moBaton = new CBaton();
-            bool bIsRollback;
+            bool bIsRollback = false;
             string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
             string lsFunction = string.Empty;
@@ -1721,7 +1723,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
                 oProcessResponse.Token = oProcessPrequalificationRequest.Token;
-                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
+                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bIsRollback, true, CEnumerator.Modules.None, CEnumerator.SubModules.None, false) == -1)
                 {
                     if (bIsRollback)
                     {

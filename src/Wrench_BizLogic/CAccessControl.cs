@@ -48,7 +48,7 @@ namespace Wrench_BizLogic
             CEnumerator.Modules eModule = CEnumerator.Modules.NONE, CEnumerator.SubModules eSubModule = CEnumerator.SubModules.NONE, bool screenLoad = false)
         {
             DataTable dtSession = moData.GetDataSet(
-                "SELECT S.USER_ID, S.IS_GUEST FROM SESSIONS S LEFT JOIN USERS U ON U.USER_ID = S.USER_ID " +
+                "SELECT S.USER_ID, S.IS_GUEST, S.AUTHENTICATION_ID FROM SESSIONS S LEFT JOIN USERS U ON U.USER_ID = S.USER_ID " +
                 "WHERE S.TOKEN = @TOKEN AND S.ENDED_ON IS NULL AND S.EXPIRES_ON > datetime('now') AND (S.IS_GUEST = 1 OR U.IS_ACTIVE = 1)",
                 new Dictionary<string, object> { { "@TOKEN", sToken ?? string.Empty } }).Tables[0];
             if (dtSession.Rows.Count == 0)
@@ -64,6 +64,7 @@ namespace Wrench_BizLogic
             {
                 UserId = oSession["USER_ID"] == DBNull.Value ? null : Convert.ToInt64(oSession["USER_ID"]),
                 IsGuest = bGuest,
+                AuthenticationId = oSession["AUTHENTICATION_ID"] as string,
                 ModuleId = eModule
             };
             if (expirettl)
@@ -96,12 +97,15 @@ namespace Wrench_BizLogic
             }
         }
 
-        /// <summary>Writes a new session for the user (a guest session when there is none) and gives its token.</summary>
-        private string OpenSession(long? lUserId, string sClientIp)
+        /// <summary>
+        /// Writes a new session for the user (a guest session when there is none, naming the vendor
+        /// sAuthenticationId if given) and gives its token.
+        /// </summary>
+        private string OpenSession(long? lUserId, string sClientIp, string sAuthenticationId = null)
         {
             string sToken = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
-            moData.Execute("INSERT INTO SESSIONS (TOKEN, USER_ID, IS_GUEST, CLIENT_IP, CREATED_ON, EXPIRES_ON) VALUES (@TOKEN, @USER_ID, @GUEST, @IP, datetime('now'), datetime('now', @TTL))",
-                new Dictionary<string, object> { { "@TOKEN", sToken }, { "@USER_ID", lUserId }, { "@GUEST", lUserId == null ? 1 : 0 }, { "@IP", sClientIp },
+            moData.Execute("INSERT INTO SESSIONS (TOKEN, USER_ID, IS_GUEST, CLIENT_IP, CREATED_ON, EXPIRES_ON, AUTHENTICATION_ID) VALUES (@TOKEN, @USER_ID, @GUEST, @IP, datetime('now'), datetime('now', @TTL), @AUTH)",
+                new Dictionary<string, object> { { "@TOKEN", sToken }, { "@USER_ID", lUserId }, { "@GUEST", lUserId == null ? 1 : 0 }, { "@IP", sClientIp }, { "@AUTH", sAuthenticationId },
                     { "@TTL", lUserId == null ? GUEST_SESSION_TTL : USER_SESSION_TTL } });
             return sToken;
         }
@@ -129,6 +133,14 @@ namespace Wrench_BizLogic
         #endregion
 
         #region Sign-in and sign-out
+        /// <summary>The stored form of a password: PBKDF2 over the salt.</summary>
+        private static byte[] HashPassword(string sPassword, byte[] arrSalt) =>
+            Rfc2898DeriveBytes.Pbkdf2(sPassword ?? string.Empty, arrSalt, 100000, HashAlgorithmName.SHA256, 32);
+
+        /// <summary>Whether sPassword hashes to the row's PASSWORD_HASH with its PASSWORD_SALT.</summary>
+        private static bool PasswordMatches(string sPassword, DataRow oRow) =>
+            CryptographicOperations.FixedTimeEquals(HashPassword(sPassword, Convert.FromHexString((string)oRow["PASSWORD_SALT"])), Convert.FromHexString((string)oRow["PASSWORD_HASH"]));
+
         /// <summary>Checks the user name and password against the stored hash and opens a session.</summary>
         public DataResponse Login(LoginRequest oLoginRequest)
         {
@@ -136,9 +148,7 @@ namespace Wrench_BizLogic
             {
                 DataRow oUser = moData.GetDataSet("SELECT USER_NAME, PASSWORD_HASH, PASSWORD_SALT FROM USERS WHERE USER_NAME = @NAME AND IS_ACTIVE = 1",
                     new Dictionary<string, object> { { "@NAME", oLoginRequest.UserName ?? string.Empty } }).Tables[0].Rows.Cast<DataRow>().FirstOrDefault();
-                if (oUser == null || oUser["PASSWORD_HASH"] == DBNull.Value || !CryptographicOperations.FixedTimeEquals(
-                    Rfc2898DeriveBytes.Pbkdf2(oLoginRequest.Password ?? string.Empty, Convert.FromHexString((string)oUser["PASSWORD_SALT"]), 100000, HashAlgorithmName.SHA256, 32),
-                    Convert.FromHexString((string)oUser["PASSWORD_HASH"])))
+                if (oUser == null || oUser["PASSWORD_HASH"] == DBNull.Value || !PasswordMatches(oLoginRequest.Password, oUser))
                 {
                     moTools.Refuse("The user name or password is wrong.");
                     return new DataResponse();

@@ -19,6 +19,8 @@ namespace Wrench_Shared
         public CEnumerator.Modules ModuleId { get; set; }
         public long? UserId { get; set; }
         public bool IsGuest { get; set; }
+        /// <summary>The vendor whose credentials opened the session (VendorManagement), else null.</summary>
+        public string AuthenticationId { get; set; }
     }
 
     /// <summary>

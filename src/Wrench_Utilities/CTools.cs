@@ -63,6 +63,37 @@ namespace Wrench_Utilities
             return dtProcessDetails;
         }
 
+        /// <summary>
+        /// The input of one process: every table of dsInput with only the rows whose PROCESS_ID is
+        /// iProcessId (a table without that column comes whole). With bKeyMain, INPUT_MAIN is keyed
+        /// by PROCESS_ID, in dsInput and in the copy, so that merging the copy back updates the row.
+        /// </summary>
+        public T GetSingleProcessInputData<T>(int iProcessId, DataSet dsInput, bool bKeyMain) where T : DataSet
+        {
+            DataTable dtMain = dsInput.Tables["INPUT_MAIN"];
+            if (bKeyMain && dtMain != null && dtMain.PrimaryKey.Length == 0) dtMain.PrimaryKey = new[] { dtMain.Columns["PROCESS_ID"] };
+            DataSet dsProcess = new DataSet();
+            foreach (DataTable dtTable in dsInput.Tables)
+            {
+                DataTable dtCopy = dtTable.Clone();
+                dsProcess.Tables.Add(dtCopy);
+                foreach (DataRow oRow in dtTable.Rows.Cast<DataRow>().Where(x => !dtTable.Columns.Contains("PROCESS_ID") || Convert.ToString(x["PROCESS_ID"]) == iProcessId.ToString()))
+                {
+                    dtCopy.ImportRow(oRow);
+                }
+            }
+            return (T)dsProcess;
+        }
+
+        /// <summary>Adds the messages of one process to sMessage, separated by spaces.</summary>
+        public void ManageMessage(int iProcessId, ref string sMessage)
+        {
+            if (moBaton.Messages.ProcessMessages.TryGetValue(iProcessId, out List<string> lstMessages))
+            {
+                sMessage = string.Join(" ", new[] { sMessage }.Concat(lstMessages).Where(x => !string.IsNullOrEmpty(x)));
+            }
+        }
+
         /// <summary>Puts a refusal on the baton and marks the current process failed.</summary>
         public CEnumerator.ReturnCode Refuse(string sMessage)
         {

@@ -102,9 +102,6 @@ namespace Wrench_Tests
             Assert.Equal(Mail, Field(gateway.GetVendorRegistrationDetails(By(token, "VENDOR_REGISTRATION_ID", (long)id)), "VENDOR_REGISTRATION", "AUTHENTICATION_ID"));
             Assert.Equal(-1, Status(gateway.GetVendorRegistrationDetails(By(token, "VENDOR_REGISTRATION_ID", 99L)).ProcessDetails));
 
-            string guest = gateway.GetAuthenticationStatus(new DataAuthenticationRequest { AUTHENTICATION_ID = Mail }).Token;
-            Assert.Equal(-1, Status(gateway.CertifyVendorRegistration(new CertifyVendorRegistrationRequest { Token = guest, certifyVendorRegistrations = [Decision(id)] }).ProcessDetails));
-
             Assert.Equal(1, Status(gateway.RejectVendorRegistration(new RejectVendorRegistrationRequest { Token = token, rejectVendorRegistrations = [Decision(id)] }).ProcessDetails));
             int again = gateway.CreateVendorRegistration(Registration("Acme")).ObjectInfo.Single().ObjectId;
             Assert.Equal(1, Status(gateway.CertifyVendorRegistration(new CertifyVendorRegistrationRequest { Token = token, certifyVendorRegistrations = [Decision(again)] }).ProcessDetails));

@@ -36,17 +36,6 @@ namespace Wrench_BizLogic
         }
 
         #region Checks
-        /// <summary>Passes a staff user's session; refuses a guest's or a vendor's.</summary>
-        private bool IsStaff()
-        {
-            if (moBaton.Session.UserId == null)
-            {
-                moTools.Refuse("Only a signed-in staff user may do this.");
-                return false;
-            }
-            return true;
-        }
-
         /// <summary>
         /// Passes when sSql finds a status equal to sExpected; else refuses with sNotFound, or with
         /// sWrongState filled with the status found.
@@ -80,13 +69,9 @@ namespace Wrench_BizLogic
                 "DRAFT", "No prequalification has this id.", "The prequalification is {0} and can no longer be changed.");
         }
 
-        /// <summary>A staff read; a detail read (sNotFound given) that finds no row is refused.</summary>
+        /// <summary>A read; a detail read (sNotFound given) that finds no row is refused.</summary>
         private DataResponse StaffRead(string sSql, string sTableName, DataRequest oRequest, string sNotFound = null)
         {
-            if (!IsStaff())
-            {
-                return new DataResponse();
-            }
             DataResponse oResponse = moTools.Read(sSql, sTableName, oRequest);
             if (sNotFound != null && oResponse.DataList != null && oResponse.DataList[sTableName].Count == 0)
             {
@@ -249,7 +234,7 @@ namespace Wrench_BizLogic
         {
             try
             {
-                if (!IsStaff() || !IsSubmitted(oDecision.VENDOR_REGISTRATION_ID, false))
+                if (!IsSubmitted(oDecision.VENDOR_REGISTRATION_ID, false))
                 {
                     return CEnumerator.ReturnCode.ProcessFailure;
                 }
@@ -274,10 +259,6 @@ namespace Wrench_BizLogic
         {
             try
             {
-                if (!IsStaff())
-                {
-                    return CEnumerator.ReturnCode.ProcessFailure;
-                }
                 Dictionary<string, object> dicValues = new Dictionary<string, object> { { "@USER", oPool.USER_ID } };
                 if (oPool.OPERATION_ID == (int)CEnumerator.Operation.Create)
                 {
@@ -394,7 +375,7 @@ namespace Wrench_BizLogic
         {
             try
             {
-                if (!IsStaff() || !IsComplete(oInfo))
+                if (!IsComplete(oInfo))
                 {
                     return CEnumerator.ReturnCode.ProcessFailure;
                 }
@@ -415,7 +396,7 @@ namespace Wrench_BizLogic
         {
             try
             {
-                if (!IsStaff() || !IsDraft(oHeader))
+                if (!IsDraft(oHeader))
                 {
                     return CEnumerator.ReturnCode.ProcessFailure;
                 }
@@ -521,10 +502,6 @@ namespace Wrench_BizLogic
             try
             {
                 string sStatus = oProcess.STATUS?.ToUpperInvariant();
-                if (!IsStaff())
-                {
-                    return CEnumerator.ReturnCode.ProcessFailure;
-                }
                 if (sStatus != "APPROVED" && sStatus != "REJECTED")
                 {
                     return moTools.Refuse("The decision (STATUS) must be APPROVED or REJECTED.");

@@ -1269,13 +1269,11 @@ namespace Wrench_Gateway
                     {
                         if (processResponse.ObjectInfo == null)
                             processResponse.ObjectInfo = new List<ObjectInfo> ();
-                        // ProcessId here is always 1, whatever the item's own PROCESS_ID. With
-                        // several items, the entries can only be told apart by their position in
-                        // the list.
+                        // ProcessId is the item's own PROCESS_ID, so each copy is matched to its item.
                         processResponse.ObjectInfo.Add (new ObjectInfo ()
                         {
                             Info = inputSchema.Tables["INPUT_MAIN"].Rows[0]["FILE_URL"].ToString(),
-                            ProcessId = 1
+                            ProcessId = copyRequest.copyFile[index].PROCESS_ID.Value
                         });
                     }
                 }
@@ -1894,7 +1892,7 @@ namespace Wrench_Gateway
             moBaton = new CBaton ();
             CAccessControl objCAccessControl = new CAccessControl (ref moBaton);
             CDiagnostics diag = new CDiagnostics (ref moBaton);
-            DataResponse dataResponse1 = new DataResponse();
+            DataResponse dataResponse1 = new DataResponse() { DataList = new Dictionary<string, List<List<BaseDataType>>> () };
             // Holds one item's result. It is overwritten on each pass, while dataResponse1
             // accumulates the merged output.
             DataResponse dataResponse2 = new DataResponse();

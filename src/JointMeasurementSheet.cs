@@ -61,7 +61,7 @@ namespace Wrench_Gateway
                 oResponse.Token = oJMSRequest.Token;
                 // On failure the method returns before any sheet is touched. The finally block
                 // still runs, so the caller receives ProcessDetails explaining the refusal.
-                if (accessControl.ManageLogin(oResponse.Token, out isReLogged, true, CEnumerator.Modules.ALL, CEnumerator.SubModules.ALL, false) == CEnumerator.ReturnCode.ERROR)
+                if (accessControl.ManageLogin(oResponse.Token, ref isReLogged, true, CEnumerator.Modules.ALL, CEnumerator.SubModules.ALL, false) == CEnumerator.ReturnCode.ERROR)
                 {
                     // A failed re-login clears the token, so the caller cannot keep sending a
                     // token that is no longer valid.
@@ -122,7 +122,7 @@ namespace Wrench_Gateway
                 l_ScheduleMgr.ManageScheduledProcess(false);
                 // Turns the baton's accumulated messages into the ProcessDetails sent back to the
                 // caller.
-                l_utilInfo.ExitHandler(null, out processDetails);
+                l_utilInfo.ExitHandler(null, ref processDetails);
                 #endregion
                 oResponse.ProcessDetails = processDetails;
             }
@@ -157,7 +157,7 @@ namespace Wrench_Gateway
                 #region access checks
                 diagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.START);
                 oResponse.Token = oJMSRequest.Token;
-                if (accessControl.ManageLogin(oResponse.Token, out isReLogged, true, CEnumerator.Modules.ALL, CEnumerator.SubModules.ALL, false) == CEnumerator.ReturnCode.ERROR)
+                if (accessControl.ManageLogin(oResponse.Token, ref isReLogged, true, CEnumerator.Modules.ALL, CEnumerator.SubModules.ALL, false) == CEnumerator.ReturnCode.ERROR)
                 {
                     if (isReLogged)
                         oResponse.Token = String.Empty;
@@ -192,7 +192,7 @@ namespace Wrench_Gateway
                 CTools l_utilInfo = new CTools(ref moBaton);
                 CUtility l_ScheduleMgr = new CUtility(ref moBaton);
                 l_ScheduleMgr.ManageScheduledProcess(false);
-                l_utilInfo.ExitHandler(null, out processDetails);
+                l_utilInfo.ExitHandler(null, ref processDetails);
                 #endregion
                 oResponse.ProcessDetails = processDetails;
             }
@@ -225,7 +225,7 @@ namespace Wrench_Gateway
                 #region access checks
                 diagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.START);
                 oResponse.Token = oJMSRequest.Token;
-                if (accessControl.ManageLogin(oResponse.Token, out isReLogged, true, CEnumerator.Modules.ALL, CEnumerator.SubModules.ALL, false) == CEnumerator.ReturnCode.ERROR)
+                if (accessControl.ManageLogin(oResponse.Token, ref isReLogged, true, CEnumerator.Modules.ALL, CEnumerator.SubModules.ALL, false) == CEnumerator.ReturnCode.ERROR)
                 {
                     if (isReLogged)
                         oResponse.Token = String.Empty;
@@ -268,7 +268,7 @@ namespace Wrench_Gateway
                 CTools l_utilInfo = new CTools(ref moBaton);
                 CUtility l_ScheduleMgr = new CUtility(ref moBaton);
                 l_ScheduleMgr.ManageScheduledProcess(false);
-                l_utilInfo.ExitHandler(null, out processDetails);
+                l_utilInfo.ExitHandler(null, ref processDetails);
                 #endregion
                 oResponse.ProcessDetails = processDetails;
             }
@@ -302,7 +302,7 @@ namespace Wrench_Gateway
                 #region access checks
                 diagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.START);
                 oResponse.Token = oJMSRequest.Token;
-                if (accessControl.ManageLogin(oResponse.Token, out isReLogged, true, CEnumerator.Modules.ALL, CEnumerator.SubModules.ALL, false) == CEnumerator.ReturnCode.ERROR)
+                if (accessControl.ManageLogin(oResponse.Token, ref isReLogged, true, CEnumerator.Modules.ALL, CEnumerator.SubModules.ALL, false) == CEnumerator.ReturnCode.ERROR)
                 {
                     if (isReLogged)
                         oResponse.Token = String.Empty;
@@ -345,7 +345,7 @@ namespace Wrench_Gateway
                 CTools l_utilInfo = new CTools(ref moBaton);
                 CUtility l_ScheduleMgr = new CUtility(ref moBaton);
                 l_ScheduleMgr.ManageScheduledProcess(false);
-                l_utilInfo.ExitHandler(null, out processDetails);
+                l_utilInfo.ExitHandler(null, ref processDetails);
                 #endregion
                 oResponse.ProcessDetails = processDetails;
             }
@@ -381,7 +381,7 @@ namespace Wrench_Gateway
                 oResponse.Token = oDataRequest.Token;
                 // On a refused login, ProcessStatus is not set here, so it keeps whatever default
                 // the new baton starts with.
-                if (accessControl.ManageLogin(oResponse.Token, out bIsReLogged, true, CEnumerator.Modules.ALL, CEnumerator.SubModules.ALL, false) == CEnumerator.ReturnCode.ERROR)
+                if (accessControl.ManageLogin(oResponse.Token, ref bIsReLogged, true, CEnumerator.Modules.ALL, CEnumerator.SubModules.ALL, false) == CEnumerator.ReturnCode.ERROR)
                 {
                     if (bIsReLogged)
                         oResponse.Token = String.Empty;
@@ -424,7 +424,7 @@ namespace Wrench_Gateway
                 CTools tools = new CTools(ref moBaton);
                 CUtility scheduleMgr = new CUtility(ref moBaton);
                 scheduleMgr.ManageScheduledProcess(false);
-                tools.ExitHandler(null, out processDetails);
+                tools.ExitHandler(null, ref processDetails);
 
                 // Runs on every path, including the early returns above.
                 oResponse.ProcessDetails = processDetails;
@@ -460,7 +460,7 @@ namespace Wrench_Gateway
 
                 diagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.START);
                 oResponse.Token = oDataRequest.Token;
-                if (accessControl.ManageLogin(oResponse.Token, out bIsReLogged, true, CEnumerator.Modules.ALL, CEnumerator.SubModules.ALL, false) == CEnumerator.ReturnCode.ERROR)
+                if (accessControl.ManageLogin(oResponse.Token, ref bIsReLogged, true, CEnumerator.Modules.ALL, CEnumerator.SubModules.ALL, false) == CEnumerator.ReturnCode.ERROR)
                 {
                     if (bIsReLogged)
                         oResponse.Token = String.Empty;
@@ -500,7 +500,7 @@ namespace Wrench_Gateway
                 CTools tools = new CTools(ref moBaton);
                 CUtility scheduleMgr = new CUtility(ref moBaton);
                 scheduleMgr.ManageScheduledProcess(false);
-                tools.ExitHandler(null, out processDetails);
+                tools.ExitHandler(null, ref processDetails);
 
                 oResponse.ProcessDetails = processDetails;
                 #endregion
@@ -534,7 +534,7 @@ namespace Wrench_Gateway
 
                 diagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.START);
                 oResponse.Token = oDataRequest.Token;
-                if (accessControl.ManageLogin(oResponse.Token, out bIsReLogged, true, CEnumerator.Modules.ALL, CEnumerator.SubModules.ALL, false) == CEnumerator.ReturnCode.ERROR)
+                if (accessControl.ManageLogin(oResponse.Token, ref bIsReLogged, true, CEnumerator.Modules.ALL, CEnumerator.SubModules.ALL, false) == CEnumerator.ReturnCode.ERROR)
                 {
                     if (bIsReLogged)
                         oResponse.Token = String.Empty;
@@ -574,7 +574,7 @@ namespace Wrench_Gateway
                 CTools tools = new CTools(ref moBaton);
                 CUtility scheduleMgr = new CUtility(ref moBaton);
                 scheduleMgr.ManageScheduledProcess(false);
-                tools.ExitHandler(null, out processDetails);
+                tools.ExitHandler(null, ref processDetails);
 
                 oResponse.ProcessDetails = processDetails;
                 #endregion

@@ -50,7 +50,7 @@ namespace Wrench_Gateway
                 oProcessResponse.Token = orderPrequalificationTemplateRequest.Token;
 
                 // Check if session is valid.
-                if (bizAccessControl.ManageLogin(oProcessResponse.Token, ref bTokenRenew, true, CEnumerator.Modules.PROJECTS,
+                if ((int)bizAccessControl.ManageLogin(oProcessResponse.Token, ref bTokenRenew, true, CEnumerator.Modules.PROJECTS,
                                                  CEnumerator.SubModules.ORDER_PREQUALIFICATION_TEMPLATE, false) == (int)CEnumerator.ReturnCode.FAILURE)
                 {
                     // When the session check fails and the renew flag comes back set, the token in
@@ -140,7 +140,7 @@ namespace Wrench_Gateway
                 oDataResponse.Token = getPrequalificationTemplateListRequest.Token;
 
                 // Check if session is valid.
-                if (bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
+                if ((int)bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
                     true, CEnumerator.Modules.PROJECTS, CEnumerator.SubModules.ORDER_PREQUALIFICATION_TEMPLATE, false) == (int)CEnumerator.ReturnCode.FAILURE)
                 {
                     if (bTokenRenew)
@@ -230,7 +230,7 @@ namespace Wrench_Gateway
                 oDataResponse.Token = getOrderPrequalificationTemplates.Token;
 
                 // Check if session is valid.
-                if (bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
+                if ((int)bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
                     true, CEnumerator.Modules.PROJECTS, CEnumerator.SubModules.ORDER_PREQUALIFICATION_TEMPLATE_LIST, false) == (int)CEnumerator.ReturnCode.FAILURE)
                 {
                     if (bTokenRenew)
@@ -314,7 +314,7 @@ namespace Wrench_Gateway
                 oProcessResponse.Token = oSpecialisationRequest.Token;
 
                 // Check if session is valid.
-                if (bizAccessControl.ManageLogin(oProcessResponse.Token, ref bTokenRenew, true, CEnumerator.Modules.PROJECTS,
+                if ((int)bizAccessControl.ManageLogin(oProcessResponse.Token, ref bTokenRenew, true, CEnumerator.Modules.PROJECTS,
                                                  CEnumerator.SubModules.MAINTAIN_SPECIALISATION, false) == (int)CEnumerator.ReturnCode.FAILURE)
                 {
                     if (bTokenRenew)
@@ -406,7 +406,7 @@ namespace Wrench_Gateway
                 oDataResponse.Token = oDataRequest.Token;
 
                 // Check if session is valid.
-                if (bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
+                if ((int)bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
                     true, CEnumerator.Modules.PROJECTS, CEnumerator.SubModules.MAINTAIN_SPECIALISATION, false) == (int)CEnumerator.ReturnCode.FAILURE)
                 {
                     if (bTokenRenew)
@@ -488,7 +488,7 @@ namespace Wrench_Gateway
                 oDataResponse.Token = odataRequest.Token;
 
                 // Check if session is valid.
-                if (bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
+                if ((int)bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
                     true, CEnumerator.Modules.PROJECTS, CEnumerator.SubModules.MAINTAIN_SPECIALISATION, false) == (int)CEnumerator.ReturnCode.FAILURE)
                 {
                     if (bTokenRenew)
@@ -568,7 +568,7 @@ namespace Wrench_Gateway
                 oDataResponse.Token = oDataRequest.Token;
 
                 // Check if session is valid.
-                if (bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
+                if ((int)bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
                     true, CEnumerator.Modules.PROJECTS, CEnumerator.SubModules.MAINTAIN_SPECIALISATION, false) == (int)CEnumerator.ReturnCode.FAILURE)
                 {
                     if (bTokenRenew)
@@ -648,7 +648,7 @@ namespace Wrench_Gateway
                 oDataResponse.Token = oDataRequest.Token;
 
                 // Check if session is valid.
-                if (bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
+                if ((int)bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
                     true, CEnumerator.Modules.PROJECTS, CEnumerator.SubModules.MAINTAIN_SPECIALISATION, false) == (int)CEnumerator.ReturnCode.FAILURE)
                 {
                     if (bTokenRenew)
@@ -732,7 +732,7 @@ namespace Wrench_Gateway
                 oProcessResponse.Token = oProjectRFITypeRequest.Token;
 
                 // Check if session is valid.
-                if (bizAccessControl.ManageLogin(oProcessResponse.Token, ref bTokenRenew, true, CEnumerator.Modules.PROJECTS,
+                if ((int)bizAccessControl.ManageLogin(oProcessResponse.Token, ref bTokenRenew, true, CEnumerator.Modules.PROJECTS,
                                                  CEnumerator.SubModules.MAINTAIN_SPECIALISATION, false) == (int)CEnumerator.ReturnCode.FAILURE)
                 {
                     if (bTokenRenew)
@@ -817,7 +817,7 @@ namespace Wrench_Gateway
                 oDataResponse.Token = oDataRequest.Token;
 
                 // Check if session is valid.
-                if (bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
+                if ((int)bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
                     true, CEnumerator.Modules.PROJECTS, CEnumerator.SubModules.MAINTAIN_SPECIALISATION, false) == (int)CEnumerator.ReturnCode.FAILURE)
                 {
                     if (bTokenRenew)
@@ -897,7 +897,7 @@ namespace Wrench_Gateway
                 oDataResponse.Token = oDataRequest.Token;
 
                 // Check if session is valid.
-                if (bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
+                if ((int)bizAccessControl.ManageLogin(oDataResponse.Token, ref bTokenRenew,
                     true, CEnumerator.Modules.PROJECTS, CEnumerator.SubModules.MAINTAIN_SPECIALISATION, false) == (int)CEnumerator.ReturnCode.FAILURE)
                 {
                     if (bTokenRenew)

@@ -54,7 +54,7 @@ namespace Wrench_Gateway
                 MY_DIAGNOSTICS.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Enter);
                 // The guest login is made with the loopback address "::1" as its origin. If it
                 // fails, the response goes back with no token.
-                if (ACCESS_CONTROL.ManageGuestLogin(ref lsGuestToken, "::1") == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageGuestLogin(ref lsGuestToken, "::1") == (int)CEnumerator.ReturnCode.Failure)
                 {
                     // Status is still Failure at this point, because leReturnCode has not been
                     // assigned yet.

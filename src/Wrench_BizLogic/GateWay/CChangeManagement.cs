@@ -84,6 +84,7 @@ namespace Wrench_BizLogic.GateWay
                     // PROCESS_ID links the header row to its object, request and custom-property
                     // rows. Every child row below is stamped with this same value.
                     intProcessId = Convert.ToInt32(oCRRequest.changeRequest[j].PROCESS_ID);
+                    moBaton.Messages.ProcessId = intProcessId;
 
                     // When the schema comes back null or without tables, no rows are built, but
                     // CreateCR is still called with that DataSet.
@@ -242,10 +243,10 @@ namespace Wrench_BizLogic.GateWay
                     if (status == CEnumerator.ReturnCode.Success)
                     {
 
-                        // CR_ID is read back from the first INPUT_MAIN row after a successful
-                        // create, and it is written into the caller's request object as well as
-                        // the reply.
-                        oCRRequest.changeRequest[j].cRHeader.CR_ID = Convert.ToInt32(oValDS.Tables["INPUT_MAIN"].Rows[0]["CR_ID"].ToString());
+                        // CR_ID is read back from this entry's INPUT_MAIN row (the last one added)
+                        // after a successful create, and it is written into the caller's request
+                        // object as well as the reply.
+                        oCRRequest.changeRequest[j].cRHeader.CR_ID = Convert.ToInt32(oValDS.Tables["INPUT_MAIN"].Rows[oValDS.Tables["INPUT_MAIN"].Rows.Count - 1]["CR_ID"].ToString());
 
                         // ObjectInfo is created only on the first success, so it stays null when
                         // no entry in the batch was created.
@@ -263,8 +264,7 @@ namespace Wrench_BizLogic.GateWay
 
                     }
 
-                    // Each entry overwrites ProcessStatus, so after the loop it holds the status
-                    // of the last entry processed.
+                    // Each entry's status is recorded under its own PROCESS_ID.
                     moBaton.Messages.ProcessStatus = (int)status;
                 }
             }

@@ -116,6 +116,7 @@ namespace Wrench_Tests
             Assert.Equal(1, Status(gateway.CloseCR(Req(Id(id, "done"))).ProcessDetails));
             DataResponse log = new Workflow().GetWFCommentLogList(Request(token, "OBJECT_TYPE", "CR", "OBJECT_ID", id));
             Assert.Equal("SUBMIT|ACCEPT REQUEST 1|ACCEPT REQUEST 2|REJECT REQUEST 3|REVOKE REQUEST 4|APPROVE|CLOSE", string.Join("|", log.DataList["WF_COMMENT_LOG"].Select(x => x[8].Value)));
+            Assert.Equal(new object[] { "SUBMIT", "REVIEW" }, new[] { log.DataList["WF_COMMENT_LOG"][0][5].Value, log.DataList["WF_COMMENT_LOG"][6][5].Value });
             DataResponse notification = gateway.GetCRNotificationDetails(Request(token, "CR_ID", id));
             Assert.Equal("done", Field(notification, "CR_NOTIFICATION", "LAST_COMMENTS"));
             Assert.Equal(new object[] { "admin", "reviewer" }, notification.DataList["CR_NOTIFICATION_RECIPIENTS"].Select(x => x[1].Value));

@@ -104,11 +104,14 @@ namespace Wrench_BizLogic
             return CEnumerator.ReturnCode.Success;
         }
 
-        /// <summary>Logs an action on the change request at the last stage of its latest workflow run (nothing before its first submission).</summary>
+        /// <summary>
+        /// Logs an action on the change request in its latest workflow run (nothing before its first
+        /// submission), at the stage named after the action, else at the last stage.
+        /// </summary>
         private void Log(object oCrId, string sAction, string sComments)
         {
             moData.Execute("INSERT INTO WF_COMMENT_LOG (WF_RUN_ID, WF_RUN_STAGE_ID, USER_ID, ACTION, COMMENTS, COMMENTED_ON) SELECT WF_RUN_ID, WF_RUN_STAGE_ID, @USER, @ACTION, " +
-                "@COMMENTS, datetime('now') FROM WF_RUN_STAGE WHERE WF_RUN_ID = " + RUN + " ORDER BY STAGE_NO DESC LIMIT 1",
+                "@COMMENTS, datetime('now') FROM WF_RUN_STAGE WHERE WF_RUN_ID = " + RUN + " ORDER BY STAGE_NAME = @ACTION DESC, STAGE_NO DESC LIMIT 1",
                 new Dictionary<string, object> { { "@ID", oCrId }, { "@USER", moBaton.Session.UserId }, { "@ACTION", sAction }, { "@COMMENTS", sComments } });
         }
 

@@ -334,7 +334,6 @@ namespace Wrench_Gateway
 
                 moBaton.Messages.ProcessId = 1;
                 loDataResponse.DataList = loWrenchXchange.FetchXChangeInbox(dataRequest).DataList;
-                moBaton.Messages.ProcessStatus = (int)nReturnCode;
             }
             catch (Exception ex)
             {
@@ -388,7 +387,6 @@ namespace Wrench_Gateway
 
                 moBaton.Messages.ProcessId = 1;
                 loDataResponse.DataList = loWrenchXchange.FetchXChangeInboxItemDetails(dataRequest).DataList;
-                moBaton.Messages.ProcessStatus = (int)nReturnCode;
             }
             catch (Exception ex)
             {
@@ -499,7 +497,6 @@ namespace Wrench_Gateway
 
                 moBaton.Messages.ProcessId = 1;
                 loDataResponse.DataList = loWrenchXchange.GetXChangeReceiptDetails(dataRequest).DataList;
-                moBaton.Messages.ProcessStatus = (int)nReturnCode;
             }
             catch (Exception ex)
             {
@@ -554,7 +551,6 @@ namespace Wrench_Gateway
 
                 moBaton.Messages.ProcessId = 1;
                 loDataResponse.DataList = loWrenchXchange.GetXChangeOutbox(dataRequest).DataList;
-                moBaton.Messages.ProcessStatus = (int)nReturnCode;
             }
             catch (Exception ex)
             {
@@ -609,7 +605,6 @@ namespace Wrench_Gateway
 
                 moBaton.Messages.ProcessId = 1;
                 loDataResponse.DataList = loWrenchXchange.GetXChangeHistory(dataRequest).DataList;
-                moBaton.Messages.ProcessStatus = (int)nReturnCode;
             }
             catch (Exception ex)
             {
@@ -663,7 +658,6 @@ namespace Wrench_Gateway
 
                 moBaton.Messages.ProcessId = 1;
                 loDataResponse.DataList = loWrenchXchange.GetXChangeHistoryItemDetails(dataRequest).DataList;
-                moBaton.Messages.ProcessStatus = (int)nReturnCode;
             }
             catch (Exception ex)
             {
@@ -733,7 +727,7 @@ namespace Wrench_Gateway
                         loProcessResponse.ObjectInfo.Add(new ObjectInfo()
                         {
                             Info = lcFileUrl,
-                            ProcessId = 1
+                            ProcessId = moBaton.Messages.ProcessId
                         });
                     }
                 }

@@ -11,6 +11,8 @@
 //   POST /push/send              a push-notification service: keeps each {DeviceId, Platform,
 //                                Title, Message} it takes; one without a device is refused (400).
 //   GET  /push/messages?device=D the messages it holds for the device D.
+//   /xchange/...                 an exchange hub between systems (MapExchangeHub below): enrols
+//                                systems, keeps what one sends for another and hands each its inbox.
 // Start: dotnet run --project stubs -- --urls http://127.0.0.1:5090
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
@@ -18,6 +20,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Security;
+using System.Text.Json.Nodes;
 using System.Xml;
 
 public static class StandIns
@@ -38,6 +41,7 @@ public static class StandIns
         app.MapGet("/sms/messages", (string number) => Held(texts, number));
         app.MapPost("/push/send", (PushMessage message) => Keep(pushes, message.DeviceId, message));
         app.MapGet("/push/messages", (string device) => Held(pushes, device));
+        MapExchangeHub(app);
         return app;
     }
 
@@ -86,5 +90,54 @@ public static class StandIns
         XmlElement assertion = (XmlElement)document.GetElementsByTagName("saml:Assertion")[0];
         assertion.InsertAfter(document.ImportNode(signed.GetXml(), true), assertion.FirstChild);
         return Convert.ToBase64String(Encoding.UTF8.GetBytes(document.OuterXml));
+    }
+
+    /// <summary>
+    /// The exchange hub, in memory. POST /xchange/systems {SYSTEM_NAME} enrols a system (409 when taken) and answers
+    /// {SYSTEM_KEY}, which its later calls carry in the header X-Xchange-Key; GET /xchange/systems lists the systems.
+    /// POST /xchange/items {TO_SYSTEM, ...} keeps an item for TO_SYSTEM, /xchange/receipts {HUB_ID, ...} the receipt of
+    /// an item for its sender; both answer what they keep. GET /xchange/inbox?after=N hands the caller what is kept for
+    /// it past ENTRY_ID N, with KIND (ITEM or RECEIPT), HUB_ID, FROM_SYSTEM, TO_SYSTEM and SENT_ON.
+    /// </summary>
+    public static void MapExchangeHub(WebApplication app)
+    {
+        Dictionary<string, JsonObject> systems = new();
+        List<JsonObject> entries = new();
+        string Caller(HttpRequest request) => systems.TryGetValue(request.Headers["X-Xchange-Key"].ToString(), out JsonObject system) ? (string)system["SYSTEM_NAME"] : null;
+        IResult Json(JsonNode node) => Results.Text(node.ToJsonString(), "application/json");
+        IResult KeepEntry(JsonObject entry, string kind, string from, string to, long? hubId)
+        {
+            entry["ENTRY_ID"] = (long)entries.Count + 1;
+            entry["HUB_ID"] = hubId ?? entries.Count + 1;
+            (entry["KIND"], entry["FROM_SYSTEM"], entry["TO_SYSTEM"], entry["SENT_ON"]) = (kind, from, to, DateTime.UtcNow.ToString("s"));
+            entries.Add(entry);
+            return Json(entry);
+        }
+        IResult Call(HttpRequest request, Func<string, IResult> answer)
+        {
+            lock (entries) return Caller(request) is string caller ? answer(caller) : Results.Text("The system key is unknown.", statusCode: 401);
+        }
+        app.MapPost("/xchange/systems", (JsonObject body) =>
+        {
+            lock (entries)
+            {
+                string name = (string)body["SYSTEM_NAME"];
+                if (string.IsNullOrWhiteSpace(name)) return Results.Text("The system name is required.", statusCode: 400);
+                if (systems.Values.Any(x => name.Equals((string)x["SYSTEM_NAME"], StringComparison.OrdinalIgnoreCase)))
+                    return Results.Text("The system name " + name + " is taken.", statusCode: 409);
+                string key = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+                systems[key] = new JsonObject { ["SYSTEM_NAME"] = name, ["ENROLLED_ON"] = DateTime.UtcNow.ToString("s") };
+                return Json(new JsonObject { ["SYSTEM_KEY"] = key });
+            }
+        });
+        app.MapGet("/xchange/systems", (HttpRequest request) => Call(request, caller => Json(new JsonArray(systems.Values.Select(x => x.DeepClone()).ToArray()))));
+        app.MapPost("/xchange/items", (HttpRequest request, JsonObject item) => Call(request, caller =>
+            systems.Values.Select(x => (string)x["SYSTEM_NAME"]).FirstOrDefault(x => x.Equals((string)item["TO_SYSTEM"], StringComparison.OrdinalIgnoreCase)) is string to
+                ? KeepEntry(item, "ITEM", caller, to, null) : Results.Text("No system is enrolled as " + item["TO_SYSTEM"] + ".", statusCode: 404)));
+        app.MapPost("/xchange/receipts", (HttpRequest request, JsonObject receipt) => Call(request, caller =>
+            entries.FirstOrDefault(x => (string)x["KIND"] == "ITEM" && (long)x["HUB_ID"] == (long?)receipt["HUB_ID"] && (string)x["TO_SYSTEM"] == caller) is JsonObject item
+                ? KeepEntry(receipt, "RECEIPT", caller, (string)item["FROM_SYSTEM"], (long)item["HUB_ID"]) : Results.Text("No item " + receipt["HUB_ID"] + " was sent to " + caller + ".", statusCode: 404)));
+        app.MapGet("/xchange/inbox", (HttpRequest request, long after) => Call(request, caller =>
+            Json(new JsonArray(entries.Where(x => (string)x["TO_SYSTEM"] == caller && (long)x["ENTRY_ID"] > after).Select(x => x.DeepClone()).ToArray()))));
     }
 }

@@ -61,12 +61,13 @@ namespace Wrench_DataContract.Utilities
         public List<string> Messages { get; set; }
     }
 
-    /// <summary>Asks for a one-time code for a user, or for the mail address EMAIL.</summary>
+    /// <summary>Asks for a one-time code for a user, or for the mail address EMAIL, or for the bid evaluators of the tender TENDER_ID.</summary>
     public class WrenchOTP : BaseRequest
     {
         public string OTP { get; set; }
         public string UserName { get; set; }
         public string EMAIL { get; set; }
+        public long? TENDER_ID { get; set; }
     }
 
     /// <summary>A one-time code sent to AUTHENTICATION_ID (an address or user name), with the password it may set.</summary>

@@ -46,7 +46,7 @@ namespace Wrench_Tests
         protected static object Field(DataResponse response, string table, string field) =>
             response.DataList[table].Single().Single(x => x.FieldName == field).Value;
 
-        /// <summary>The text of every mail sent so far.</summary>
-        protected string[] SentMails() => Directory.GetFiles(Mails).Select(File.ReadAllText).ToArray();
+        /// <summary>The text of every mail sent so far, in the order they were sent.</summary>
+        protected string[] SentMails() => Directory.GetFiles(Mails).OrderBy(File.GetLastWriteTimeUtc).Select(File.ReadAllText).ToArray();
     }
 }

@@ -40,17 +40,16 @@ namespace Wrench_BizLogic
             "(SELECT COUNT(*) FROM CR_REQUESTS Q WHERE Q.CR_ID = C.CR_ID AND Q.STATUS = 'OPEN') AS OPEN_REQUEST_COUNT " +
             "FROM CR C LEFT JOIN ORDERS O ON O.ORDER_ID = C.ORDER_ID LEFT JOIN USERS U ON U.USER_ID = C.CREATED_BY WHERE C.STATUS <> 'REMOVED'";
 
-        /// <summary>The latest workflow run of the change request @ID.</summary>
-        private const string RUN = "(SELECT MAX(WF_RUN_ID) FROM WF_RUN WHERE OBJECT_TYPE = 'CR' AND OBJECT_ID = @ID)";
-
         private CBaton moBaton;
         private CDataAccess moData = new CDataAccess();
         private CTools moTools;
+        private CWorkflowRun moRun;
 
         public CChangeManagement(ref CBaton oBaton)
         {
             moBaton = oBaton;
             moTools = new CTools(ref oBaton);
+            moRun = new CWorkflowRun(ref oBaton, "CR");
         }
 
         #region Helpers
@@ -100,28 +99,8 @@ namespace Wrench_BizLogic
         private CEnumerator.ReturnCode SetState(object oCrId, string sStatus, string sAction, string sComments)
         {
             moData.Execute("UPDATE CR SET STATUS = @STATUS, UPDATED_ON = datetime('now') WHERE CR_ID = @ID", new Dictionary<string, object> { { "@ID", oCrId }, { "@STATUS", sStatus } });
-            Log(oCrId, sAction, sComments);
+            moRun.Log(oCrId, sAction, sComments);
             return CEnumerator.ReturnCode.Success;
-        }
-
-        /// <summary>
-        /// Logs an action on the change request in its latest workflow run (nothing before its first
-        /// submission), at the stage named after the action, else at the last stage.
-        /// </summary>
-        private void Log(object oCrId, string sAction, string sComments)
-        {
-            moData.Execute("INSERT INTO WF_COMMENT_LOG (WF_RUN_ID, WF_RUN_STAGE_ID, USER_ID, ACTION, COMMENTS, COMMENTED_ON) SELECT WF_RUN_ID, WF_RUN_STAGE_ID, @USER, @ACTION, " +
-                "@COMMENTS, datetime('now') FROM WF_RUN_STAGE WHERE WF_RUN_ID = " + RUN + " ORDER BY STAGE_NAME = @ACTION DESC, STAGE_NO DESC LIMIT 1",
-                new Dictionary<string, object> { { "@ID", oCrId }, { "@USER", moBaton.Session.UserId }, { "@ACTION", sAction }, { "@COMMENTS", sComments } });
-        }
-
-        /// <summary>Ends the open stages of the latest workflow run: the caller acted (sAction) on each, which takes sStageStatus, and the run sRunStatus.</summary>
-        private void EndStages(object oCrId, string sAction, string sStageStatus, string sRunStatus)
-        {
-            moData.Execute("INSERT OR REPLACE INTO WF_RUN_STAGE_RESOURCE (WF_RUN_STAGE_ID, USER_ID, ACTION_STATUS, ACTED_ON) SELECT WF_RUN_STAGE_ID, @USER, @ACTION, datetime('now') " +
-                "FROM WF_RUN_STAGE WHERE WF_RUN_ID = " + RUN + " AND STATUS = 'OPEN'; UPDATE WF_RUN_STAGE SET STATUS = @STAGE WHERE WF_RUN_ID = " + RUN + " AND STATUS = 'OPEN'; " +
-                "UPDATE WF_RUN SET STATUS = @RUN WHERE WF_RUN_ID = " + RUN, new Dictionary<string, object> { { "@ID", oCrId }, { "@USER", moBaton.Session.UserId },
-                    { "@ACTION", sAction }, { "@STAGE", sStageStatus }, { "@RUN", sRunStatus } });
         }
         #endregion
 
@@ -264,14 +243,7 @@ namespace Wrench_BizLogic
             try
             {
                 if (ChangeRequest(oItem?.CR_ID, "SUBMIT", DRAFT) == null) return CEnumerator.ReturnCode.Failure;
-                Dictionary<string, object> dicValues = new Dictionary<string, object> { { "@ID", oItem.CR_ID }, { "@USER", moBaton.Session.UserId } };
-                dicValues["@RUN"] = moData.GetValue("INSERT INTO WF_RUN (OBJECT_TYPE, OBJECT_ID, WORKFLOW_NAME, STATUS, STARTED_ON) " +
-                    "VALUES ('CR', @ID, 'CHANGE_REQUEST', 'OPEN', datetime('now')) RETURNING WF_RUN_ID", dicValues);
-                moData.Execute("INSERT INTO WF_RUN_STAGE (WF_RUN_ID, STAGE_NO, STAGE_NAME, STATUS) VALUES (@RUN, 1, 'SUBMIT', 'DONE'), (@RUN, 2, 'REVIEW', 'OPEN'); " +
-                    "INSERT INTO WF_RUN_STAGE_RESOURCE (WF_RUN_STAGE_ID, USER_ID, ACTION_STATUS, ACTED_ON) " +
-                    "SELECT WF_RUN_STAGE_ID, @USER, 'SUBMITTED', datetime('now') FROM WF_RUN_STAGE WHERE WF_RUN_ID = @RUN AND STAGE_NO = 1; " +
-                    "INSERT INTO WF_FORWARD (WF_RUN_ID, FROM_STAGE_ID, TO_STAGE_ID, FORWARDED_BY, FORWARDED_ON) " +
-                    "SELECT @RUN, MIN(WF_RUN_STAGE_ID), MAX(WF_RUN_STAGE_ID), @USER, datetime('now') FROM WF_RUN_STAGE WHERE WF_RUN_ID = @RUN", dicValues);
+                moRun.Start(oItem.CR_ID, "CHANGE_REQUEST", "SUBMIT", "SUBMITTED", "REVIEW", new long[0]);
                 return SetState(oItem.CR_ID, SUBMITTED, "SUBMIT", null);
             }
             catch (Exception ex)
@@ -289,7 +261,7 @@ namespace Wrench_BizLogic
             try
             {
                 if (ChangeRequest(oItem?.CR_ID, "FLUSH", SUBMITTED) == null) return CEnumerator.ReturnCode.Failure;
-                EndStages(oItem.CR_ID, "FLUSHED", "FLUSHED", "FLUSHED");
+                moRun.EndStages(oItem.CR_ID, "FLUSHED", "FLUSHED", "FLUSHED");
                 moData.Execute("UPDATE CR_REQUESTS SET STATUS = 'OPEN', COMMENTS = NULL, DECIDED_BY = NULL, DECIDED_ON = NULL WHERE CR_ID = @ID AND STATUS IN ('ACCEPTED', 'REJECTED')", Id(oItem.CR_ID));
                 return SetState(oItem.CR_ID, DRAFT, "FLUSH", null);
             }
@@ -368,7 +340,7 @@ namespace Wrench_BizLogic
             {
                 moData.Execute("UPDATE CR_REQUESTS SET STATUS = @STATUS, COMMENTS = @COMMENTS, DECIDED_BY = @USER, DECIDED_ON = datetime('now') WHERE REQUEST_ID = @ID",
                     new Dictionary<string, object> { { "@ID", oRequest.Id }, { "@STATUS", sStatus }, { "@COMMENTS", oRequest.Comments }, { "@USER", moBaton.Session.UserId } });
-                Log(oCrId, sAction + " REQUEST " + oRequest.Id, oRequest.Comments);
+                moRun.Log(oCrId, sAction + " REQUEST " + oRequest.Id, oRequest.Comments);
             }
             return CEnumerator.ReturnCode.Success;
         }
@@ -406,7 +378,7 @@ namespace Wrench_BizLogic
                     "WHERE O.CR_ID = @ID", Id(oCrId)).Tables[0].Rows.Cast<DataRow>().ToList();
                 if (Convert.ToInt32(Field(oMain, "OBJECT_REVISE_REQUIRED")) == 1 && !Revise(lstObjects)) return CEnumerator.ReturnCode.Failure;
                 if (Convert.ToInt32(Field(oMain, "TASK_AUTO_SCHEDULE_REQUIRED")) == 1 && !Schedule(lstObjects)) return CEnumerator.ReturnCode.Failure;
-                EndStages(oCrId, APPROVED, "DONE", "COMPLETED");
+                moRun.EndStages(oCrId, APPROVED, "DONE", "COMPLETED");
                 return SetState(oCrId, APPROVED, "APPROVE", null);
             }
             catch (Exception ex)
@@ -451,7 +423,7 @@ namespace Wrench_BizLogic
             {
                 object oCrId = oItem?.cRHeader?.CR_ID;
                 if (ChangeRequest(oCrId, "REJECT", SUBMITTED) == null) return CEnumerator.ReturnCode.Failure;
-                EndStages(oCrId, REJECTED, "DONE", "COMPLETED");
+                moRun.EndStages(oCrId, REJECTED, "DONE", "COMPLETED");
                 return SetState(oCrId, REJECTED, "REJECT", oItem.cRHeader.REMARKS);
             }
             catch (Exception ex)

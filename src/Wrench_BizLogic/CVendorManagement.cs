@@ -70,7 +70,7 @@ namespace Wrench_BizLogic
         }
 
         /// <summary>A read; a detail read (sNotFound given) that finds no row is refused.</summary>
-        private DataResponse StaffRead(string sSql, string sTableName, DataRequest oRequest, string sNotFound = null)
+        private DataResponse ReadRows(string sSql, string sTableName, DataRequest oRequest, string sNotFound = null)
         {
             DataResponse oResponse = moTools.Read(sSql, sTableName, oRequest);
             if (sNotFound != null && oResponse.DataList != null && oResponse.DataList[sTableName].Count == 0)
@@ -286,30 +286,30 @@ namespace Wrench_BizLogic
         #region Registration reads
         public DataResponse GetVendorRegistrationList(DataRequest oRequest)
         {
-            return StaffRead("SELECT VENDOR_REGISTRATION_ID, AUTHENTICATION_ID, VENDOR_NAME, STATUS, SUBMITTED_ON, DECIDED_ON FROM VENDOR_REGISTRATION", "VENDOR_REGISTRATION", oRequest);
+            return ReadRows("SELECT VENDOR_REGISTRATION_ID, AUTHENTICATION_ID, VENDOR_NAME, STATUS, SUBMITTED_ON, DECIDED_ON FROM VENDOR_REGISTRATION", "VENDOR_REGISTRATION", oRequest);
         }
 
         public DataResponse GetVendorRegistrationDetails(DataRequest oRequest)
         {
-            return StaffRead("SELECT * FROM VENDOR_REGISTRATION", "VENDOR_REGISTRATION", oRequest, "No vendor registration matches the request.");
+            return ReadRows("SELECT * FROM VENDOR_REGISTRATION", "VENDOR_REGISTRATION", oRequest, "No vendor registration matches the request.");
         }
 
         /// <summary>The number of registrations in each status.</summary>
         public DataResponse GetVendorRegisterIndexInfo(DataRequest oRequest)
         {
-            return StaffRead("SELECT STATUS, COUNT(*) AS REGISTRATION_COUNT FROM VENDOR_REGISTRATION GROUP BY STATUS", "VENDOR_REGISTER_INDEX", oRequest);
+            return ReadRows("SELECT STATUS, COUNT(*) AS REGISTRATION_COUNT FROM VENDOR_REGISTRATION GROUP BY STATUS", "VENDOR_REGISTER_INDEX", oRequest);
         }
 
         public DataResponse GetVendorRegistrationNotificationPool(DataRequest oRequest)
         {
-            return StaffRead("SELECT P.USER_ID, U.USER_NAME, U.EMAIL FROM VENDOR_REGISTRATION_NOTIFICATION_POOL P JOIN USERS U ON U.USER_ID = P.USER_ID",
+            return ReadRows("SELECT P.USER_ID, U.USER_NAME, U.EMAIL FROM VENDOR_REGISTRATION_NOTIFICATION_POOL P JOIN USERS U ON U.USER_ID = P.USER_ID",
                 "VENDOR_REGISTRATION_NOTIFICATION_POOL", oRequest);
         }
 
         /// <summary>The vendors made by certified registrations.</summary>
         public DataResponse GetVendorList(DataRequest oRequest)
         {
-            return StaffRead("SELECT * FROM VENDORS", "VENDORS", oRequest);
+            return ReadRows("SELECT * FROM VENDORS", "VENDORS", oRequest);
         }
 
         /// <summary>The signed-in vendor's own registrations.</summary>
@@ -432,13 +432,13 @@ namespace Wrench_BizLogic
 
         public DataResponse GetPrequalificationList(DataRequest oRequest)
         {
-            return StaffRead("SELECT * FROM VENDOR_PREQUALIFICATION", "VENDOR_PREQUALIFICATION", oRequest);
+            return ReadRows("SELECT * FROM VENDOR_PREQUALIFICATION", "VENDOR_PREQUALIFICATION", oRequest);
         }
 
         /// <summary>A prequalification with its questions, a row a question.</summary>
         public DataResponse GetPrequalificationDetails(DataRequest oRequest)
         {
-            return StaffRead(PREQUALIFICATION_QUESTIONS, "VENDOR_PREQUALIFICATION", oRequest, "No prequalification matches the request.");
+            return ReadRows(PREQUALIFICATION_QUESTIONS, "VENDOR_PREQUALIFICATION", oRequest, "No prequalification matches the request.");
         }
         #endregion
 
@@ -490,7 +490,7 @@ namespace Wrench_BizLogic
         /// <summary>Vendors' answers, a row a question, with the status of each vendor's request.</summary>
         public DataResponse GetPrequalificationProcessDetails(DataRequest oRequest)
         {
-            return StaffRead("SELECT R.PREQUALIFICATION_ID, R.AUTHENTICATION_ID, R.STATUS, R.REMARKS, R.SUBMITTED_ON, D.PREQUALIFICATION_DTL_ID, D.QUESTION, A.ANSWER " +
+            return ReadRows("SELECT R.PREQUALIFICATION_ID, R.AUTHENTICATION_ID, R.STATUS, R.REMARKS, R.SUBMITTED_ON, D.PREQUALIFICATION_DTL_ID, D.QUESTION, A.ANSWER " +
                 "FROM VENDOR_PREQUALIFICATION_REQUEST R JOIN VENDOR_PREQUALIFICATION_DTL D ON D.PREQUALIFICATION_ID = R.PREQUALIFICATION_ID " +
                 "LEFT JOIN VENDOR_PREQUALIFICATION_ANSWER A ON A.PREQUALIFICATION_DTL_ID = D.PREQUALIFICATION_DTL_ID AND A.AUTHENTICATION_ID = R.AUTHENTICATION_ID",
                 "PREQUALIFICATION_REQUEST", oRequest);

@@ -46,7 +46,7 @@ namespace Wrench_Gateway
                 // The token is copied into the response before the check. When login fails and
                 // bStatus comes back true, the token is blanked so the caller does not get it
                 // back.
-                if (oSecurity.ManageLogin(oProcessResponse.Token, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
+                if ((int)oSecurity.ManageLogin(oProcessResponse.Token, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
                 {
                     if (bStatus)
                         oProcessResponse.Token = string.Empty;
@@ -118,7 +118,7 @@ namespace Wrench_Gateway
                 oDataResponse.Token = oGetMeetingTypeOperationLinkDetails.Token;
                 // Same login check as the save method. This read path leaves ProcessStatus unset
                 // on failure.
-                if (oSecurity.ManageLogin(oDataResponse.Token, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
+                if ((int)oSecurity.ManageLogin(oDataResponse.Token, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
                 {
                     if (bStatus)
                         oDataResponse.Token = string.Empty;
@@ -175,7 +175,7 @@ namespace Wrench_Gateway
                 oDataResponse.Token = oGetMeetingTypeOperationLinkList.Token;
                 // Same login rules as the details read: blank the token only when bStatus is true,
                 // then return through the finally block.
-                if (oSecurity.ManageLogin(oDataResponse.Token, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
+                if ((int)oSecurity.ManageLogin(oDataResponse.Token, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
                 {
                     if (bStatus)
                         oDataResponse.Token = string.Empty;
@@ -238,7 +238,7 @@ namespace Wrench_Gateway
                 oDiag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.WEBSERVICE_START);
                 //GateWay Login         
 
-                if (oSecurity.ManageGuestLogin(out sToken, "::1") == ((int)CEnumerator.ReturnCode.IS_NOT_OK))
+                if (oSecurity.ManageGuestLogin(ref sToken, "::1") == ((int)CEnumerator.ReturnCode.IS_NOT_OK))
                 {
                     moBaton.Messages.ProcessStatus = (Int32)functionReturnCode;
                     return oProcessResponse;
@@ -246,7 +246,7 @@ namespace Wrench_Gateway
 
                 // The guest token just issued is checked through the normal login path before the
                 // passcode is generated.
-                if (oSecurity.ManageLogin(sToken, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
+                if ((int)oSecurity.ManageLogin(sToken, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
                 {
                     if (bStatus)
                         oProcessResponse.Token = string.Empty;
@@ -304,7 +304,7 @@ namespace Wrench_Gateway
                 // The extra trailing true separates the external-resource login from the staff
                 // methods above. The token is copied into the response only after the check
                 // passes, not before.
-                if (oSecurity.ManageLogin(getMeeting.Token, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY, true) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
+                if ((int)oSecurity.ManageLogin(getMeeting.Token, ref bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY, true) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
                 {
                     if (bStatus)
                         oDataResponse.Token = string.Empty;
@@ -372,7 +372,7 @@ namespace Wrench_Gateway
             {
                 oDiag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.WEBSERVICE_START);
                 //GateWay Login         
-                if (oSecurity.ManageLogin(oMinutes.Token, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY, true) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
+                if ((int)oSecurity.ManageLogin(oMinutes.Token, ref bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY, true) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
                 {
                     if (bStatus)
                         oMeetingReponse.Token = string.Empty;
@@ -436,7 +436,7 @@ namespace Wrench_Gateway
                 oDiag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.WEBSERVICE_START);
                 // Same external-resource login as the other outside-participant methods, with the
                 // trailing true.
-                if (oSecurity.ManageLogin(getMinute.Token, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY, true) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
+                if ((int)oSecurity.ManageLogin(getMinute.Token, ref bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY, true) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
                 {
                     if (bStatus)
                         oDataResponse.Token = string.Empty;

@@ -65,6 +65,7 @@ namespace Wrench_BizLogic
                 UserId = oSession["USER_ID"] == DBNull.Value ? null : Convert.ToInt64(oSession["USER_ID"]),
                 IsGuest = bGuest,
                 AuthenticationId = oSession["AUTHENTICATION_ID"] as string,
+                Token = sToken,
                 ModuleId = eModule
             };
             if (expirettl)
@@ -366,6 +367,16 @@ namespace Wrench_BizLogic
                 return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// Names the address (or user name) whose code the call has just checked on the call's guest
+        /// session, which then stands for it (CSession.AuthenticationId). A session that names one keeps it.
+        /// </summary>
+        internal void NameGuestSession(string sAuthenticationId)
+        {
+            moData.Execute("UPDATE SESSIONS SET AUTHENTICATION_ID = @ID WHERE TOKEN = @TOKEN AND IS_GUEST = 1 AND AUTHENTICATION_ID IS NULL",
+                new Dictionary<string, object> { { "@ID", sAuthenticationId }, { "@TOKEN", moBaton.Session.Token } });
         }
         #endregion
 

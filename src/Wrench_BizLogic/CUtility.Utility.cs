@@ -38,12 +38,18 @@ namespace Wrench_BizLogic
         }
 
         #region One-time code and licences
-        /// <summary>Checks the code OTP sent to AUTHENTICATION_ID (an address or a user name) and marks it used.</summary>
+        /// <summary>
+        /// Checks the code OTP sent to AUTHENTICATION_ID (an address or a user name) and marks it used;
+        /// the call's guest session then stands for AUTHENTICATION_ID.
+        /// </summary>
         public CEnumerator.ReturnCode ValidateOTP(OTPAuthentication oValidateOTP)
         {
             try
             {
-                return new CAccessControl(ref moBaton).CheckOTP(oValidateOTP?.AUTHENTICATION_ID, oValidateOTP?.OTP) ? CEnumerator.ReturnCode.Success : CEnumerator.ReturnCode.Failure;
+                CAccessControl oAccessControl = new CAccessControl(ref moBaton);
+                if (!oAccessControl.CheckOTP(oValidateOTP?.AUTHENTICATION_ID, oValidateOTP?.OTP)) return CEnumerator.ReturnCode.Failure;
+                oAccessControl.NameGuestSession(oValidateOTP.AUTHENTICATION_ID);
+                return CEnumerator.ReturnCode.Success;
             }
             catch (Exception ex)
             {

@@ -21,6 +21,8 @@ namespace Wrench_Shared
         public bool IsGuest { get; set; }
         /// <summary>The vendor whose credentials opened the session (VendorManagement), else null.</summary>
         public string AuthenticationId { get; set; }
+        /// <summary>The token that names the session.</summary>
+        public string Token { get; set; }
     }
 
     /// <summary>

@@ -89,11 +89,13 @@ namespace Wrench_Tests
             Assert.Equal(4L, Field(gateway.GetBOQItemDetails(By("BOQ_ITEM_ID", 5L)), "BOQ_ITEM", "PARENT_ITEM_ID"));
 
             request.boqItem = [Item(1, 1, code: "3", header: true), Item(2, 1, code: "3.1", parent: "none")];
+            request.boqItem.ForEach(x => x.boqItemDetails.ORDER_ID = 11);
             ProcessResponse refused = gateway.BulkImportBOQ(request);
             Assert.Equal(-1, Status(refused.ProcessDetails));
             Assert.Null(refused.ObjectInfo);
             Assert.StartsWith("Row 2:", refused.ProcessDetails[0].Messages[1]);
             Assert.Equal(5L, Query("SELECT COUNT(*) FROM BOQ_ITEMS").Rows[0][0]);
+            Assert.Equal(1L, Query("SELECT COUNT(*) FROM BOQ").Rows[0][0]);
         }
 
         [Fact]

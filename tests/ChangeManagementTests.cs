@@ -105,6 +105,10 @@ namespace Wrench_Tests
             Assert.Equal(1, Status(gateway.RejectRequest(Requests(token, id, r[2])).ProcessDetails));
             Assert.Equal(1, Status(gateway.RevokeRequest(Requests(token, id, r[3])).ProcessDetails));
             Assert.Equal("ACCEPTED REJECTED REVOKED", string.Join(" ", Details(id).DataList["CR_REQUESTS"].Skip(1).Select(x => x.Single(f => f.FieldName == "STATUS").Value)));
+            Sql("UPDATE WBS SET IS_LOCKED = 1");
+            Assert.Contains("The WBS is locked", Message(gateway.ApproveCR(Req(Id(id)))));
+            Assert.Equal(new object[] { 0L, "2025-01-05" }, new[] { Value("SELECT MAX(REVISION) FROM DOCUMENT_FILES WHERE DOCUMENT_ID = 3"), Value("SELECT PLANNED_START FROM TASKS WHERE TASK_ID = 2") });
+            Sql("UPDATE WBS SET IS_LOCKED = 0");
 
             Assert.Equal(1, Status(gateway.ApproveCR(Req(Id(id))).ProcessDetails));
             Assert.Equal(1L, Value("SELECT MAX(REVISION) FROM DOCUMENT_FILES WHERE DOCUMENT_ID = 3"));

@@ -58,12 +58,13 @@ namespace Wrench_Tests
             Settings(1, "SPOOL", "SP-", 2, 1);
             ProcessResponse response = gateway.BulkImportGenealogy(new GenealogyRequest { Token = token, genealogy = [
                 new GenealogyInfo { FACILITY_ID = 1, GENEALOGY_FORMAT = "SPOOL", GENEALOGY_KEY = "HEAT-77" },
+                new GenealogyInfo { FACILITY_ID = 1, GENEALOGY_FORMAT = "SPOOL", GENEALOGY_KEY = "SP-02" },
                 new GenealogyInfo { FACILITY_ID = 1, GENEALOGY_FORMAT = "SPOOL", QUANTITY = 2 },
                 new GenealogyInfo { FACILITY_ID = 1, GENEALOGY_FORMAT = "SPOOL", GENEALOGY_KEY = "SP-01" }] });
             Assert.Equal(token, response.Token);
-            Assert.Equal([1, 1, -1], response.ProcessDetails.Select(x => x.ProcessStatus));
-            Assert.Contains("already holds the genealogy key SP-01", response.ProcessDetails[2].Messages.Single());
-            Assert.Equal(["1:HEAT-77", "2:SP-01", "2:SP-02"], response.ObjectInfo.Select(x => x.ProcessId + ":" + x.Info));
+            Assert.Equal([1, 1, 1, -1], response.ProcessDetails.Select(x => x.ProcessStatus));
+            Assert.Contains("already holds the genealogy key SP-01", response.ProcessDetails[3].Messages.Single());
+            Assert.Equal(["1:HEAT-77", "2:SP-02", "3:SP-01", "3:SP-03"], response.ObjectInfo.Select(x => x.ProcessId + ":" + x.Info));
         }
 
         [Fact]

@@ -112,7 +112,9 @@ namespace Wrench_Tests
         {
             SmsRequest request = new SmsRequest { Token = token, sms = [new SMS { PROCESS_ID = 1, MOBILE_NUMBER = "4930999", MESSAGE = "Site closed." }, new SMS { MOBILE_NUMBER = "", MESSAGE = "Lost." }] };
             Assert.Contains("No SMS configuration", gateway.SendSMS(request).ProcessDetails[0].Messages.Single());
-            SaveSMSSetting();
+            string stub = address + "/sms/send";
+            new Wrench_BizLogic.GateWay.CShortMessage().ManageSMSConfiguration(new Wrench_DataContract.ShortMessage.SMSConfigurationRequest { Token = token, sMSConfigurations = [
+                new() { PROCESS_ID = 1, PROVIDER_URL = stub }, new() { PROCESS_ID = 2, PROVIDER_URL = "http://127.0.0.1:9" }, new() { PROCESS_ID = 3, SMS_CONFIGURATION_ID = 1, PROVIDER_URL = stub }] });
             Assert.Equal([1, -1], gateway.SendSMS(request).ProcessDetails.Select(x => x.ProcessStatus));
             Assert.Equal(["Site closed."], Held("sms/messages?number=4930999"));
         }

@@ -19,10 +19,11 @@ namespace Wrench_Tests
             Assert.Equal("WRENCH", Field(read, "SMS_CONFIGURATION", "SENDER_ID"));
 
             setting.SENDER_ID = "SITE";
-            ProcessResponse batch = gateway.ManageSMSConfiguration(new SMSConfigurationRequest { Token = token, sMSConfigurations = [setting,
+            ProcessResponse batch = gateway.ManageSMSConfiguration(new SMSConfigurationRequest { Token = token, sMSConfigurations = [
+                new SMSConfiguration { PROCESS_ID = 4, PROVIDER_URL = "http://127.0.0.1:9/sms/send", SENDER_ID = "OTHER" }, setting,
                 new SMSConfiguration { PROCESS_ID = 2, SMS_CONFIGURATION_ID = 99, PROVIDER_URL = "http://127.0.0.1:9" }, new SMSConfiguration { PROCESS_ID = 3, PROVIDER_URL = " " }] });
-            Assert.Equal([1, -1, -1], batch.ProcessDetails.Select(x => x.ProcessStatus));
-            Assert.Equal("SITE", Field(gateway.GetSMSConfigurations(new DataRequest { Token = token }), "SMS_CONFIGURATION", "SENDER_ID"));
+            Assert.Equal([1, -1, -1, 1], batch.ProcessDetails.Select(x => x.ProcessStatus));
+            Assert.Equal("SITE", gateway.GetSMSConfigurations(new DataRequest { Token = token }).DataList["SMS_CONFIGURATION"][0].Single(x => x.FieldName == "SENDER_ID").Value);
         }
 
         [Fact]

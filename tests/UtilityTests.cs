@@ -62,11 +62,11 @@ namespace Wrench_Tests
         [Fact]
         public void TemplatesAreLinkedToObjectsOnceAndUnlinked()
         {
-            Sql("INSERT INTO DOCUMENT_FILES (FILE_NAME, FILE_URL, REVISION, IS_TEMPLATE, CREATED_ON) VALUES ('list.docx', 'a', 0, 1, ''), ('plain.pdf', 'b', 0, 0, '')");
+            Sql("INSERT INTO DOCUMENT_FILES (DOCUMENT_ID, FILE_NAME, FILE_URL, REVISION, IS_TEMPLATE, CREATED_ON) VALUES (NULL, 'list.docx', 'a', 0, 1, ''), (NULL, 'plain.pdf', 'b', 0, 0, ''), (1, 'list-v2.docx', 'c', 1, 1, '')");
             Assert.Equal(1, Status(Link(1, 1, 100).ProcessDetails));
             Assert.Equal(-1, Status(Link(1, 1, 100).ProcessDetails));
             Assert.Equal(-1, Status(Link(1, 2, 100).ProcessDetails));
-            Assert.Equal("list.docx", Field(gateway.GetTemplateObjectLinks(Request(token, "OBJECT_ID", 100)), "TEMPLATE_OBJECT_LINK", "TEMPLATE_NAME"));
+            Assert.Equal("list-v2.docx", Field(gateway.GetTemplateObjectLinks(Request(token, "OBJECT_ID", 100)), "TEMPLATE_OBJECT_LINK", "TEMPLATE_NAME"));
             Assert.Equal(1, Status(Link(3, 1, 100).ProcessDetails));
             Assert.Equal(-1, Status(Link(3, 1, 100).ProcessDetails));
             Assert.Empty(gateway.GetTemplateObjectLinks(Request(token)).DataList["TEMPLATE_OBJECT_LINK"]);

@@ -148,12 +148,13 @@ namespace Wrench_BizLogic
         /// <summary>
         /// Imports every item of the request as a new item, in the order sent, so that an item may
         /// name an earlier one as its parent by PARENT_ITEM_CODE. Either all items are imported or,
-        /// when one is refused, none.
+        /// when one is refused, none, and no bill that the import made stays.
         /// </summary>
         public ProcessResponse BulkImportBOQ(BOQItemRequest oBOQItemRequest)
         {
             ProcessResponse oResponse = new ProcessResponse();
             List<BOQItemDetails> lstImported = new List<BOQItemDetails>();
+            object oLastBoqId = moData.GetValue("SELECT IFNULL(MAX(BOQ_ID), 0) FROM BOQ");
             try
             {
                 if (oBOQItemRequest.boqItem == null || oBOQItemRequest.boqItem.Count == 0)
@@ -187,6 +188,7 @@ namespace Wrench_BizLogic
             {
                 moData.Execute("DELETE FROM BOQ_ITEMS WHERE BOQ_ITEM_ID = @ID", new Dictionary<string, object> { { "@ID", lstImported[i].BOQ_ITEM_ID } });
             }
+            moData.Execute("DELETE FROM BOQ WHERE BOQ_ID > @LAST AND BOQ_ID NOT IN (SELECT BOQ_ID FROM BOQ_ITEMS)", new Dictionary<string, object> { { "@LAST", oLastBoqId } });
             oResponse.ObjectInfo = null;
             return oResponse;
         }

@@ -357,9 +357,10 @@ namespace Wrench_BizLogic
 
         /// <summary>
         /// Approves the submitted change request of the INPUT_MAIN row added since the last call,
-        /// once none of its requests is open. The objects with an accepted request are revised where
+        /// once none of its requests is open. The tasks of the objects with an accepted request are
+        /// scheduled where TASK_AUTO_SCHEDULE_REQUIRED is 1, then the objects revised where
         /// OBJECT_REVISE_REQUIRED is 1 (a document gets its next revision, a BOQ item's bill is kept
-        /// as a revision), and their tasks are scheduled where TASK_AUTO_SCHEDULE_REQUIRED is 1.
+        /// as a revision); a refusal puts the tasks' dates back.
         /// </summary>
         public CEnumerator.ReturnCode ApproveCR(DataSet dsInput)
         {
@@ -372,12 +373,16 @@ namespace Wrench_BizLogic
                 object oOpen = moData.GetValue("SELECT COUNT(*) FROM CR_REQUESTS WHERE CR_ID = @ID AND STATUS = 'OPEN'", Id(oCrId));
                 if (Convert.ToInt64(oOpen) > 0) return moTools.Refuse("Change request " + oCrId + " has " + oOpen + " open requests: accept, reject or revoke them first.");
                 List<DataRow> lstObjects = moData.GetDataSet("SELECT DISTINCT O.OBJECT_TYPE, O.OBJECT_ID, CASE WHEN O.OBJECT_TYPE = 'DOCUMENT' THEN " +
-                    "(SELECT FILE_URL FROM DOCUMENT_FILES D WHERE D.DOCUMENT_ID = O.OBJECT_ID ORDER BY D.REVISION DESC LIMIT 1) END AS FILE_URL, B.BOQ_ID, T.WBS_ID, T.PLANNED_START " +
-                    "FROM CR_OBJECTS O JOIN CR_REQUESTS Q ON Q.CR_ID = O.CR_ID AND Q.OBJECT_ID = O.OBJECT_ID AND Q.OBJECT_TYPE = O.OBJECT_TYPE AND Q.STATUS = 'ACCEPTED' " +
+                    "(SELECT FILE_URL FROM DOCUMENT_FILES D WHERE D.DOCUMENT_ID = O.OBJECT_ID ORDER BY D.REVISION DESC LIMIT 1) END AS FILE_URL, B.BOQ_ID, T.WBS_ID, T.PLANNED_START, " +
+                    "T.PLANNED_FINISH, T.DURATION FROM CR_OBJECTS O JOIN CR_REQUESTS Q ON Q.CR_ID = O.CR_ID AND Q.OBJECT_ID = O.OBJECT_ID AND Q.OBJECT_TYPE = O.OBJECT_TYPE AND Q.STATUS = 'ACCEPTED' " +
                     "LEFT JOIN BOQ_ITEMS B ON O.OBJECT_TYPE = 'BOQ_ITEM' AND B.BOQ_ITEM_ID = O.OBJECT_ID LEFT JOIN TASKS T ON O.OBJECT_TYPE = 'TASK' AND T.TASK_ID = O.OBJECT_ID " +
                     "WHERE O.CR_ID = @ID", Id(oCrId)).Tables[0].Rows.Cast<DataRow>().ToList();
-                if (Convert.ToInt32(Field(oMain, "OBJECT_REVISE_REQUIRED")) == 1 && !Revise(lstObjects)) return CEnumerator.ReturnCode.Failure;
-                if (Convert.ToInt32(Field(oMain, "TASK_AUTO_SCHEDULE_REQUIRED")) == 1 && !Schedule(lstObjects)) return CEnumerator.ReturnCode.Failure;
+                if (Convert.ToInt32(Field(oMain, "TASK_AUTO_SCHEDULE_REQUIRED")) == 1 && !Schedule(lstObjects) ||
+                    Convert.ToInt32(Field(oMain, "OBJECT_REVISE_REQUIRED")) == 1 && !Revise(lstObjects))
+                {
+                    RestoreDates(lstObjects);
+                    return CEnumerator.ReturnCode.Failure;
+                }
                 moRun.EndStages(oCrId, APPROVED, "DONE", "COMPLETED");
                 return SetState(oCrId, APPROVED, "APPROVE", null);
             }
@@ -414,6 +419,16 @@ namespace Wrench_BizLogic
                     != (int)CEnumerator.ReturnCode.Success) return false;
             }
             return true;
+        }
+
+        /// <summary>Puts the planned dates of the tasks back as they stood before the approval, which refused.</summary>
+        private void RestoreDates(List<DataRow> lstObjects)
+        {
+            foreach (DataRow oTask in lstObjects.Where(x => x["WBS_ID"] != DBNull.Value))
+            {
+                moData.Execute("UPDATE TASKS SET PLANNED_START = @START, PLANNED_FINISH = @FINISH, DURATION = @DURATION WHERE TASK_ID = @ID", new Dictionary<string, object>
+                    { { "@START", oTask["PLANNED_START"] }, { "@FINISH", oTask["PLANNED_FINISH"] }, { "@DURATION", oTask["DURATION"] }, { "@ID", oTask["OBJECT_ID"] } });
+            }
         }
 
         /// <summary>Rejects a submitted change request; the header's REMARKS are logged as the reason.</summary>

@@ -23,10 +23,11 @@ namespace Wrench_BizLogic
             "MAX(S.START_NUMBER, COALESCE((SELECT MAX(G.SEQUENCE_NO) + 1 FROM GENEALOGY G WHERE G.FACILITY_ID = S.FACILITY_ID AND G.GENEALOGY_FORMAT = S.GENEALOGY_FORMAT), 0)) AS NEXT_NUMBER, " +
             "S.UPDATED_ON FROM GENEALOGY_SETTINGS S JOIN FACILITY F ON F.FACILITY_ID = S.FACILITY_ID";
 
-        /// <summary>Writes @QUANTITY keys numbered from @NEXT (PREFIX and the zero-padded number), or the one key @KEY as given.</summary>
-        private const string INSERT_SQL = "WITH RECURSIVE N(I) AS (SELECT 0 UNION ALL SELECT I + 1 FROM N WHERE I + 1 < @QUANTITY) " +
-            "INSERT INTO GENEALOGY (FACILITY_ID, GENEALOGY_FORMAT, SEQUENCE_NO, GENEALOGY_KEY, CREATED_ON) " +
-            "SELECT @FACILITY_ID, @FORMAT, @NEXT + I, COALESCE(TRIM(@KEY), @PREFIX || printf('%0' || @LENGTH || 'd', @NEXT + I)), datetime('now') FROM N RETURNING GENO_KEY, GENEALOGY_KEY";
+        /// <summary>Writes @QUANTITY keys numbered from @NEXT on (PREFIX and the zero-padded number), passing the numbers whose key the facility holds, or the one key @KEY as given.</summary>
+        private const string INSERT_SQL = "WITH RECURSIVE N(I) AS (SELECT 0 UNION ALL SELECT I + 1 FROM N WHERE I < @QUANTITY + (SELECT COUNT(*) FROM GENEALOGY WHERE FACILITY_ID = @FACILITY_ID)) " +
+            "INSERT INTO GENEALOGY (FACILITY_ID, GENEALOGY_FORMAT, SEQUENCE_NO, GENEALOGY_KEY, CREATED_ON) SELECT @FACILITY_ID, @FORMAT, SEQ, GKEY, datetime('now') " +
+            "FROM (SELECT @NEXT + I AS SEQ, COALESCE(TRIM(@KEY), @PREFIX || printf('%0' || @LENGTH || 'd', @NEXT + I)) AS GKEY FROM N) " +
+            "WHERE GKEY NOT IN (SELECT GENEALOGY_KEY FROM GENEALOGY WHERE FACILITY_ID = @FACILITY_ID) ORDER BY SEQ LIMIT @QUANTITY RETURNING GENO_KEY, GENEALOGY_KEY";
 
         private CBaton moBaton;
         private CDataAccess moData = new CDataAccess();

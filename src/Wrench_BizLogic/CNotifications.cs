@@ -320,7 +320,7 @@ namespace Wrench_BizLogic
                 {
                     return moTools.Refuse("The mobile number (MOBILE_NUMBER) or the message (MESSAGE) is empty.");
                 }
-                DataTable dtSetting = moData.GetDataSet("SELECT PROVIDER_URL, SENDER_ID FROM SMS_CONFIGURATION ORDER BY UPDATED_ON DESC, SMS_CONFIGURATION_ID DESC LIMIT 1").Tables[0];
+                DataTable dtSetting = moData.GetDataSet("SELECT PROVIDER_URL, SENDER_ID FROM SMS_CONFIGURATION ORDER BY SAVE_NO DESC, SMS_CONFIGURATION_ID DESC LIMIT 1").Tables[0];
                 if (dtSetting.Rows.Count == 0)
                 {
                     return moTools.Refuse("No SMS configuration is saved.");

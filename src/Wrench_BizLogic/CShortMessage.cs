@@ -37,11 +37,11 @@ namespace Wrench_BizLogic
                     { "@NAME", oConfiguration.PROVIDER_NAME }, { "@URL", oConfiguration.PROVIDER_URL.Trim() }, { "@SENDER", oConfiguration.SENDER_ID } };
                 if (oConfiguration.SMS_CONFIGURATION_ID == null)
                 {
-                    oConfiguration.SMS_CONFIGURATION_ID = Convert.ToInt32(new CDataAccess().GetValue("INSERT INTO SMS_CONFIGURATION (PROVIDER_NAME, PROVIDER_URL, SENDER_ID, UPDATED_ON) " +
-                        "VALUES (@NAME, @URL, @SENDER, datetime('now')) RETURNING SMS_CONFIGURATION_ID", dicParameters));
+                    oConfiguration.SMS_CONFIGURATION_ID = Convert.ToInt32(new CDataAccess().GetValue("INSERT INTO SMS_CONFIGURATION (PROVIDER_NAME, PROVIDER_URL, SENDER_ID, UPDATED_ON, SAVE_NO) " +
+                        "VALUES (@NAME, @URL, @SENDER, datetime('now'), (SELECT IFNULL(MAX(SAVE_NO), 0) + 1 FROM SMS_CONFIGURATION)) RETURNING SMS_CONFIGURATION_ID", dicParameters));
                 }
-                else if (new CDataAccess().Execute("UPDATE SMS_CONFIGURATION SET PROVIDER_NAME = @NAME, PROVIDER_URL = @URL, SENDER_ID = @SENDER, UPDATED_ON = datetime('now') " +
-                    "WHERE SMS_CONFIGURATION_ID = @ID", dicParameters) == 0)
+                else if (new CDataAccess().Execute("UPDATE SMS_CONFIGURATION SET PROVIDER_NAME = @NAME, PROVIDER_URL = @URL, SENDER_ID = @SENDER, UPDATED_ON = datetime('now'), " +
+                    "SAVE_NO = (SELECT IFNULL(MAX(SAVE_NO), 0) + 1 FROM SMS_CONFIGURATION) WHERE SMS_CONFIGURATION_ID = @ID", dicParameters) == 0)
                 {
                     return moTools.Refuse("No SMS configuration has the id " + oConfiguration.SMS_CONFIGURATION_ID + ".");
                 }
@@ -66,7 +66,7 @@ namespace Wrench_BizLogic
         /// <summary>The SMS settings, latest first, by the request's filters.</summary>
         public CEnumerator.ReturnCode GetSMSConfigurations(DataRequest oRequest, out DataResponse oResponse)
         {
-            return Read("SELECT SMS_CONFIGURATION_ID, PROVIDER_NAME, PROVIDER_URL, SENDER_ID, UPDATED_ON FROM SMS_CONFIGURATION ORDER BY UPDATED_ON DESC, SMS_CONFIGURATION_ID DESC",
+            return Read("SELECT SMS_CONFIGURATION_ID, PROVIDER_NAME, PROVIDER_URL, SENDER_ID, UPDATED_ON FROM SMS_CONFIGURATION ORDER BY SAVE_NO DESC, SMS_CONFIGURATION_ID DESC",
                 "SMS_CONFIGURATION", oRequest, out oResponse);
         }
 

@@ -170,11 +170,12 @@ namespace Wrench_BizLogic
             }
         }
 
-        /// <summary>The links of templates to objects, with the template's file name, by the request's filters.</summary>
+        /// <summary>The links of templates to objects, with the file name of the template's latest revision, by the request's filters.</summary>
         public DataResponse GetTemplateObjectLinks(DataRequest oRequest)
         {
             return Tools.Read("SELECT L.TEMPLATE_ID, F.FILE_NAME AS TEMPLATE_NAME, L.OBJECT_TYPE_ID, L.OBJECT_ID, L.LINKED_BY, L.LINKED_ON " +
-                "FROM TEMPLATE_OBJECT_LINK L LEFT JOIN DOCUMENT_FILES F ON F.FILE_ID = L.TEMPLATE_ID", "TEMPLATE_OBJECT_LINK", oRequest);
+                "FROM TEMPLATE_OBJECT_LINK L LEFT JOIN DOCUMENT_FILES F ON F.DOCUMENT_ID = L.TEMPLATE_ID AND F.IS_TEMPLATE = 1 " +
+                "AND F.REVISION = (SELECT MAX(REVISION) FROM DOCUMENT_FILES WHERE DOCUMENT_ID = F.DOCUMENT_ID)", "TEMPLATE_OBJECT_LINK", oRequest);
         }
 
         /// <summary>The external mail addresses, by the request's filters.</summary>

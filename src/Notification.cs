@@ -395,7 +395,7 @@ namespace Wrench_Gateway
             {
                 lstArgs = new List<string>();
                 lstArgs.Add(oEx.Message);
-                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.LEAVE, 1, lstArgs));
+                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.NOTIFICATION, 1, lstArgs));
             }
             finally
             {

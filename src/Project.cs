@@ -88,6 +88,7 @@ namespace Wrench_Gateway
                 // Only the raw exception text is recorded here, with no message-bank lookup and no
                 // LogThis call. This is unlike the Get methods.
                 this.moBaton.Messages.Add(ex.Message);
+                this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
             }
             finally
             {
@@ -361,6 +362,7 @@ namespace Wrench_Gateway
                 // A throw here ends the loop. ObjectInfo keeps the entries for items that had
                 // already succeeded.
                 this.moBaton.Messages.Add(ex.Message);
+                this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
             }
             finally
             {
@@ -431,9 +433,8 @@ namespace Wrench_Gateway
                 listMessageParameters = new List<string>();
                 listMessageParameters.Add(ex.Message);
 
-                // Errors here are looked up as message 1 of the STAFF module, not the PROJECTS
-                // module, so the text shown to the caller comes from that module's bank.
-                this.moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.STAFF, 1, listMessageParameters));
+                // Errors here are looked up as message 1 of the PROJECTS module.
+                this.moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.PROJECTS, 1, listMessageParameters));
 
                 if (ex.Data.Count == 0)
                 {
@@ -513,7 +514,7 @@ namespace Wrench_Gateway
                 listMessageParameters = new List<string>();
                 listMessageParameters.Add(ex.Message);
 
-                this.moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.STAFF, 1, listMessageParameters));
+                this.moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.PROJECTS, 1, listMessageParameters));
 
                 if (ex.Data.Count == 0)
                 {
@@ -593,7 +594,7 @@ namespace Wrench_Gateway
                 listMessageParameters = new List<string>();
                 listMessageParameters.Add(ex.Message);
 
-                this.moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.STAFF, 1, listMessageParameters));
+                this.moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.PROJECTS, 1, listMessageParameters));
 
                 if (ex.Data.Count == 0)
                 {
@@ -673,7 +674,7 @@ namespace Wrench_Gateway
                 listMessageParameters = new List<string>();
                 listMessageParameters.Add(ex.Message);
 
-                this.moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.STAFF, 1, listMessageParameters));
+                this.moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.PROJECTS, 1, listMessageParameters));
 
                 if (ex.Data.Count == 0)
                 {
@@ -772,6 +773,7 @@ namespace Wrench_Gateway
             catch (Exception ex)
             {
                 this.moBaton.Messages.Add(ex.Message);
+                this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
             }
             finally
             {
@@ -842,7 +844,7 @@ namespace Wrench_Gateway
                 listMessageParameters = new List<string>();
                 listMessageParameters.Add(ex.Message);
 
-                this.moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.STAFF, 1, listMessageParameters));
+                this.moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.PROJECTS, 1, listMessageParameters));
 
                 if (ex.Data.Count == 0)
                 {
@@ -922,7 +924,7 @@ namespace Wrench_Gateway
                 listMessageParameters = new List<string>();
                 listMessageParameters.Add(ex.Message);
 
-                this.moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.STAFF, 1, listMessageParameters));
+                this.moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.PROJECTS, 1, listMessageParameters));
 
                 if (ex.Data.Count == 0)
                 {

@@ -980,7 +980,7 @@ namespace Wrench_Gateway
             {
                 loKPIList = new List<string>();
                 loKPIList.Add(ex.Message);
-                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.Tender, 1, loKPIList, 1));
+                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.VendorManagement, 1, loKPIList, 1));
             }
             finally
             {

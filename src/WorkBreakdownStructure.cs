@@ -398,7 +398,7 @@ namespace Wrench_Gateway
                 oDsTaskEventLogDetails = new DataSet();
                 oDsTaskEventLogDetails = oCWBS.GetTaskEventLogDetails(iEventLogId, iVersionList);
 
-                iRetVal = 1;
+                iRetVal = oBaton.Messages.ProcessStatus == (int)Enumerators.ReturnCode.Success ? 1 : -1;
 
             }
             catch (Exception oEx)

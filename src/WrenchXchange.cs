@@ -59,7 +59,7 @@ namespace Wrench_Gateway
 
                 for (lnI = 0; lnI < xchangeRequest.xchangeDetails.Count; lnI++)
                 {
-                    moBaton.Messages.ProcessId = 1;
+                    moBaton.Messages.ProcessId = lnI + 1;
                     nReturnCode = loWrenchXchange.CreateXchangeRequest(xchangeRequest.xchangeDetails[lnI], false);
                     moBaton.Messages.ProcessStatus = (int)nReturnCode;
                 }
@@ -912,7 +912,7 @@ namespace Wrench_Gateway
 
                 for (lnI = 0; lnI < xchangeRequest.xchangeInfo.Count; lnI++)
                 {
-                    moBaton.Messages.ProcessId = (int)lnI;
+                    moBaton.Messages.ProcessId = (int)lnI + 1;
                     nReturnCode = loWrenchXchange.UpdateXChange(xchangeRequest.xchangeInfo[lnI]);
                     moBaton.Messages.ProcessStatus = (int)nReturnCode;
                 }

@@ -49,6 +49,8 @@ namespace Wrench_Tests
             Assert.Equal(1, Status(Template(7, 1, 3).ProcessDetails));
             Assert.Empty(gateway.GetOrderPrequalificationTemplates(Request(token)).DataList["ORDER_PREQUALIFICATION_TEMPLATE"]);
             Assert.Contains("is no template of order 7", Message(Template(7, 1, 3)));
+            Assert.Equal(-1, Status(gateway.ManageOrderPrequalificationTemplate(new OrderPrequalificationTemplateRequest { Token = token,
+                orderPrequalificationTemplate = [new() { PROCESS_ID = 1, ORDER_ID = 8, PREQUALIFICATION_ID = 1 }, new() { ORDER_ID = 8, PREQUALIFICATION_ID = 1 }] }).ProcessDetails));
         }
 
         [Fact]
@@ -78,6 +80,8 @@ namespace Wrench_Tests
             Assert.Null(unknown.ObjectInfo);
             Assert.Equal(-1, Status(gateway.GetOrderSpecialisationDetails(Request(token, "ORDER_SPECIALISATION_ID", 99L)).ProcessDetails));
             Assert.Equal(-1, Status(gateway.GetOrderSpecialisationList(Request(token, "PASSWORD", "x")).ProcessDetails));
+            Assert.Equal(-1, Status(gateway.ManageOrderSpecialisation(new SpecialisationRequest { Token = token, specialisations = [new() { PROCESS_ID = 1,
+                specialisationDetails = new() { ORDER_ID = 7, SPECIALISATION_NAME = "HVAC" } }, new() { specialisationDetails = new() { ORDER_ID = 7, SPECIALISATION_NAME = "Gas" } }] }).ProcessDetails));
         }
 
         [Fact]
@@ -101,6 +105,8 @@ namespace Wrench_Tests
             Assert.Empty(gateway.GetProjectRFITypes(Request(token)).DataList["PROJECT_RFI_TYPE"]);
             Assert.Empty(gateway.GetProjectRFICoordinator(Request(token)).DataList["PROJECT_RFI_COORDINATOR"]);
             Assert.Contains("does not use the RFI type 1", Message(RFIType(1, null, 3)));
+            Assert.Equal(-1, Status(gateway.ManageProjectRFITypes(new ProjectRFITypeRequest { Token = token, projectRFITypes = [new() { PROCESS_ID = 1,
+                RFITypeDetails = new() { PROJECT_ID = 1, RFI_TYPE_ID = 1 } }, new() { RFITypeDetails = new() { PROJECT_ID = 1, RFI_TYPE_ID = 1 } }] }).ProcessDetails));
         }
     }
 }

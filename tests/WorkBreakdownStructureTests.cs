@@ -75,6 +75,7 @@ namespace Wrench_Tests
             Assert.Equal(1, gateway.GetTaskEventLogDetails(ref token, id, new List<int> { 2 }, ref details, ref errors));
             Assert.Equal("day 1", details.Tables["EVENT_LOG"].Rows[0]["REMARKS"]);
             Assert.Equal(70.0, details.Tables["EVENT_LOG_VERSIONS"].Rows.Cast<DataRow>().Single()["PROGRESS"]);
+            Assert.Equal(-1, gateway.GetTaskEventLogDetails(ref token, id + 9, null, ref details, ref errors));
             Assert.Equal(30.0, Cell(gateway.GetDPRReportlog(Filter("VERSION", 2)).DataList["DPR_REPORT_LOG"].Single(), "PROGRESS_OF_DAY"));
             Assert.Equal(70.0, Cell(Tasks()[0], "PROGRESS"));
 

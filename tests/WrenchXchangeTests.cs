@@ -63,7 +63,7 @@ namespace Wrench_Tests
             Assert.Equal(1, Status(Send(officer, "site")));
             On(site);
             DataResponse inbox = gateway.FetchXChangeInbox(Request(sited));
-            Assert.Equal("OFFICE", Field(inbox, "XCHANGE_INBOX", "FROM_SYSTEM"));
+            Assert.Equal(("OFFICE", 1), (Field(inbox, "XCHANGE_INBOX", "FROM_SYSTEM"), Status(inbox.ProcessDetails)));
             return (officer, sited, (long)Field(inbox, "XCHANGE_INBOX", "XCHANGE_ID"));
         }
 
@@ -88,6 +88,7 @@ namespace Wrench_Tests
             var (officer, sited, id) = Exchange();
             Assert.Equal("Slab ready", Field(gateway.FetchXChangeInboxItemDetails(Request(sited, "XCHANGE_ID", id)), "XCHANGE_INBOX_ITEM", "CONTENT"));
             Assert.Single(gateway.FetchXChangeInbox(Request(sited)).DataList["XCHANGE_INBOX"]);
+            Assert.Equal(1, Status(gateway.FetchXChangeInboxItemDetails(Request(sited, "XCHANGE_ID", id)).ProcessDetails));
             Assert.Contains("Nothing matches", Message(gateway.FetchXChangeInboxItemDetails(Request(sited, "XCHANGE_ID", id + 1)).ProcessDetails));
             Assert.Equal(1, Status(Receipt(sited, id, "Checked")));
 
@@ -99,6 +100,10 @@ namespace Wrench_Tests
             Assert.Equal(("Checked", "RECEIVED"), (Field(receipt, "XCHANGE_RECEIPT", "RECEIPT_REMARKS"), Field(receipt, "XCHANGE_RECEIPT", "STATUS")));
             Assert.Equal(["SENT", "RECEIPT"], gateway.GetXChangeHistory(Request(officer)).DataList["XCHANGE_HISTORY"].Select(x => x.Single(y => y.FieldName == "ACTION").Value));
             Assert.Equal("To SITE", Field(gateway.GetXChangeHistoryItemDetails(Request(officer, "LOG_ID", 1L)), "XCHANGE_HISTORY_ITEM", "DETAILS"));
+            Assert.All(new[] { receipt, gateway.GetXChangeOutbox(Request(officer)), gateway.GetXChangeHistory(Request(officer)), gateway.GetXChangeHistoryItemDetails(Request(officer, "LOG_ID", 1L)) },
+                x => Assert.Equal(1, Status(x.ProcessDetails)));
+            Assert.Equal([-1, 1], gateway.CreateXchangeRequest(new XchangeRequest { Token = officer, xchangeDetails = [new() { TO_SYSTEM = "YARD", SUBJECT = "Pour 8" },
+                new() { TO_SYSTEM = "site", SUBJECT = "Pour 9" }] }).ProcessDetails.Select(x => x.ProcessStatus));
         }
 
         [Fact]

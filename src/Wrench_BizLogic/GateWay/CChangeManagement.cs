@@ -71,7 +71,7 @@ namespace Wrench_BizLogic.GateWay
                     return oProcessResponse;
                 }
 
-                // One schema DataSet is fetched per call and filled for every batch entry. All
+                // One schema DataSet is fetched per call, emptied and filled for every batch entry. All
                 // input tables (INPUT_MAIN, INPUT_CR_OBJECTS, INPUT_CR_REQUESTS,
                 // CR_CUSTOM_PROPERTY) are reached by name, so the schema must contain those table
                 // names.
@@ -90,6 +90,7 @@ namespace Wrench_BizLogic.GateWay
                     // CreateCR is still called with that DataSet.
                     if (oValDS != null && oValDS.Tables.Count > 0)
                     {
+                        oValDS.Clear();
                         //To set main values
                         nRow = oValDS.Tables["INPUT_MAIN"].NewRow();
 
@@ -577,6 +578,7 @@ namespace Wrench_BizLogic.GateWay
                 {
                     moBaton.Messages.ProcessId = (int)oCRRequest.changeRequest[iIndex].PROCESS_ID;
 
+                    oDS.Clear();
                     nRow = oDS.Tables["INPUT_MAIN"].NewRow();
 
                     nRow["PROCESS_ID"] = oCRRequest.changeRequest[iIndex].PROCESS_ID;
@@ -596,8 +598,7 @@ namespace Wrench_BizLogic.GateWay
                     else
                         nRow["TASK_AUTO_SCHEDULE_REQUIRED"] = 1;
 
-                    // Rows are added to the same INPUT_MAIN table on every pass and are never
-                    // cleared, so the DataSet passed on pass n holds n rows.
+                    // INPUT_MAIN is emptied on every pass, so the DataSet passed holds this entry's row only.
                     oDS.Tables["INPUT_MAIN"].Rows.Add(nRow);
 
                     //calling function for approving cr
@@ -1047,6 +1048,7 @@ namespace Wrench_BizLogic.GateWay
                 {
                     moBaton.Messages.ProcessId = (int)oCRRequestProcessRequest.cRRequestProcess[iIndex].PROCESS_ID;
 
+                    oDS.Clear();
                     nRow = oDS.Tables["INPUT_MAIN"].NewRow();
                     nRow["PROCESS_ID"] = oCRRequestProcessRequest.cRRequestProcess[iIndex].PROCESS_ID;
                     nRow["CR_ID"] = oCRRequestProcessRequest.cRRequestProcess[iIndex].CR_ID;

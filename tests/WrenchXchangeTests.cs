@@ -86,9 +86,9 @@ namespace Wrench_Tests
         public void AnExchangeReachesTheInboxOnceAndItsReceiptGoesBack()
         {
             var (officer, sited, id) = Exchange();
-            Assert.Equal("Slab ready", Field(gateway.FetchXChangeInboxItemDetails(Request(sited, "XCHANGE_ID", id)), "XCHANGE_INBOX_ITEM", "CONTENT"));
+            DataResponse item = gateway.FetchXChangeInboxItemDetails(Request(sited, "XCHANGE_ID", id));
+            Assert.Equal(("Slab ready", 1), (Field(item, "XCHANGE_INBOX_ITEM", "CONTENT"), Status(item.ProcessDetails)));
             Assert.Single(gateway.FetchXChangeInbox(Request(sited)).DataList["XCHANGE_INBOX"]);
-            Assert.Equal(1, Status(gateway.FetchXChangeInboxItemDetails(Request(sited, "XCHANGE_ID", id)).ProcessDetails));
             Assert.Contains("Nothing matches", Message(gateway.FetchXChangeInboxItemDetails(Request(sited, "XCHANGE_ID", id + 1)).ProcessDetails));
             Assert.Equal(1, Status(Receipt(sited, id, "Checked")));
 

@@ -118,9 +118,7 @@ namespace Wrench_BizLogic
 
         /// <summary>
         /// Writes the change request of the INPUT_MAIN row added last as a draft, with the objects,
-        /// requests and custom properties of its process, and puts its id into the row's CR_ID. The
-        /// rows of the process are taken out of the other tables, so that the next entry of a batch,
-        /// added to the same input, does not write them again.
+        /// requests and custom properties of its process, and puts its id into the row's CR_ID.
         /// </summary>
         public CEnumerator.ReturnCode CreateCR(DataSet dsInput)
         {
@@ -129,7 +127,6 @@ namespace Wrench_BizLogic
                 DataRow oMain = dsInput?.Tables["INPUT_MAIN"]?.Rows.Cast<DataRow>().LastOrDefault();
                 if (oMain == null) return moTools.Refuse("The change request to create is missing.");
                 DataSet dsProcess = moTools.GetSingleProcessInputData<DataSet>(Convert.ToInt32(Field(oMain, "PROCESS_ID")), dsInput, false);
-                foreach (DataTable dtTable in dsInput.Tables.Cast<DataTable>().Where(x => x != oMain.Table)) dtTable.Clear();
                 List<DataRow> lstRequests = dsProcess.Tables["INPUT_CR_REQUESTS"].Rows.Cast<DataRow>().ToList();
                 List<(object, List<object>)> lstObjects = dsProcess.Tables["INPUT_CR_OBJECTS"].Rows.Cast<DataRow>().Select(o => ((object)o, lstRequests
                     .Where(r => $"{r["OBJECT_TYPE"]}/{r["OBJECT_ID"]}" == $"{o["OBJECT_TYPE"]}/{o["OBJECT_ID"]}").Cast<object>().ToList())).ToList();

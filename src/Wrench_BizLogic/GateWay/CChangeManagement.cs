@@ -244,10 +244,10 @@ namespace Wrench_BizLogic.GateWay
                     if (status == CEnumerator.ReturnCode.Success)
                     {
 
-                        // CR_ID is read back from this entry's INPUT_MAIN row (the last one added)
-                        // after a successful create, and it is written into the caller's request
-                        // object as well as the reply.
-                        oCRRequest.changeRequest[j].cRHeader.CR_ID = Convert.ToInt32(oValDS.Tables["INPUT_MAIN"].Rows[oValDS.Tables["INPUT_MAIN"].Rows.Count - 1]["CR_ID"].ToString());
+                        // CR_ID is read back from the first INPUT_MAIN row after a successful
+                        // create, and it is written into the caller's request object as well as
+                        // the reply.
+                        oCRRequest.changeRequest[j].cRHeader.CR_ID = Convert.ToInt32(oValDS.Tables["INPUT_MAIN"].Rows[0]["CR_ID"].ToString());
 
                         // ObjectInfo is created only on the first success, so it stays null when
                         // no entry in the batch was created.

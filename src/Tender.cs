@@ -79,8 +79,6 @@ namespace Wrench_Gateway
                     return poResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 // With zero items the loop never runs. ProcessStatus then keeps the baton's own
                 // value, and ObjectInfo stays null. A null tender list throws here and is caught
                 // below.
@@ -214,8 +212,6 @@ namespace Wrench_Gateway
                     return poResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
 
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
@@ -306,8 +302,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
@@ -409,8 +403,6 @@ namespace Wrench_Gateway
                     return poResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
                     this.moBaton.Messages.ProcessId = (int)oTenderRequest.tender[processIndex].PROCESS_ID;
@@ -511,7 +503,6 @@ namespace Wrench_Gateway
                     return poResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
                     this.moBaton.Messages.ProcessId = (int)oTenderRequest.tender[processIndex].PROCESS_ID;
@@ -606,8 +597,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
@@ -704,8 +693,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
@@ -806,7 +793,6 @@ namespace Wrench_Gateway
                     return poResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
                     this.moBaton.Messages.ProcessId = (int)oTenderRequest.tender[processIndex].PROCESS_ID;
@@ -903,7 +889,6 @@ namespace Wrench_Gateway
                     return poResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
                     this.moBaton.Messages.ProcessId = (int)oTenderRequest.tender[processIndex].PROCESS_ID;
@@ -1066,8 +1051,6 @@ namespace Wrench_Gateway
                     return poDataResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 // There are no items, so a fixed process id of 1 tags any messages raised by the
                 // query.
                 this.moBaton.Messages.ProcessId = 1;
@@ -1149,8 +1132,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
@@ -1255,8 +1236,6 @@ namespace Wrench_Gateway
                     return poResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
 
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
@@ -1340,8 +1319,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
@@ -1441,8 +1418,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
@@ -1544,7 +1519,6 @@ namespace Wrench_Gateway
                     return poResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
                     this.moBaton.Messages.ProcessId = (int)oTenderRequest.tender[processIndex].PROCESS_ID;
@@ -1639,7 +1613,6 @@ namespace Wrench_Gateway
                     return poResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
                     this.moBaton.Messages.ProcessId = (int)oTenderRequest.tender[processIndex].PROCESS_ID;
@@ -1735,7 +1708,6 @@ namespace Wrench_Gateway
                     return poResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
                     this.moBaton.Messages.ProcessId = (int)oTenderRequest.tender[processIndex].PROCESS_ID;
@@ -1820,8 +1792,6 @@ namespace Wrench_Gateway
                     return poDataResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 // There is no item loop, so a fixed id of 1 tags the messages of this query.
                 this.moBaton.Messages.ProcessId = 1;
                 // This adds the CATEGORY filter to the caller's own objectProperties list, so that
@@ -1904,8 +1874,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poDataResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 this.moBaton.Messages.ProcessId = 1;
                 // The request is passed through unchanged. Which tender is returned rests entirely
@@ -2133,8 +2101,6 @@ namespace Wrench_Gateway
                     return poDataResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 this.moBaton.Messages.ProcessId = 1;
                 // Only DataList is kept. Messages raised by the query reach the caller only
                 // through ExitHandler's details.
@@ -2212,8 +2178,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poDataResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 this.moBaton.Messages.ProcessId = 1;
                 // Same pattern as GetReverseBidList, with the TENDER category. The caller's
@@ -2295,8 +2259,6 @@ namespace Wrench_Gateway
                     return poDataResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 this.moBaton.Messages.ProcessId = 1;
                 // The request goes through unchanged, and only DataList is copied back.
                 poDataResponse.DataList = oCTender.GetTenderDetails(oGetTenderRequest).DataList;
@@ -2373,8 +2335,6 @@ namespace Wrench_Gateway
                     return poDataResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 this.moBaton.Messages.ProcessId = 1;
                 // Only DataList is copied. A null result throws and is recorded in the catch.
                 poDataResponse.DataList = oCTender.GetTenderBidSummary(oGetTenderRequest).DataList;
@@ -2450,8 +2410,6 @@ namespace Wrench_Gateway
                     return poDataResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 this.moBaton.Messages.ProcessId = 1;
                 // A fixed process id of 1 tags any message raised by this query.
                 poDataResponse.DataList = oCTender.GetTenderComparisonDetails(oGetTenderRequest).DataList;
@@ -2525,8 +2483,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poDataResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 this.moBaton.Messages.ProcessId = 1;
                 // Only DataList is returned. The status of the BizLogic result is not copied.
@@ -2603,8 +2559,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poDataResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 this.moBaton.Messages.ProcessId = 1;
                 // A null result throws here. The catch records the message and DataList stays
@@ -2683,8 +2637,6 @@ namespace Wrench_Gateway
                     return poDataResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 this.moBaton.Messages.ProcessId = 1;
                 // Only DataList is copied into the response.
                 poDataResponse.DataList = oCTender.GetTenderBidDetails(oGetTenderBidDetailsRequest).DataList;
@@ -2760,8 +2712,6 @@ namespace Wrench_Gateway
                     return poDataResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 this.moBaton.Messages.ProcessId = 1;
                 // Pass-through. A null result from GetBidRevisionDetails throws and is caught.
                 poDataResponse.DataList = oCTender.GetBidRevisionDetails(oGetBidRevisionDetailsRequest).DataList;
@@ -2836,8 +2786,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poDataResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 this.moBaton.Messages.ProcessId = 1;
                 // Only DataList is copied into the response.
@@ -2915,7 +2863,6 @@ namespace Wrench_Gateway
                     return poResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
                 // Loops over tenderRecommendations, not tender. A null list throws after the login
                 // check.
                 for (processIndex = 0; processIndex < oTenderRecommendationRequest.tenderRecommendations.Count; processIndex++)
@@ -3003,8 +2950,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (processIndex = 0; processIndex < oBidRequest.bid.Count; processIndex++)
                 {
@@ -3101,8 +3046,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (processIndex = 0; processIndex < oBidRequest.bid.Count; processIndex++)
                 {
@@ -3201,8 +3144,6 @@ namespace Wrench_Gateway
                     return poResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 for (processIndex = 0; processIndex < oBidRequest.bid.Count; processIndex++)
                 {
                     this.moBaton.Messages.ProcessId = (int)oBidRequest.bid[processIndex].PROCESS_ID;
@@ -3299,8 +3240,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
 
                 for (processIndex = 0; processIndex < oBidRequest.bid.Count; processIndex++)
@@ -3400,8 +3339,6 @@ namespace Wrench_Gateway
                     return poResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
 
                 for (processIndex = 0; processIndex < oBidRequest.bid.Count; processIndex++)
                 {
@@ -3499,8 +3436,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
 
                 for (processIndex = 0; processIndex < oBidRequest.bid.Count; processIndex++)
@@ -3601,8 +3536,6 @@ namespace Wrench_Gateway
                     return poDataResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 this.moBaton.Messages.ProcessId = 1;
                 // Only DataList is copied into the response.
                 poDataResponse.DataList = oCTender.GetTenderVendorDetails(oDataRequest).DataList;
@@ -3677,8 +3610,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poDataResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 this.moBaton.Messages.ProcessId = 1;
                 // A null result throws and is caught, with DataList left unset.
@@ -3755,8 +3686,6 @@ namespace Wrench_Gateway
                     return poDataResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 this.moBaton.Messages.ProcessId = 1;
                 // Only DataList is copied.
                 poDataResponse.DataList = oCTender.GetBidDetails(oDataRequest).DataList;
@@ -3832,8 +3761,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poDataResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 this.moBaton.Messages.ProcessId = 1;
                 // Only DataList is copied from the result of GetLiveBidSessionDetail.
@@ -3912,8 +3839,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
 
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
@@ -4020,8 +3945,6 @@ namespace Wrench_Gateway
                     return poDataResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 this.moBaton.Messages.ProcessId = 1;
                 // Pass-through. Only DataList comes back.
                 poDataResponse.DataList = oCTender.GetVendorBidRoomDetails(oDataRequest).DataList;
@@ -4099,8 +4022,6 @@ namespace Wrench_Gateway
                     return poDataResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 this.moBaton.Messages.ProcessId = 1;
                 // Only DataList is copied. Messages reach the caller through ExitHandler.
                 poDataResponse.DataList = oCTender.GetReverseBidLog(oDataRequest).DataList;
@@ -4177,8 +4098,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
 
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
@@ -4265,8 +4184,6 @@ namespace Wrench_Gateway
                     return poResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
 
                 for (processIndex = 0; processIndex < oTenderRequest.tender.Count; processIndex++)
                 {
@@ -4349,8 +4266,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
 
                 for (processIndex = 0; processIndex < oBidRequest.bid.Count; processIndex++)
@@ -4451,8 +4366,6 @@ namespace Wrench_Gateway
                     return poDataResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 this.moBaton.Messages.ProcessId = 1;
                 // Only DataList is copied into the response.
                 poDataResponse.DataList = oCTender.GetVendorReverseBidList(oDataRequest).DataList;
@@ -4529,8 +4442,6 @@ namespace Wrench_Gateway
                     return poDataResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 this.moBaton.Messages.ProcessId = 1;
                 // ProcessStatus is not set from this call. The outcome is whatever DataList and
                 // the details carry.
@@ -4606,8 +4517,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poDataResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 this.moBaton.Messages.ProcessId = 1;
                 // Only DataList is copied. A null result throws and is caught.
@@ -4687,8 +4596,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return poDataResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 this.moBaton.Messages.ProcessId = 1;
                 // The BizLogic result is not read and DataList is never assigned. A successful run
@@ -4770,8 +4677,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 // A single request with no items, so process id 1 tags its messages.
                 this.moBaton.Messages.ProcessId = 1;
 
@@ -4851,8 +4756,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)loReturnCode;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 // Fixed process id, since the verification is a single request.
                 this.moBaton.Messages.ProcessId = 1;

@@ -33,9 +33,6 @@ namespace Wrench_Gateway
             // TENDER_ID with PROCESS_ID for every item that returned Success or ValidationFault.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
 
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
@@ -174,9 +171,6 @@ namespace Wrench_Gateway
             // is told only through ProcessStatus and the process details.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
 
 
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
@@ -269,9 +263,6 @@ namespace Wrench_Gateway
             // for Success and ValidationFault results.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -369,9 +360,6 @@ namespace Wrench_Gateway
             // Success and ValidationFault items, as in DraftTender.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -469,9 +457,6 @@ namespace Wrench_Gateway
             // that returned Success or ValidationFault.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -564,9 +549,6 @@ namespace Wrench_Gateway
             // PublishTender.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -660,9 +642,6 @@ namespace Wrench_Gateway
             // in DraftTender.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -759,9 +738,6 @@ namespace Wrench_Gateway
             // ValidationFault items.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -855,9 +831,6 @@ namespace Wrench_Gateway
             // learn the outcome only from status and process details.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -1014,9 +987,6 @@ namespace Wrench_Gateway
             // and returns the BizLogic's DataList.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -1097,9 +1067,6 @@ namespace Wrench_Gateway
             // needs REVERSE_BID rights rather than TENDER.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -1202,9 +1169,6 @@ namespace Wrench_Gateway
             // builds no ObjectInfo.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -1286,9 +1250,6 @@ namespace Wrench_Gateway
             // Reverse-bid submit. It forwards to CTender.SubmitTender under REVERSE_BID rights.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -1385,9 +1346,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -1485,9 +1443,6 @@ namespace Wrench_Gateway
             // Reverse-bid publish. It forwards to CTender.PublishTender under REVERSE_BID rights.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -1579,9 +1534,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -1674,9 +1626,6 @@ namespace Wrench_Gateway
             // and returns no ObjectInfo.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -1757,9 +1706,6 @@ namespace Wrench_Gateway
             // CATEGORY property added below.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -1840,9 +1786,6 @@ namespace Wrench_Gateway
             // under REVERSE_BID rights.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -2066,9 +2009,6 @@ namespace Wrench_Gateway
             // untouched.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -2144,9 +2084,6 @@ namespace Wrench_Gateway
             // only by the CATEGORY value added below.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -2224,9 +2161,6 @@ namespace Wrench_Gateway
             // GetReverseBidDetails, with different rights.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -2300,9 +2234,6 @@ namespace Wrench_Gateway
             // Bid summary for a tender under TENDER rights.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -2375,9 +2306,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -2449,9 +2377,6 @@ namespace Wrench_Gateway
             // Recommendation details under TENDER rights.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -2525,9 +2450,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -2603,9 +2525,6 @@ namespace Wrench_Gateway
             // Bid details of a tender under TENDER rights.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -2677,9 +2596,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -2752,9 +2668,6 @@ namespace Wrench_Gateway
             // Vendors of a tender under TENDER rights.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -2829,9 +2742,6 @@ namespace Wrench_Gateway
             // the outcome is in status and details only.
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -2917,9 +2827,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -3013,9 +2920,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -3110,9 +3014,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -3207,9 +3108,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -3305,9 +3203,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -3403,9 +3298,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -3501,9 +3393,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -3576,9 +3465,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -3651,9 +3537,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -3727,9 +3610,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -3806,9 +3686,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -3910,9 +3787,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -3987,9 +3861,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -4065,9 +3936,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -4150,9 +4018,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -4233,9 +4098,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse poResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -4331,9 +4193,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -4407,9 +4266,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -4483,9 +4339,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -4562,9 +4415,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
 
@@ -4642,9 +4492,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse oProcessResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);
@@ -4724,9 +4571,6 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool pbLogSession = false;
-            string lsFunctionName = string.Empty;
-            string lsClassName = string.Empty;
-            string lsComponentName = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             ProcessResponse oProcessResponse = new ProcessResponse();
             CDiagnostics loWrenchDiagnostics = new CDiagnostics(ref moBaton);

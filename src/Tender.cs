@@ -49,8 +49,6 @@ namespace Wrench_Gateway
             // place if nothing later overwrites it.
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             int processIndex = 0;
             try
             {
@@ -186,8 +184,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             int processIndex = 0;
             try
             {
@@ -275,8 +271,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -373,8 +367,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             int processIndex = 0;
             try
             {
@@ -470,8 +462,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             int processIndex = 0;
             try
             {
@@ -561,8 +551,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -654,8 +642,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -751,8 +737,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             int processIndex = 0;
             try
             {
@@ -843,8 +827,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -999,8 +981,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             DataResponse poDataResponse = new DataResponse();
 
             try
@@ -1079,8 +1059,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -1182,8 +1160,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             int processIndex = 0;
             try
             {
@@ -1262,8 +1238,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -1358,8 +1332,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -1456,8 +1428,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             int processIndex = 0;
             try
             {
@@ -1546,8 +1516,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -1639,8 +1607,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             int processIndex = 0;
             try
             {
@@ -1717,8 +1683,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             DataResponse poDataResponse = new DataResponse();
 
@@ -1797,8 +1761,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             DataResponse poDataResponse = new DataResponse();
 
@@ -2021,8 +1983,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             DataResponse poDataResponse = new DataResponse();
 
             try
@@ -2095,8 +2055,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             DataResponse poDataResponse = new DataResponse();
 
@@ -2173,8 +2131,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             DataResponse poDataResponse = new DataResponse();
 
             try
@@ -2246,8 +2202,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             DataResponse poDataResponse = new DataResponse();
 
             try
@@ -2318,8 +2272,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             DataResponse poDataResponse = new DataResponse();
 
             try
@@ -2388,8 +2340,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             DataResponse poDataResponse = new DataResponse();
 
@@ -2461,8 +2411,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             DataResponse poDataResponse = new DataResponse();
 
@@ -2537,8 +2485,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             DataResponse poDataResponse = new DataResponse();
             try
             {
@@ -2607,8 +2553,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             DataResponse poDataResponse = new DataResponse();
 
@@ -2679,8 +2623,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             DataResponse poDataResponse = new DataResponse();
 
@@ -2754,8 +2696,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -2839,8 +2779,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -2932,8 +2870,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -3027,8 +2963,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             int processIndex = 0;
             try
             {
@@ -3120,8 +3054,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -3216,8 +3148,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             int processIndex = 0;
             try
             {
@@ -3311,8 +3241,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             int processIndex = 0;
             try
             {
@@ -3405,8 +3333,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             DataResponse poDataResponse = new DataResponse();
 
             try
@@ -3476,8 +3402,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             DataResponse poDataResponse = new DataResponse();
 
@@ -3549,8 +3473,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             DataResponse poDataResponse = new DataResponse();
 
             try
@@ -3621,8 +3543,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             DataResponse poDataResponse = new DataResponse();
 
@@ -3698,8 +3618,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -3799,8 +3717,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             DataResponse poDataResponse = new DataResponse();
 
             try
@@ -3872,8 +3788,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             DataResponse poDataResponse = new DataResponse();
 
@@ -3948,8 +3862,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -4031,8 +3943,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             int processIndex = 0;
             try
             {
@@ -4110,8 +4020,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             int processIndex = 0;
             try
@@ -4205,8 +4113,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             DataResponse poDataResponse = new DataResponse();
 
             try
@@ -4278,8 +4184,6 @@ namespace Wrench_Gateway
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
 
-            List<string> soMessageArgs;
-
             DataResponse poDataResponse = new DataResponse();
 
             try
@@ -4350,8 +4254,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             DataResponse poDataResponse = new DataResponse();
 
@@ -4426,8 +4328,6 @@ namespace Wrench_Gateway
             CEnumerator.ReturnCode loReturnCode = new CEnumerator.ReturnCode();
 
             loReturnCode = CEnumerator.ReturnCode.Fail;
-
-            List<string> soMessageArgs;
 
             DataResponse poDataResponse = new DataResponse();
 

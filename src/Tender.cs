@@ -2183,8 +2183,7 @@ namespace Wrench_Gateway
         }
 
 
-        /*ENH_5.0
-        Description:Tender Bid Summary*/
+        /*Description:Tender Bid Summary*/
         public DataResponse GetTenderBidSummary(DataRequest oGetTenderRequest)
         {
             // Bid summary for a tender under TENDER rights.

@@ -163,13 +163,13 @@ namespace Wrench_Gateway
                 //transferring moBaton details (ex: message) to the response object
                 CTools oTools = new CTools(ref moBaton);
 
-                //38 - Set scheduled behind the scenes process flag to false after work is done
+                //Set scheduled behind the scenes process flag to false after work is done
                 CUtility oUtility = new CUtility(ref moBaton);
                 // This runs on every exit path, including a failed login and an exception, so the
                 // scheduled-process flag is always cleared.
                 oUtility.ManageScheduledProcess(false);
 
-                //37 - Wrench standard final details transfer
+                //Wrench standard final details transfer
                 oTools.ExitHandler(null, ref lstProcessDetail);
                 response.ProcessDetails = lstProcessDetail;
 
@@ -245,11 +245,11 @@ namespace Wrench_Gateway
                 //transferring moBaton details (ex: message) to the response object
                 CTools oTools = new CTools(ref moBaton);
 
-                //38 - Set scheduled behind the scenes process flag to false after work is done
+                //Set scheduled behind the scenes process flag to false after work is done
                 CUtility oUtility = new CUtility(ref moBaton);
                 oUtility.ManageScheduledProcess(false);
 
-                //37 - Wrench standard final details transfer
+                //Wrench standard final details transfer
                 oTools.ExitHandler(null, ref lstProcessDetails);
                 response.ProcessDetails = lstProcessDetails;
 
@@ -323,11 +323,11 @@ namespace Wrench_Gateway
                 //transferring moBaton details (ex: message) to the response object
                 CTools oTools = new CTools(ref moBaton);
 
-                //38 - Set scheduled behind the scenes process flag to false after work is done
+                //Set scheduled behind the scenes process flag to false after work is done
                 CUtility oUtility = new CUtility(ref moBaton);
                 oUtility.ManageScheduledProcess(false);
 
-                //37 - Wrench standard final details transfer
+                //Wrench standard final details transfer
                 oTools.ExitHandler(null, ref lstProcessDetails);
                 response.ProcessDetails = lstProcessDetails;
 
@@ -405,11 +405,11 @@ namespace Wrench_Gateway
                 //transferring moBaton details (ex: message) to the response object
                 CTools oTools = new CTools(ref moBaton);
 
-                //38 - Set scheduled behind the scenes process flag to false after work is done
+                //Set scheduled behind the scenes process flag to false after work is done
                 CUtility oUtility = new CUtility(ref moBaton);
                 oUtility.ManageScheduledProcess(false);
 
-                //37 - Wrench standard final details transfer
+                //Wrench standard final details transfer
                 oTools.ExitHandler(null, ref lstProcessDetails);
                 // The details are attached to whichever response object is current at this point.
                 // After the loop, that is the last one returned by the business layer.
@@ -484,11 +484,11 @@ namespace Wrench_Gateway
                 //transferring moBaton details (ex: message) to the response object
                 CTools oTools = new CTools(ref moBaton);
 
-                //38 - Set scheduled behind the scenes process flag to false after work is done
+                //Set scheduled behind the scenes process flag to false after work is done
                 CUtility oUtility = new CUtility(ref moBaton);
                 oUtility.ManageScheduledProcess(false);
 
-                //37 - Wrench standard final details transfer
+                //Wrench standard final details transfer
                 oTools.ExitHandler(null, ref lstProcessDetails);
                 // The details are attached to the response returned by the business layer, or to
                 // the original response if that call threw.
@@ -579,11 +579,11 @@ namespace Wrench_Gateway
                 //transferring moBaton details (ex: message) to the response object
                 CTools oTools = new CTools(ref moBaton);
 
-                //38 - Set scheduled behind the scenes process flag to false after work is done
+                //Set scheduled behind the scenes process flag to false after work is done
                 CUtility oUtility = new CUtility(ref moBaton);
                 oUtility.ManageScheduledProcess(false);
 
-                //37 - Wrench standard final details transfer
+                //Wrench standard final details transfer
                 oTools.ExitHandler(null, ref lstProcessDetail);
                 response.ProcessDetails = lstProcessDetail;
 
@@ -660,11 +660,11 @@ namespace Wrench_Gateway
                 //transferring moBaton details (ex: message) to the response object
                 CTools oTools = new CTools(ref moBaton);
 
-                //38 - Set scheduled behind the scenes process flag to false after work is done
+                //Set scheduled behind the scenes process flag to false after work is done
                 CUtility oUtility = new CUtility(ref moBaton);
                 oUtility.ManageScheduledProcess(false);
 
-                //37 - Wrench standard final details transfer
+                //Wrench standard final details transfer
                 oTools.ExitHandler(null, ref lstProcessDetail);
                 response.ProcessDetails = lstProcessDetail;
 
@@ -743,11 +743,11 @@ namespace Wrench_Gateway
                 //transferring moBaton details (ex: message) to the response object
                 CTools oTools = new CTools(ref moBaton);
 
-                //38 - Set scheduled behind the scenes process flag to false after work is done
+                //Set scheduled behind the scenes process flag to false after work is done
                 CUtility oUtility = new CUtility(ref moBaton);
                 oUtility.ManageScheduledProcess(false);
 
-                //37 - Wrench standard final details transfer
+                //Wrench standard final details transfer
                 oTools.ExitHandler(null, ref lstProcessDetail);
                 // The details are attached after ExitHandler runs, on every path, including a
                 // failed login and an exception.

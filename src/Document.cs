@@ -1672,7 +1672,6 @@ namespace Wrench_Gateway
                     return processResponse;
                 }
                 CTools cTools = new CTools (ref moBaton);
-                CTools tools1 = new CTools(ref moBaton);
                 for (index = 0; index < oFileNameTemplate.fileNameTemplateRequest.Count; ++index)
                 {
                     moBaton.Messages.ProcessId = oFileNameTemplate.fileNameTemplateRequest[index].PROCESS_ID.Value;
@@ -1681,24 +1680,21 @@ namespace Wrench_Gateway
                     // at least one item.
                     if (processResponse.ObjectInfo == null)
                         processResponse.ObjectInfo = new List<ObjectInfo> ();
-                    List<ObjectInfo> objectInfo = processResponse.ObjectInfo;
-                    ObjectInfo item1 = new ObjectInfo();
-                    int? nullable1;
-                    int num1;
+                    ObjectInfo objectInfo = new ObjectInfo();
+                    int objectId;
                     // An item without a FILE_NAME_TEMPLATE_ID is reported with ObjectId -1.
                     // Otherwise the id given in the request is echoed back.
                     if (!oFileNameTemplate.fileNameTemplateRequest[index].fileTemplateHeader.FILE_NAME_TEMPLATE_ID.HasValue)
                     {
-                        num1 = -1;
+                        objectId = -1;
                     }
                     else
                     {
-                        nullable1 = oFileNameTemplate.fileNameTemplateRequest[index].fileTemplateHeader.FILE_NAME_TEMPLATE_ID;
-                        num1 = Convert.ToInt32(nullable1.Value);
+                        objectId = oFileNameTemplate.fileNameTemplateRequest[index].fileTemplateHeader.FILE_NAME_TEMPLATE_ID.Value;
                     }
-                    item1.ObjectId = num1;
-                    item1.ProcessId = Convert.ToInt32(oFileNameTemplate.fileNameTemplateRequest[index].PROCESS_ID);
-                    objectInfo.Add(item1);
+                    objectInfo.ObjectId = objectId;
+                    objectInfo.ProcessId = Convert.ToInt32(oFileNameTemplate.fileNameTemplateRequest[index].PROCESS_ID);
+                    processResponse.ObjectInfo.Add(objectInfo);
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                 }
                 // Sets the status again with the last item's code. No item runs after this.

@@ -57,10 +57,10 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oDecodeFromBase64Request.Token;
-                // ManageLogin's result is cast with overflow checking, and -1 means the session
+                // ManageLogin's result is cast to int, and -1 means the session
                 // was rejected. Nothing below runs in that case, although the finally block still
                 // does.
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     // When the caller is the UI, the token is blanked so the client can see its
                     // session is gone. Other callers get their token echoed back.
@@ -151,7 +151,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oManageFileRequest.Token;
-                if (checked ((int)objCAccessControl.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)objCAccessControl.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -224,7 +224,7 @@ namespace Wrench_Gateway
                 dataResponse.Token = oDataRequest.Token;
                 // On a rejected login this returns with no ProcessStatus set, unlike the
                 // ProcessResponse methods, which record Error first.
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         dataResponse.Token = string.Empty;
@@ -284,7 +284,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oRevisionInfoBulkRequest.Token;
-                if (checked ((int)objCAccessControl.ManageLogin (dataResponse.Token, ref invokedByUI)) == -1)
+                if ((int)objCAccessControl.ManageLogin (dataResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         dataResponse.Token = string.Empty;
@@ -292,11 +292,11 @@ namespace Wrench_Gateway
                 }
                 CDocument cdocument = new CDocument (ref moBaton);
                 cut = new CUtility (ref moBaton);
-                for (index = 0; index < oRevisionInfoBulkRequest.RevisionInfo.Count; index = checked (index + 1))
+                for (index = 0; index < oRevisionInfoBulkRequest.RevisionInfo.Count; ++index)
                 {
                     // A missing PROCESS_ID falls back to the 1-based position. For example, the
                     // third item with no id gets 3.
-                    moBaton.Messages.ProcessId = oRevisionInfoBulkRequest.RevisionInfo[index].PROCESS_ID ?? checked(index + 1);
+                    moBaton.Messages.ProcessId = oRevisionInfoBulkRequest.RevisionInfo[index].PROCESS_ID ?? index + 1;
                     moBaton.Messages.ProcessStatus = (int) ReturnCode;
                 }
                 if (ds != null && ds.Tables.Count > 0)
@@ -344,7 +344,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -401,7 +401,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -456,7 +456,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -511,7 +511,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -566,7 +566,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -618,7 +618,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = getLiveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         dataResponse.Token = string.Empty;
@@ -665,7 +665,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = getLiveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         dataResponse.Token = string.Empty;
@@ -717,7 +717,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentConfigRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -772,7 +772,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentConfigRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -827,7 +827,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentConfigRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -878,7 +878,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = getLiveCommentSessionConfig.Token;
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         dataResponse.Token = string.Empty;
@@ -924,7 +924,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = getLiveCommentSessionConfig.Token;
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         dataResponse.Token = string.Empty;
@@ -971,7 +971,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oDataRequest.Token;
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         dataResponse.Token = string.Empty;
@@ -1023,7 +1023,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oDataRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -1075,7 +1075,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -1130,7 +1130,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oLiveCommentingNotification.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -1182,7 +1182,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = fileRenameRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -1240,7 +1240,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = copyRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -1315,7 +1315,7 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oDataRequest.Token;
                 // Same -1 rejection rule as the shorter overload. Only the extra arguments differ.
-                if (checked((int)c.ManageLogin(dataResponse.Token, ref invokedByUI, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true)) == -1)
+                if ((int)c.ManageLogin(dataResponse.Token, ref invokedByUI, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true) == -1)
                 {
                     if (invokedByUI)
                         dataResponse.Token = string.Empty;
@@ -1366,7 +1366,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oMergeFileRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -1443,7 +1443,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = bulkFileUploadRequest.Token;
-                if (checked ((int)oUser.ManageLogin (processResponse.Token, ref _bUI)) == -1)
+                if ((int)oUser.ManageLogin (processResponse.Token, ref _bUI) == -1)
                 {
                     if (_bUI)
                         processResponse.Token = string.Empty;
@@ -1562,7 +1562,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = bulkFileRegisterRequest.Token;
-                if (checked ((int)oUser.ManageLogin (processResponse.Token, ref _bUI)) == -1)
+                if ((int)oUser.ManageLogin (processResponse.Token, ref _bUI) == -1)
                 {
                     if (_bUI)
                         processResponse.Token = string.Empty;
@@ -1664,7 +1664,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oFileNameTemplate.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -1737,7 +1737,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oDataRequest.Token;
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true) == -1)
                 {
                     if (invokedByUI)
                         dataResponse.Token = string.Empty;
@@ -1784,7 +1784,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oDataRequest.Token;
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true) == -1)
                 {
                     if (invokedByUI)
                         dataResponse.Token = string.Empty;
@@ -1834,7 +1834,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oCreateTempFileRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         processResponse.Token = string.Empty;
@@ -1909,7 +1909,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse1.Token = oRevisionInfoBulkRequest.Token;
-                if (checked ((int) objCAccessControl.ManageLogin (dataResponse1.Token, ref invokedByUI)) == -1)
+                if ((int)objCAccessControl.ManageLogin (dataResponse1.Token, ref invokedByUI) == -1)
                 {
                     if (invokedByUI)
                         dataResponse1.Token = string.Empty;
@@ -1920,7 +1920,7 @@ namespace Wrench_Gateway
                 // A single request object is reused for all items. Every field below is reassigned
                 // on each pass, so no value carries over from the previous item.
                 oDataRequest = new RevisionInfoRequest();
-                for (index1 = 0; index1 < oRevisionInfoBulkRequest.RevisionInfo.Count; index1 = checked (index1 + 1))
+                for (index1 = 0; index1 < oRevisionInfoBulkRequest.RevisionInfo.Count; ++index1)
                 {
                     num = 0;
                     // Reset per item so an item that returns no rows is recorded as Error, even if
@@ -1928,7 +1928,7 @@ namespace Wrench_Gateway
                     returnCode = CEnumerator.ReturnCode.Error;
                     // A missing PROCESS_ID falls back to the 1-based position. For example, the
                     // first item with no id gets 1.
-                    processId = oRevisionInfoBulkRequest.RevisionInfo[index1].PROCESS_ID ?? checked(index1 + 1);
+                    processId = oRevisionInfoBulkRequest.RevisionInfo[index1].PROCESS_ID ?? index1 + 1;
                     moBaton.Messages.ProcessId = processId;
                     // A new field object per item, so an earlier item's rows keep their own
                     // PROCESS_ID.

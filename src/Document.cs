@@ -1255,8 +1255,8 @@ namespace Wrench_Gateway
                     inputSchema = new DataSet ();
                     inputSchema = oDocument.GetSchemaCopyDocument();
                     row = inputSchema.Tables["INPUT_MAIN"].NewRow();
-                    row["PROCESS_ID"] = (object)copyRequest.copyFile[index].PROCESS_ID.Value;
-                    row["FILE_ID"] = (object)copyRequest.copyFile[index].FILE_ID;
+                    row["PROCESS_ID"] = copyRequest.copyFile[index].PROCESS_ID.Value;
+                    row["FILE_ID"] = copyRequest.copyFile[index].FILE_ID;
                     inputSchema.Tables["INPUT_MAIN"].Rows.Add(row);
                     moBaton.Messages.ProcessId = copyRequest.copyFile[index].PROCESS_ID.Value;
                     // The schema is passed by ref, and FILE_URL is read back from it after the
@@ -1466,9 +1466,9 @@ namespace Wrench_Gateway
                         row = inputSchema.Tables["INPUT_MAIN"].NewRow();
                         // Progress rows always carry process id 1, separate from the item's
                         // PROCESS_ID.
-                        row["PROCESS_ID"] = (object)1;
-                        row["BULK_OPERATION_ID"] = (object)BulkOperationID;
-                        row["TOTAL_COUNT"] = (object)bulkFileUploadRequest.bulkFileUpload.Count;
+                        row["PROCESS_ID"] = 1;
+                        row["BULK_OPERATION_ID"] = BulkOperationID;
+                        row["TOTAL_COUNT"] = bulkFileUploadRequest.bulkFileUpload.Count;
                         inputSchema.Tables["INPUT_MAIN"].Rows.Add(row);
                         oUtility.UpdateBulkOperation(inputSchema);
                     }
@@ -1482,11 +1482,11 @@ namespace Wrench_Gateway
                         inputSchema = new DataSet ();
                         inputSchema = oUtility.GetSchemaBulkOperation();
                         row = inputSchema.Tables["INPUT_MAIN"].NewRow();
-                        row["PROCESS_ID"] = (object)1;
-                        row["BULK_OPERATION_ID"] = (object)BulkOperationID;
+                        row["PROCESS_ID"] = 1;
+                        row["BULK_OPERATION_ID"] = BulkOperationID;
                         // A 1-based count of items finished so far. After the second of five items
                         // it writes 2.
-                        row["PROCESS_COUNT"] = (object)(index + 1);
+                        row["PROCESS_COUNT"] = index + 1;
                         inputSchema.Tables["INPUT_MAIN"].Rows.Add(row);
                         oUtility.UpdateBulkOperation(inputSchema);
                     }
@@ -1494,7 +1494,7 @@ namespace Wrench_Gateway
                 // Counts the per-item statuses recorded as Error on the baton. This depends on
                 // each ProcessStatus assignment being stored against the ProcessId current at that
                 // moment.
-                count = moBaton.Messages.ResponseProcessStatus.Where<KeyValuePair<int, int>>((Func<KeyValuePair<int, int>, bool>)(x => x.Value == (int)CEnumerator.ReturnCode.Error)).Count<KeyValuePair<int, int>>();
+                count = moBaton.Messages.ResponseProcessStatus.Where(x => x.Value == (int)CEnumerator.ReturnCode.Error).Count();
                 // After the loop, index equals the item count, so count == index means every item
                 // failed. For example, with 5 items, 5 errors give Error, 2 errors give -3
                 // (partial), and 0 errors give 1. An empty list gives 1.
@@ -1508,9 +1508,9 @@ namespace Wrench_Gateway
                     inputSchema = new DataSet ();
                     inputSchema = oUtility.GetSchemaBulkOperation();
                     row = inputSchema.Tables["INPUT_MAIN"].NewRow();
-                    row["PROCESS_ID"] = (object)1;
-                    row["BULK_OPERATION_ID"] = (object)BulkOperationID;
-                    row["PROCESS_STATUS"] = (object)status;
+                    row["PROCESS_ID"] = 1;
+                    row["BULK_OPERATION_ID"] = BulkOperationID;
+                    row["PROCESS_STATUS"] = status;
                     inputSchema.Tables["INPUT_MAIN"].Rows.Add(row);
                     oUtility.UpdateBulkOperation(inputSchema);
                 }
@@ -1583,9 +1583,9 @@ namespace Wrench_Gateway
                         inputSchema = new DataSet ();
                         inputSchema = oUtility.GetSchemaBulkOperation();
                         row = inputSchema.Tables["INPUT_MAIN"].NewRow();
-                        row["PROCESS_ID"] = (object)1;
-                        row["BULK_OPERATION_ID"] = (object)BulkOperationID;
-                        row["TOTAL_COUNT"] = (object)bulkFileRegisterRequest.bulkFileRegister.Count;
+                        row["PROCESS_ID"] = 1;
+                        row["BULK_OPERATION_ID"] = BulkOperationID;
+                        row["TOTAL_COUNT"] = bulkFileRegisterRequest.bulkFileRegister.Count;
                         inputSchema.Tables["INPUT_MAIN"].Rows.Add(row);
                         oUtility.UpdateBulkOperation(inputSchema);
                     }
@@ -1596,16 +1596,16 @@ namespace Wrench_Gateway
                         inputSchema = new DataSet ();
                         inputSchema = oUtility.GetSchemaBulkOperation();
                         row = inputSchema.Tables["INPUT_MAIN"].NewRow();
-                        row["PROCESS_ID"] = (object)1;
-                        row["BULK_OPERATION_ID"] = (object)BulkOperationID;
+                        row["PROCESS_ID"] = 1;
+                        row["BULK_OPERATION_ID"] = BulkOperationID;
                         // A 1-based count of items done. After item 3 it writes 3.
-                        row["PROCESS_COUNT"] = (object)(index + 1);
+                        row["PROCESS_COUNT"] = index + 1;
                         inputSchema.Tables["INPUT_MAIN"].Rows.Add(row);
                         oUtility.UpdateBulkOperation(inputSchema);
                     }
                 }
                 // Counts the items whose recorded status is Error.
-                count = moBaton.Messages.ResponseProcessStatus.Where<KeyValuePair<int, int>>((Func<KeyValuePair<int, int>, bool>)(x => x.Value == (int)CEnumerator.ReturnCode.Error)).Count<KeyValuePair<int, int>>();
+                count = moBaton.Messages.ResponseProcessStatus.Where(x => x.Value == (int)CEnumerator.ReturnCode.Error).Count();
                 // count == index means all items failed, so the result is Error. Some errors give
                 // -3, and no errors give 1. For example, 4 items with 1 error give -3.
                 if (count > 0)
@@ -1617,9 +1617,9 @@ namespace Wrench_Gateway
                     inputSchema = new DataSet ();
                     inputSchema = oUtility.GetSchemaBulkOperation();
                     row = inputSchema.Tables["INPUT_MAIN"].NewRow();
-                    row["PROCESS_ID"] = (object)1;
-                    row["BULK_OPERATION_ID"] = (object)BulkOperationID;
-                    row["PROCESS_STATUS"] = (object)status;
+                    row["PROCESS_ID"] = 1;
+                    row["BULK_OPERATION_ID"] = BulkOperationID;
+                    row["PROCESS_STATUS"] = status;
                     inputSchema.Tables["INPUT_MAIN"].Rows.Add(row);
                     oUtility.UpdateBulkOperation(inputSchema);
                 }
@@ -1936,7 +1936,7 @@ namespace Wrench_Gateway
                     baseDataType.FieldName = "PROCESS_ID";
                     // ValueType 0 is used for the numeric PROCESS_ID value.
                     baseDataType.ValueType = 0;
-                    baseDataType.Value = (object)processId;
+                    baseDataType.Value = processId;
                     oDataRequest.OBJECT_ID = oRevisionInfoBulkRequest.RevisionInfo[index1].OBJECT_ID;
                     oDataRequest.OBJECT_TYPE_ID = oRevisionInfoBulkRequest.RevisionInfo[index1].OBJECT_TYPE_ID;
                     oDataRequest.ORDER_ID = oRevisionInfoBulkRequest.RevisionInfo[index1].ORDER_ID;
@@ -1968,7 +1968,7 @@ namespace Wrench_Gateway
                                 {
                                     // The rows are appended in item order, so a table's rows are
                                     // grouped by the item that produced them.
-                                    dataResponse1.DataList[dataResponse2.DataList.Keys.ElementAt(index2)].AddRange((IEnumerable<List<BaseDataType>>)dataResponse2.DataList[dataResponse2.DataList.Keys.ElementAt(index2)]);
+                                    dataResponse1.DataList[dataResponse2.DataList.Keys.ElementAt(index2)].AddRange(dataResponse2.DataList[dataResponse2.DataList.Keys.ElementAt(index2)]);
                                     returnCode = CEnumerator.ReturnCode.Success;
                                 }
                                 else

@@ -40,7 +40,7 @@ namespace Wrench_Gateway
             // A new baton per call keeps messages and statuses from an earlier call out of this
             // response.
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -60,11 +60,11 @@ namespace Wrench_Gateway
                 // ManageLogin's result is cast to int, and -1 means the session
                 // was rejected. Nothing below runs in that case, although the finally block still
                 // does.
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    // When the caller is the UI, the token is blanked so the client can see its
-                    // session is gone. Other callers get their token echoed back.
-                    if (invokedByUI)
+                    // When the token has expired, it is blanked so the client can see its
+                    // session is gone. Otherwise the token is echoed back.
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     // ReturnCode still holds its initial Error here, so a rejected login is
                     // recorded as Error.
@@ -134,7 +134,7 @@ namespace Wrench_Gateway
         public ProcessResponse ManageFile(ManageFileRequest oManageFileRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -151,9 +151,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oManageFileRequest.Token;
-                if ((int)objCAccessControl.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)objCAccessControl.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -217,16 +217,16 @@ namespace Wrench_Gateway
             List<string> stringList = (List<string>)null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             string Error = string.Empty;
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             try
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oDataRequest.Token;
                 // On a rejected login this returns with no ProcessStatus set, unlike the
                 // ProcessResponse methods, which record Error first.
-                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -276,7 +276,7 @@ namespace Wrench_Gateway
             List<string> stringList = (List<string>) null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             string Error = string.Empty;
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             DataSet ds = new DataSet ();
             int index = 0;
             CEnumerator.ReturnCode ReturnCode = CEnumerator.ReturnCode.Error;
@@ -284,9 +284,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oRevisionInfoBulkRequest.Token;
-                if ((int)objCAccessControl.ManageLogin (dataResponse.Token, ref invokedByUI) == -1)
+                if ((int)objCAccessControl.ManageLogin (dataResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -328,7 +328,7 @@ namespace Wrench_Gateway
         public ProcessResponse CreateLiveCommentSession (LiveCommentSessionsRequest liveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -344,9 +344,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -385,7 +385,7 @@ namespace Wrench_Gateway
         public ProcessResponse UpdateLiveCommentSession (LiveCommentSessionsRequest liveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -401,9 +401,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -440,7 +440,7 @@ namespace Wrench_Gateway
         public ProcessResponse CloseLiveCommentSession (LiveCommentSessionsRequest liveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -456,9 +456,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -495,7 +495,7 @@ namespace Wrench_Gateway
         public ProcessResponse RemoveLiveCommentSession (LiveCommentSessionsRequest liveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -511,9 +511,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -550,7 +550,7 @@ namespace Wrench_Gateway
         public ProcessResponse ReviseLiveCommentSession (LiveCommentSessionsRequest liveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -566,9 +566,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -606,7 +606,7 @@ namespace Wrench_Gateway
         public DataResponse GetLiveCommentSessionDetails (GetLiveCommentSession getLiveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
@@ -618,9 +618,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = getLiveCommentSessionRequest.Token;
-                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -654,7 +654,7 @@ namespace Wrench_Gateway
         public DataResponse GetLiveCommentSessionList (DataRequest getLiveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
@@ -665,9 +665,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = getLiveCommentSessionRequest.Token;
-                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -701,7 +701,7 @@ namespace Wrench_Gateway
         public ProcessResponse CreateLiveCommentConfiguration (LiveCommentConfigRequests liveCommentConfigRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -717,9 +717,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentConfigRequest.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -756,7 +756,7 @@ namespace Wrench_Gateway
         public ProcessResponse UpdateLiveCommentConfiguration (LiveCommentConfigRequests liveCommentConfigRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -772,9 +772,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentConfigRequest.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -811,7 +811,7 @@ namespace Wrench_Gateway
         public ProcessResponse RemoveLiveCommentConfiguration (LiveCommentConfigRequests liveCommentConfigRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -827,9 +827,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentConfigRequest.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -866,7 +866,7 @@ namespace Wrench_Gateway
         public DataResponse GetLiveCommentSessionConfigDetails (GetLiveCommentSessionConfig getLiveCommentSessionConfig)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
@@ -878,9 +878,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = getLiveCommentSessionConfig.Token;
-                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -913,7 +913,7 @@ namespace Wrench_Gateway
         public DataResponse GetLiveCommentSessionConfigList (GetLiveCommentSessionConfig getLiveCommentSessionConfig)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
@@ -924,9 +924,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = getLiveCommentSessionConfig.Token;
-                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -960,7 +960,7 @@ namespace Wrench_Gateway
         public DataResponse GetLiveCommentViewerType (DataRequest oDataRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
@@ -971,9 +971,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oDataRequest.Token;
-                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -1008,7 +1008,7 @@ namespace Wrench_Gateway
         public ProcessResponse PreValidateLiveCommentSession (DataRequest oDataRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -1023,9 +1023,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oDataRequest.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1059,7 +1059,7 @@ namespace Wrench_Gateway
         public ProcessResponse ManageLiveCommentSessionActvites (LiveCommentSessionsRequest liveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -1075,9 +1075,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1115,7 +1115,7 @@ namespace Wrench_Gateway
         public ProcessResponse LiveCommentingNotification (LiveCommentingNotificationRequest oLiveCommentingNotification)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -1130,9 +1130,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oLiveCommentingNotification.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1166,7 +1166,7 @@ namespace Wrench_Gateway
         public ProcessResponse RenameFile (FileRenameRequest fileRenameRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -1182,9 +1182,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = fileRenameRequest.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1222,7 +1222,7 @@ namespace Wrench_Gateway
         public ProcessResponse CopyDocument (CopyRequest copyRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -1240,9 +1240,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = copyRequest.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1303,7 +1303,7 @@ namespace Wrench_Gateway
         public DataResponse GetTemplateFile(DataRequest oDataRequest)
         {
             moBaton = new CBaton();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics(ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument(ref moBaton);
@@ -1315,9 +1315,9 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oDataRequest.Token;
                 // Same -1 rejection rule as the shorter overload. Only the extra arguments differ.
-                if ((int)c.ManageLogin(dataResponse.Token, ref invokedByUI, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true) == -1)
+                if ((int)c.ManageLogin(dataResponse.Token, ref tokenExpired, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -1352,7 +1352,7 @@ namespace Wrench_Gateway
         public ProcessResponse MergeFiles (MergeFileRequest oMergeFileRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             CAccessControl c = new CAccessControl (ref moBaton);
             ProcessResponse processResponse = new ProcessResponse();
@@ -1366,9 +1366,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oMergeFileRequest.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1419,7 +1419,7 @@ namespace Wrench_Gateway
         public ProcessResponse BulkFileUpload (BulkFileUploadRequest bulkFileUploadRequest)
         {
             moBaton = new CBaton ();
-            bool _bUI = false;
+            bool tokenExpired = false;
             string Error = string.Empty;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
@@ -1443,9 +1443,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = bulkFileUploadRequest.Token;
-                if ((int)oUser.ManageLogin (processResponse.Token, ref _bUI) == -1)
+                if ((int)oUser.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (_bUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1540,7 +1540,7 @@ namespace Wrench_Gateway
         public ProcessResponse BulkFileRegister (BulkFileRegisterRequest bulkFileRegisterRequest)
         {
             moBaton = new CBaton ();
-            bool _bUI = false;
+            bool tokenExpired = false;
             string Error = string.Empty;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
@@ -1562,9 +1562,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = bulkFileRegisterRequest.Token;
-                if ((int)oUser.ManageLogin (processResponse.Token, ref _bUI) == -1)
+                if ((int)oUser.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (_bUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1649,7 +1649,7 @@ namespace Wrench_Gateway
         public ProcessResponse ManageFileNameTemplate(FileNameTemplateRequest oFileNameTemplate)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             CAccessControl c = new CAccessControl (ref moBaton);
             ProcessResponse processResponse = new ProcessResponse();
@@ -1664,9 +1664,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oFileNameTemplate.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1726,7 +1726,7 @@ namespace Wrench_Gateway
         public DataResponse GetFilenameTemplateDetails (DataRequest oDataRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
@@ -1737,9 +1737,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oDataRequest.Token;
-                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -1773,7 +1773,7 @@ namespace Wrench_Gateway
         public DataResponse GenerateFileName (DataRequest oDataRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
@@ -1784,9 +1784,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oDataRequest.Token;
-                if ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -1820,7 +1820,7 @@ namespace Wrench_Gateway
         public ProcessResponse CreateTempFile (CreateTempFileRequest oCreateTempFileRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             CAccessControl c = new CAccessControl (ref moBaton);
             ProcessResponse processResponse = new ProcessResponse();
@@ -1834,9 +1834,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oCreateTempFileRequest.Token;
-                if ((int)c.ManageLogin (processResponse.Token, ref invokedByUI) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1896,7 +1896,7 @@ namespace Wrench_Gateway
             List<string> stringList = (List<string>)null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             string Error = string.Empty;
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             DataSet dataSet = new DataSet ();
             int index1 = 0;
             CEnumerator.ReturnCode returnCode = CEnumerator.ReturnCode.Error;
@@ -1909,9 +1909,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse1.Token = oRevisionInfoBulkRequest.Token;
-                if ((int)objCAccessControl.ManageLogin (dataResponse1.Token, ref invokedByUI) == -1)
+                if ((int)objCAccessControl.ManageLogin (dataResponse1.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse1.Token = string.Empty;
                     return dataResponse1;
                 }

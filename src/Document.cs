@@ -212,9 +212,9 @@ namespace Wrench_Gateway
             CAccessControl c = new CAccessControl (ref moBaton);
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse ();
-            CDocument cdocument = (CDocument)null;
-            CUtility cut = (CUtility)null;
-            List<string> stringList = (List<string>)null;
+            CDocument cdocument = null;
+            CUtility cut = null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             string Error = string.Empty;
             bool tokenExpired = false;
@@ -272,8 +272,8 @@ namespace Wrench_Gateway
             CAccessControl objCAccessControl = new CAccessControl (ref moBaton);
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
-            CUtility cut = (CUtility)null;
-            List<string> stringList = (List<string>) null;
+            CUtility cut = null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             string Error = string.Empty;
             bool tokenExpired = false;
@@ -610,7 +610,7 @@ namespace Wrench_Gateway
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             string Error = string.Empty;
             CAccessControl c = new CAccessControl (ref moBaton);
@@ -658,7 +658,7 @@ namespace Wrench_Gateway
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             CAccessControl c = new CAccessControl (ref moBaton);
             try
@@ -870,7 +870,7 @@ namespace Wrench_Gateway
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             string Error = string.Empty;
             CAccessControl c = new CAccessControl (ref moBaton);
@@ -917,7 +917,7 @@ namespace Wrench_Gateway
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             CAccessControl c = new CAccessControl (ref moBaton);
             try
@@ -964,7 +964,7 @@ namespace Wrench_Gateway
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             CAccessControl c = new CAccessControl (ref moBaton);
             try
@@ -1235,7 +1235,7 @@ namespace Wrench_Gateway
             int index = 0;
             ProcessResponse processResponse = new ProcessResponse();
             DataSet inputSchema = new DataSet ();
-            DataRow row = (DataRow)null;
+            DataRow row = null;
             try
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
@@ -1307,7 +1307,7 @@ namespace Wrench_Gateway
             CDiagnostics diag = new CDiagnostics(ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument(ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail>();
             CAccessControl c = new CAccessControl(ref moBaton);
             try
@@ -1434,9 +1434,9 @@ namespace Wrench_Gateway
             // -1 means no bulk operation to track. A supplied id of 0 or below also turns all
             // progress updates off.
             int BulkOperationID = -1;
-            DataSet inputSchema = (DataSet)null;
-            DataRow row = (DataRow)null;
-            CUtility oUtility = (CUtility)null;
+            DataSet inputSchema = null;
+            DataRow row = null;
+            CUtility oUtility = null;
             int status = -1;
             int count = 0;
             try
@@ -1553,9 +1553,9 @@ namespace Wrench_Gateway
             int index = 0;
             ProcessResponse processResponse = new ProcessResponse();
             int BulkOperationID = -1;
-            DataSet inputSchema = (DataSet)null;
-            DataRow row = (DataRow)null;
-            CUtility oUtility = (CUtility)null;
+            DataSet inputSchema = null;
+            DataRow row = null;
+            CUtility oUtility = null;
             int status = -1;
             int count = 0;
             try
@@ -1730,7 +1730,7 @@ namespace Wrench_Gateway
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             CAccessControl c = new CAccessControl (ref moBaton);
             try
@@ -1777,7 +1777,7 @@ namespace Wrench_Gateway
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             CAccessControl c = new CAccessControl (ref moBaton);
             try
@@ -1892,8 +1892,8 @@ namespace Wrench_Gateway
             // Holds one item's result. It is overwritten on each pass, while dataResponse1
             // accumulates the merged output.
             DataResponse dataResponse2 = new DataResponse();
-            CDocument cdocument = (CDocument)null;
-            List<string> stringList = (List<string>)null;
+            CDocument cdocument = null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             string Error = string.Empty;
             bool tokenExpired = false;

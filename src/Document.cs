@@ -1423,7 +1423,7 @@ namespace Wrench_Gateway
             string Error = string.Empty;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
-            CAccessControl oUser = new CAccessControl (ref moBaton);
+            CAccessControl objCAccessControl = new CAccessControl (ref moBaton);
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             CDocument oDocument = new CDocument (ref moBaton);
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
@@ -1443,7 +1443,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = bulkFileUploadRequest.Token;
-                if ((int)oUser.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
+                if ((int)objCAccessControl.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
                     if (tokenExpired)
                         processResponse.Token = string.Empty;
@@ -1544,7 +1544,7 @@ namespace Wrench_Gateway
             string Error = string.Empty;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
-            CAccessControl oUser = new CAccessControl (ref moBaton);
+            CAccessControl objCAccessControl = new CAccessControl (ref moBaton);
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             CDocument oDocument = new CDocument (ref moBaton);
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
@@ -1562,7 +1562,7 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = bulkFileRegisterRequest.Token;
-                if ((int)oUser.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
+                if ((int)objCAccessControl.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
                     if (tokenExpired)
                         processResponse.Token = string.Empty;

@@ -40,7 +40,7 @@ namespace Wrench_Gateway
             // A new baton per call keeps messages and statuses from an earlier call out of this
             // response.
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -57,14 +57,14 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oDecodeFromBase64Request.Token;
-                // ManageLogin's result is cast with overflow checking, and -1 means the session
+                // ManageLogin's result is cast to int, and -1 means the session
                 // was rejected. Nothing below runs in that case, although the finally block still
                 // does.
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    // When the caller is the UI, the token is blanked so the client can see its
-                    // session is gone. Other callers get their token echoed back.
-                    if (invokedByUI)
+                    // When the token has expired, it is blanked so the client can see its
+                    // session is gone. Otherwise the token is echoed back.
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     // ReturnCode still holds its initial Error here, so a rejected login is
                     // recorded as Error.
@@ -134,7 +134,7 @@ namespace Wrench_Gateway
         public ProcessResponse ManageFile(ManageFileRequest oManageFileRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -151,9 +151,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oManageFileRequest.Token;
-                if (checked ((int)objCAccessControl.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)objCAccessControl.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -212,21 +212,21 @@ namespace Wrench_Gateway
             CAccessControl c = new CAccessControl (ref moBaton);
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse ();
-            CDocument cdocument = (CDocument)null;
-            CUtility cut = (CUtility)null;
-            List<string> stringList = (List<string>)null;
+            CDocument cdocument = null;
+            CUtility cut = null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             string Error = string.Empty;
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             try
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oDataRequest.Token;
                 // On a rejected login this returns with no ProcessStatus set, unlike the
                 // ProcessResponse methods, which record Error first.
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -272,11 +272,11 @@ namespace Wrench_Gateway
             CAccessControl objCAccessControl = new CAccessControl (ref moBaton);
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
-            CUtility cut = (CUtility)null;
-            List<string> stringList = (List<string>) null;
+            CUtility cut = null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             string Error = string.Empty;
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             DataSet ds = new DataSet ();
             int index = 0;
             CEnumerator.ReturnCode ReturnCode = CEnumerator.ReturnCode.Error;
@@ -284,19 +284,19 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oRevisionInfoBulkRequest.Token;
-                if (checked ((int)objCAccessControl.ManageLogin (dataResponse.Token, ref invokedByUI)) == -1)
+                if ((int)objCAccessControl.ManageLogin (dataResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
                 CDocument cdocument = new CDocument (ref moBaton);
                 cut = new CUtility (ref moBaton);
-                for (index = 0; index < oRevisionInfoBulkRequest.RevisionInfo.Count; index = checked (index + 1))
+                for (index = 0; index < oRevisionInfoBulkRequest.RevisionInfo.Count; ++index)
                 {
                     // A missing PROCESS_ID falls back to the 1-based position. For example, the
                     // third item with no id gets 3.
-                    moBaton.Messages.ProcessId = oRevisionInfoBulkRequest.RevisionInfo[index].PROCESS_ID ?? checked(index + 1);
+                    moBaton.Messages.ProcessId = oRevisionInfoBulkRequest.RevisionInfo[index].PROCESS_ID ?? index + 1;
                     moBaton.Messages.ProcessStatus = (int) ReturnCode;
                 }
                 if (ds != null && ds.Tables.Count > 0)
@@ -328,7 +328,7 @@ namespace Wrench_Gateway
         public ProcessResponse CreateLiveCommentSession (LiveCommentSessionsRequest liveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -344,9 +344,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -385,7 +385,7 @@ namespace Wrench_Gateway
         public ProcessResponse UpdateLiveCommentSession (LiveCommentSessionsRequest liveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -401,9 +401,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -440,7 +440,7 @@ namespace Wrench_Gateway
         public ProcessResponse CloseLiveCommentSession (LiveCommentSessionsRequest liveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -456,9 +456,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -495,7 +495,7 @@ namespace Wrench_Gateway
         public ProcessResponse RemoveLiveCommentSession (LiveCommentSessionsRequest liveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -511,9 +511,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -550,7 +550,7 @@ namespace Wrench_Gateway
         public ProcessResponse ReviseLiveCommentSession (LiveCommentSessionsRequest liveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -566,9 +566,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -606,11 +606,11 @@ namespace Wrench_Gateway
         public DataResponse GetLiveCommentSessionDetails (GetLiveCommentSession getLiveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             string Error = string.Empty;
             CAccessControl c = new CAccessControl (ref moBaton);
@@ -618,9 +618,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = getLiveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -654,20 +654,20 @@ namespace Wrench_Gateway
         public DataResponse GetLiveCommentSessionList (DataRequest getLiveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             CAccessControl c = new CAccessControl (ref moBaton);
             try
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = getLiveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -701,7 +701,7 @@ namespace Wrench_Gateway
         public ProcessResponse CreateLiveCommentConfiguration (LiveCommentConfigRequests liveCommentConfigRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -717,9 +717,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentConfigRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -756,7 +756,7 @@ namespace Wrench_Gateway
         public ProcessResponse UpdateLiveCommentConfiguration (LiveCommentConfigRequests liveCommentConfigRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -772,9 +772,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentConfigRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -811,7 +811,7 @@ namespace Wrench_Gateway
         public ProcessResponse RemoveLiveCommentConfiguration (LiveCommentConfigRequests liveCommentConfigRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -827,9 +827,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentConfigRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -866,11 +866,11 @@ namespace Wrench_Gateway
         public DataResponse GetLiveCommentSessionConfigDetails (GetLiveCommentSessionConfig getLiveCommentSessionConfig)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             string Error = string.Empty;
             CAccessControl c = new CAccessControl (ref moBaton);
@@ -878,9 +878,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = getLiveCommentSessionConfig.Token;
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -913,20 +913,20 @@ namespace Wrench_Gateway
         public DataResponse GetLiveCommentSessionConfigList (GetLiveCommentSessionConfig getLiveCommentSessionConfig)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             CAccessControl c = new CAccessControl (ref moBaton);
             try
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = getLiveCommentSessionConfig.Token;
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -960,20 +960,20 @@ namespace Wrench_Gateway
         public DataResponse GetLiveCommentViewerType (DataRequest oDataRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             CAccessControl c = new CAccessControl (ref moBaton);
             try
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oDataRequest.Token;
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -1008,7 +1008,7 @@ namespace Wrench_Gateway
         public ProcessResponse PreValidateLiveCommentSession (DataRequest oDataRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -1023,9 +1023,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oDataRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1059,7 +1059,7 @@ namespace Wrench_Gateway
         public ProcessResponse ManageLiveCommentSessionActvites (LiveCommentSessionsRequest liveCommentSessionRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -1075,9 +1075,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = liveCommentSessionRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1115,7 +1115,7 @@ namespace Wrench_Gateway
         public ProcessResponse LiveCommentingNotification (LiveCommentingNotificationRequest oLiveCommentingNotification)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -1130,9 +1130,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oLiveCommentingNotification.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1166,7 +1166,7 @@ namespace Wrench_Gateway
         public ProcessResponse RenameFile (FileRenameRequest fileRenameRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -1182,9 +1182,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = fileRenameRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1222,7 +1222,7 @@ namespace Wrench_Gateway
         public ProcessResponse CopyDocument (CopyRequest copyRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
             string Error = string.Empty;
@@ -1235,14 +1235,14 @@ namespace Wrench_Gateway
             int index = 0;
             ProcessResponse processResponse = new ProcessResponse();
             DataSet inputSchema = new DataSet ();
-            DataRow row = (DataRow)null;
+            DataRow row = null;
             try
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = copyRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1255,8 +1255,8 @@ namespace Wrench_Gateway
                     inputSchema = new DataSet ();
                     inputSchema = oDocument.GetSchemaCopyDocument();
                     row = inputSchema.Tables["INPUT_MAIN"].NewRow();
-                    row["PROCESS_ID"] = (object)copyRequest.copyFile[index].PROCESS_ID.Value;
-                    row["FILE_ID"] = (object)copyRequest.copyFile[index].FILE_ID;
+                    row["PROCESS_ID"] = copyRequest.copyFile[index].PROCESS_ID.Value;
+                    row["FILE_ID"] = copyRequest.copyFile[index].FILE_ID;
                     inputSchema.Tables["INPUT_MAIN"].Rows.Add(row);
                     moBaton.Messages.ProcessId = copyRequest.copyFile[index].PROCESS_ID.Value;
                     // The schema is passed by ref, and FILE_URL is read back from it after the
@@ -1303,11 +1303,11 @@ namespace Wrench_Gateway
         public DataResponse GetTemplateFile(DataRequest oDataRequest)
         {
             moBaton = new CBaton();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics(ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument(ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail>();
             CAccessControl c = new CAccessControl(ref moBaton);
             try
@@ -1315,9 +1315,9 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oDataRequest.Token;
                 // Same -1 rejection rule as the shorter overload. Only the extra arguments differ.
-                if (checked((int)c.ManageLogin(dataResponse.Token, ref invokedByUI, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true)) == -1)
+                if ((int)c.ManageLogin(dataResponse.Token, ref tokenExpired, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -1352,7 +1352,7 @@ namespace Wrench_Gateway
         public ProcessResponse MergeFiles (MergeFileRequest oMergeFileRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             CAccessControl c = new CAccessControl (ref moBaton);
             ProcessResponse processResponse = new ProcessResponse();
@@ -1366,9 +1366,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oMergeFileRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1419,11 +1419,11 @@ namespace Wrench_Gateway
         public ProcessResponse BulkFileUpload (BulkFileUploadRequest bulkFileUploadRequest)
         {
             moBaton = new CBaton ();
-            bool _bUI = false;
+            bool tokenExpired = false;
             string Error = string.Empty;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
-            CAccessControl oUser = new CAccessControl (ref moBaton);
+            CAccessControl objCAccessControl = new CAccessControl (ref moBaton);
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             CDocument oDocument = new CDocument (ref moBaton);
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
@@ -1434,18 +1434,18 @@ namespace Wrench_Gateway
             // -1 means no bulk operation to track. A supplied id of 0 or below also turns all
             // progress updates off.
             int BulkOperationID = -1;
-            DataSet inputSchema = (DataSet)null;
-            DataRow row = (DataRow)null;
-            CUtility oUtility = (CUtility)null;
+            DataSet inputSchema = null;
+            DataRow row = null;
+            CUtility oUtility = null;
             int status = -1;
             int count = 0;
             try
             {
                 diag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = bulkFileUploadRequest.Token;
-                if (checked ((int)oUser.ManageLogin (processResponse.Token, ref _bUI)) == -1)
+                if ((int)objCAccessControl.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (_bUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1466,9 +1466,9 @@ namespace Wrench_Gateway
                         row = inputSchema.Tables["INPUT_MAIN"].NewRow();
                         // Progress rows always carry process id 1, separate from the item's
                         // PROCESS_ID.
-                        row["PROCESS_ID"] = (object)1;
-                        row["BULK_OPERATION_ID"] = (object)BulkOperationID;
-                        row["TOTAL_COUNT"] = (object)bulkFileUploadRequest.bulkFileUpload.Count;
+                        row["PROCESS_ID"] = 1;
+                        row["BULK_OPERATION_ID"] = BulkOperationID;
+                        row["TOTAL_COUNT"] = bulkFileUploadRequest.bulkFileUpload.Count;
                         inputSchema.Tables["INPUT_MAIN"].Rows.Add(row);
                         oUtility.UpdateBulkOperation(inputSchema);
                     }
@@ -1482,11 +1482,11 @@ namespace Wrench_Gateway
                         inputSchema = new DataSet ();
                         inputSchema = oUtility.GetSchemaBulkOperation();
                         row = inputSchema.Tables["INPUT_MAIN"].NewRow();
-                        row["PROCESS_ID"] = (object)1;
-                        row["BULK_OPERATION_ID"] = (object)BulkOperationID;
+                        row["PROCESS_ID"] = 1;
+                        row["BULK_OPERATION_ID"] = BulkOperationID;
                         // A 1-based count of items finished so far. After the second of five items
                         // it writes 2.
-                        row["PROCESS_COUNT"] = (object)(index + 1);
+                        row["PROCESS_COUNT"] = index + 1;
                         inputSchema.Tables["INPUT_MAIN"].Rows.Add(row);
                         oUtility.UpdateBulkOperation(inputSchema);
                     }
@@ -1494,7 +1494,7 @@ namespace Wrench_Gateway
                 // Counts the per-item statuses recorded as Error on the baton. This depends on
                 // each ProcessStatus assignment being stored against the ProcessId current at that
                 // moment.
-                count = moBaton.Messages.ResponseProcessStatus.Where<KeyValuePair<int, int>>((Func<KeyValuePair<int, int>, bool>)(x => x.Value == (int)CEnumerator.ReturnCode.Error)).Count<KeyValuePair<int, int>>();
+                count = moBaton.Messages.ResponseProcessStatus.Where(x => x.Value == (int)CEnumerator.ReturnCode.Error).Count();
                 // After the loop, index equals the item count, so count == index means every item
                 // failed. For example, with 5 items, 5 errors give Error, 2 errors give -3
                 // (partial), and 0 errors give 1. An empty list gives 1.
@@ -1508,9 +1508,9 @@ namespace Wrench_Gateway
                     inputSchema = new DataSet ();
                     inputSchema = oUtility.GetSchemaBulkOperation();
                     row = inputSchema.Tables["INPUT_MAIN"].NewRow();
-                    row["PROCESS_ID"] = (object)1;
-                    row["BULK_OPERATION_ID"] = (object)BulkOperationID;
-                    row["PROCESS_STATUS"] = (object)status;
+                    row["PROCESS_ID"] = 1;
+                    row["BULK_OPERATION_ID"] = BulkOperationID;
+                    row["PROCESS_STATUS"] = status;
                     inputSchema.Tables["INPUT_MAIN"].Rows.Add(row);
                     oUtility.UpdateBulkOperation(inputSchema);
                 }
@@ -1540,11 +1540,11 @@ namespace Wrench_Gateway
         public ProcessResponse BulkFileRegister (BulkFileRegisterRequest bulkFileRegisterRequest)
         {
             moBaton = new CBaton ();
-            bool _bUI = false;
+            bool tokenExpired = false;
             string Error = string.Empty;
             string folderPath = string.Empty;
             string filePath1 = string.Empty;
-            CAccessControl oUser = new CAccessControl (ref moBaton);
+            CAccessControl objCAccessControl = new CAccessControl (ref moBaton);
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             CDocument oDocument = new CDocument (ref moBaton);
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
@@ -1553,18 +1553,18 @@ namespace Wrench_Gateway
             int index = 0;
             ProcessResponse processResponse = new ProcessResponse();
             int BulkOperationID = -1;
-            DataSet inputSchema = (DataSet)null;
-            DataRow row = (DataRow)null;
-            CUtility oUtility = (CUtility)null;
+            DataSet inputSchema = null;
+            DataRow row = null;
+            CUtility oUtility = null;
             int status = -1;
             int count = 0;
             try
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = bulkFileRegisterRequest.Token;
-                if (checked ((int)oUser.ManageLogin (processResponse.Token, ref _bUI)) == -1)
+                if ((int)objCAccessControl.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (_bUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1583,9 +1583,9 @@ namespace Wrench_Gateway
                         inputSchema = new DataSet ();
                         inputSchema = oUtility.GetSchemaBulkOperation();
                         row = inputSchema.Tables["INPUT_MAIN"].NewRow();
-                        row["PROCESS_ID"] = (object)1;
-                        row["BULK_OPERATION_ID"] = (object)BulkOperationID;
-                        row["TOTAL_COUNT"] = (object)bulkFileRegisterRequest.bulkFileRegister.Count;
+                        row["PROCESS_ID"] = 1;
+                        row["BULK_OPERATION_ID"] = BulkOperationID;
+                        row["TOTAL_COUNT"] = bulkFileRegisterRequest.bulkFileRegister.Count;
                         inputSchema.Tables["INPUT_MAIN"].Rows.Add(row);
                         oUtility.UpdateBulkOperation(inputSchema);
                     }
@@ -1596,16 +1596,16 @@ namespace Wrench_Gateway
                         inputSchema = new DataSet ();
                         inputSchema = oUtility.GetSchemaBulkOperation();
                         row = inputSchema.Tables["INPUT_MAIN"].NewRow();
-                        row["PROCESS_ID"] = (object)1;
-                        row["BULK_OPERATION_ID"] = (object)BulkOperationID;
+                        row["PROCESS_ID"] = 1;
+                        row["BULK_OPERATION_ID"] = BulkOperationID;
                         // A 1-based count of items done. After item 3 it writes 3.
-                        row["PROCESS_COUNT"] = (object)(index + 1);
+                        row["PROCESS_COUNT"] = index + 1;
                         inputSchema.Tables["INPUT_MAIN"].Rows.Add(row);
                         oUtility.UpdateBulkOperation(inputSchema);
                     }
                 }
                 // Counts the items whose recorded status is Error.
-                count = moBaton.Messages.ResponseProcessStatus.Where<KeyValuePair<int, int>>((Func<KeyValuePair<int, int>, bool>)(x => x.Value == (int)CEnumerator.ReturnCode.Error)).Count<KeyValuePair<int, int>>();
+                count = moBaton.Messages.ResponseProcessStatus.Where(x => x.Value == (int)CEnumerator.ReturnCode.Error).Count();
                 // count == index means all items failed, so the result is Error. Some errors give
                 // -3, and no errors give 1. For example, 4 items with 1 error give -3.
                 if (count > 0)
@@ -1617,9 +1617,9 @@ namespace Wrench_Gateway
                     inputSchema = new DataSet ();
                     inputSchema = oUtility.GetSchemaBulkOperation();
                     row = inputSchema.Tables["INPUT_MAIN"].NewRow();
-                    row["PROCESS_ID"] = (object)1;
-                    row["BULK_OPERATION_ID"] = (object)BulkOperationID;
-                    row["PROCESS_STATUS"] = (object)status;
+                    row["PROCESS_ID"] = 1;
+                    row["BULK_OPERATION_ID"] = BulkOperationID;
+                    row["PROCESS_STATUS"] = status;
                     inputSchema.Tables["INPUT_MAIN"].Rows.Add(row);
                     oUtility.UpdateBulkOperation(inputSchema);
                 }
@@ -1649,7 +1649,7 @@ namespace Wrench_Gateway
         public ProcessResponse ManageFileNameTemplate(FileNameTemplateRequest oFileNameTemplate)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             CAccessControl c = new CAccessControl (ref moBaton);
             ProcessResponse processResponse = new ProcessResponse();
@@ -1664,15 +1664,14 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oFileNameTemplate.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
                 }
                 CTools cTools = new CTools (ref moBaton);
-                CTools tools1 = new CTools(ref moBaton);
                 for (index = 0; index < oFileNameTemplate.fileNameTemplateRequest.Count; ++index)
                 {
                     moBaton.Messages.ProcessId = oFileNameTemplate.fileNameTemplateRequest[index].PROCESS_ID.Value;
@@ -1681,24 +1680,21 @@ namespace Wrench_Gateway
                     // at least one item.
                     if (processResponse.ObjectInfo == null)
                         processResponse.ObjectInfo = new List<ObjectInfo> ();
-                    List<ObjectInfo> objectInfo = processResponse.ObjectInfo;
-                    ObjectInfo item1 = new ObjectInfo();
-                    int? nullable1;
-                    int num1;
+                    ObjectInfo objectInfo = new ObjectInfo();
+                    int objectId;
                     // An item without a FILE_NAME_TEMPLATE_ID is reported with ObjectId -1.
                     // Otherwise the id given in the request is echoed back.
                     if (!oFileNameTemplate.fileNameTemplateRequest[index].fileTemplateHeader.FILE_NAME_TEMPLATE_ID.HasValue)
                     {
-                        num1 = -1;
+                        objectId = -1;
                     }
                     else
                     {
-                        nullable1 = oFileNameTemplate.fileNameTemplateRequest[index].fileTemplateHeader.FILE_NAME_TEMPLATE_ID;
-                        num1 = Convert.ToInt32(nullable1.Value);
+                        objectId = oFileNameTemplate.fileNameTemplateRequest[index].fileTemplateHeader.FILE_NAME_TEMPLATE_ID.Value;
                     }
-                    item1.ObjectId = num1;
-                    item1.ProcessId = Convert.ToInt32(oFileNameTemplate.fileNameTemplateRequest[index].PROCESS_ID);
-                    objectInfo.Add(item1);
+                    objectInfo.ObjectId = objectId;
+                    objectInfo.ProcessId = Convert.ToInt32(oFileNameTemplate.fileNameTemplateRequest[index].PROCESS_ID);
+                    processResponse.ObjectInfo.Add(objectInfo);
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                 }
                 // Sets the status again with the last item's code. No item runs after this.
@@ -1730,20 +1726,20 @@ namespace Wrench_Gateway
         public DataResponse GetFilenameTemplateDetails (DataRequest oDataRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             CAccessControl c = new CAccessControl (ref moBaton);
             try
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oDataRequest.Token;
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -1777,20 +1773,20 @@ namespace Wrench_Gateway
         public DataResponse GenerateFileName (DataRequest oDataRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             CDiagnostics diag = new CDiagnostics (ref moBaton);
             DataResponse dataResponse = new DataResponse();
             CDocument cdocument = new CDocument (ref moBaton);
-            List<string> stringList = (List<string>)null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             CAccessControl c = new CAccessControl (ref moBaton);
             try
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse.Token = oDataRequest.Token;
-                if (checked ((int)c.ManageLogin (dataResponse.Token, ref invokedByUI, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true)) == -1)
+                if ((int)c.ManageLogin (dataResponse.Token, ref tokenExpired, true, CEnumerator.Modules.NONE, CEnumerator.SubModules.NONE, true) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse.Token = string.Empty;
                     return dataResponse;
                 }
@@ -1824,7 +1820,7 @@ namespace Wrench_Gateway
         public ProcessResponse CreateTempFile (CreateTempFileRequest oCreateTempFileRequest)
         {
             moBaton = new CBaton ();
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             string folderPath = string.Empty;
             CAccessControl c = new CAccessControl (ref moBaton);
             ProcessResponse processResponse = new ProcessResponse();
@@ -1838,9 +1834,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 processResponse.Token = oCreateTempFileRequest.Token;
-                if (checked ((int)c.ManageLogin (processResponse.Token, ref invokedByUI)) == -1)
+                if ((int)c.ManageLogin (processResponse.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         processResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return processResponse;
@@ -1896,11 +1892,11 @@ namespace Wrench_Gateway
             // Holds one item's result. It is overwritten on each pass, while dataResponse1
             // accumulates the merged output.
             DataResponse dataResponse2 = new DataResponse();
-            CDocument cdocument = (CDocument)null;
-            List<string> stringList = (List<string>)null;
+            CDocument cdocument = null;
+            List<string> stringList = null;
             List<ProcessDetail> procDetails = new List<ProcessDetail> ();
             string Error = string.Empty;
-            bool invokedByUI = false;
+            bool tokenExpired = false;
             DataSet dataSet = new DataSet ();
             int index1 = 0;
             CEnumerator.ReturnCode returnCode = CEnumerator.ReturnCode.Error;
@@ -1913,9 +1909,9 @@ namespace Wrench_Gateway
             {
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Entry);
                 dataResponse1.Token = oRevisionInfoBulkRequest.Token;
-                if (checked ((int) objCAccessControl.ManageLogin (dataResponse1.Token, ref invokedByUI)) == -1)
+                if ((int)objCAccessControl.ManageLogin (dataResponse1.Token, ref tokenExpired) == -1)
                 {
-                    if (invokedByUI)
+                    if (tokenExpired)
                         dataResponse1.Token = string.Empty;
                     return dataResponse1;
                 }
@@ -1924,7 +1920,7 @@ namespace Wrench_Gateway
                 // A single request object is reused for all items. Every field below is reassigned
                 // on each pass, so no value carries over from the previous item.
                 oDataRequest = new RevisionInfoRequest();
-                for (index1 = 0; index1 < oRevisionInfoBulkRequest.RevisionInfo.Count; index1 = checked (index1 + 1))
+                for (index1 = 0; index1 < oRevisionInfoBulkRequest.RevisionInfo.Count; ++index1)
                 {
                     num = 0;
                     // Reset per item so an item that returns no rows is recorded as Error, even if
@@ -1932,7 +1928,7 @@ namespace Wrench_Gateway
                     returnCode = CEnumerator.ReturnCode.Error;
                     // A missing PROCESS_ID falls back to the 1-based position. For example, the
                     // first item with no id gets 1.
-                    processId = oRevisionInfoBulkRequest.RevisionInfo[index1].PROCESS_ID ?? checked(index1 + 1);
+                    processId = oRevisionInfoBulkRequest.RevisionInfo[index1].PROCESS_ID ?? index1 + 1;
                     moBaton.Messages.ProcessId = processId;
                     // A new field object per item, so an earlier item's rows keep their own
                     // PROCESS_ID.
@@ -1940,7 +1936,7 @@ namespace Wrench_Gateway
                     baseDataType.FieldName = "PROCESS_ID";
                     // ValueType 0 is used for the numeric PROCESS_ID value.
                     baseDataType.ValueType = 0;
-                    baseDataType.Value = (object)processId;
+                    baseDataType.Value = processId;
                     oDataRequest.OBJECT_ID = oRevisionInfoBulkRequest.RevisionInfo[index1].OBJECT_ID;
                     oDataRequest.OBJECT_TYPE_ID = oRevisionInfoBulkRequest.RevisionInfo[index1].OBJECT_TYPE_ID;
                     oDataRequest.ORDER_ID = oRevisionInfoBulkRequest.RevisionInfo[index1].ORDER_ID;
@@ -1972,7 +1968,7 @@ namespace Wrench_Gateway
                                 {
                                     // The rows are appended in item order, so a table's rows are
                                     // grouped by the item that produced them.
-                                    dataResponse1.DataList[dataResponse2.DataList.Keys.ElementAt(index2)].AddRange((IEnumerable<List<BaseDataType>>)dataResponse2.DataList[dataResponse2.DataList.Keys.ElementAt(index2)]);
+                                    dataResponse1.DataList[dataResponse2.DataList.Keys.ElementAt(index2)].AddRange(dataResponse2.DataList[dataResponse2.DataList.Keys.ElementAt(index2)]);
                                     returnCode = CEnumerator.ReturnCode.Success;
                                 }
                                 else

@@ -28,7 +28,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse CreateXchangeRequest(XchangeRequest xchangeRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -89,7 +89,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse GetEnrollWrenchXchangeOTP(BaseRequest obaseRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -143,7 +143,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse EnrollWrenchXchange(EnrollWrenchXchangeRequest enrollWrenchXchangeRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -197,7 +197,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetWrenchXchangeDetails(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -252,7 +252,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetWrenchXchangeSystemDetails(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -306,7 +306,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse FetchXChangeInbox(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -359,7 +359,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse FetchXChangeInboxItemDetails(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -412,7 +412,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse UpdateXChangeReceiptDetails(XchangeObjectLinkRequest enrollWrenchXchangeRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -468,7 +468,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetXChangeReceiptDetails(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -523,7 +523,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetXChangeOutbox(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -576,7 +576,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetXChangeHistory(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -630,7 +630,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetXChangeHistoryItemDetails(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -683,7 +683,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse UploadToFileShare(UploadRequest uploadRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -757,7 +757,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse DownloadFromFileShare(DownloadRequest downloadRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -828,7 +828,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetFileShareInfo(DataRequest oGetFileShareInfoRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -882,7 +882,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse UpdateXChange(XchangeInfoRequest xchangeRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -943,7 +943,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetWrenchXchange(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -999,7 +999,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse ManageXChangeFiles(XchangeFileManageRequest xchangeFileManageRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 

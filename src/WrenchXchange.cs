@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Wrench_DataContract.Utilities;
 using Wrench_Shared;
-using Wrench_Gateway;
 using Wrench_BizLogic;
 using Wrench_DataContract.WrenchXchange;
 
@@ -54,8 +53,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)nReturnCode;
                     return loProcessResponse;
                 }
-
-                Wrench_Utilities.CTools loUtility = new Wrench_Utilities.CTools(ref moBaton);
 
                 for (lnI = 0; lnI < xchangeRequest.xchangeDetails.Count; lnI++)
                 {
@@ -711,8 +708,6 @@ namespace Wrench_Gateway
                     return loProcessResponse;
                 }
 
-                Wrench_Utilities.CTools loUtility = new Wrench_Utilities.CTools(ref moBaton);
-
                 for (lnI = 0; lnI < uploadRequest.uploadDetail.Count; lnI++)
                 {
                     moBaton.Messages.ProcessId = (int)uploadRequest.uploadDetail[lnI].PROCESS_ID;
@@ -782,7 +777,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)nReturnCode;
                     return loProcessResponse;
                 }
-                Wrench_Utilities.CTools loUtility = new Wrench_Utilities.CTools(ref moBaton);
 
                 for (lnI = 0; lnI < downloadRequest.downloadDetail.Count; lnI++)
                 {
@@ -908,11 +902,9 @@ namespace Wrench_Gateway
                     return loProcessResponse;
                 }
 
-                Wrench_Utilities.CTools loUtility = new Wrench_Utilities.CTools(ref moBaton);
-
                 for (lnI = 0; lnI < xchangeRequest.xchangeInfo.Count; lnI++)
                 {
-                    moBaton.Messages.ProcessId = (int)lnI + 1;
+                    moBaton.Messages.ProcessId = lnI + 1;
                     nReturnCode = loWrenchXchange.UpdateXChange(xchangeRequest.xchangeInfo[lnI]);
                     moBaton.Messages.ProcessStatus = (int)nReturnCode;
                 }
@@ -1025,8 +1017,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)nReturnCode;
                     return loProcessResponse;
                 }
-
-                Wrench_Utilities.CTools loUtility = new Wrench_Utilities.CTools(ref moBaton);
 
                 for (lnI = 0; lnI < xchangeFileManageRequest.xchangeFileManage.Count; lnI++)
                 {

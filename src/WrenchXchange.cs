@@ -407,7 +407,7 @@ namespace Wrench_Gateway
         /// <summary>
         /// Update XChange ReceiptDetails
         /// </summary>
-        public ProcessResponse UpdateXChangeReceiptDetails(XchangeObjectLinkRequest enrollWrenchXchangeRequest)
+        public ProcessResponse UpdateXChangeReceiptDetails(XchangeObjectLinkRequest xchangeObjectLinkRequest)
         {
             CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
@@ -423,7 +423,7 @@ namespace Wrench_Gateway
             try
             {
                 loDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
-                loProcessResponse.Token = enrollWrenchXchangeRequest.Token;
+                loProcessResponse.Token = xchangeObjectLinkRequest.Token;
 
                 if (loAccessControl.ManageLogin(loProcessResponse.Token, ref bTokenReset) != CEnumerator.ReturnCode.Success)
                 {
@@ -436,7 +436,7 @@ namespace Wrench_Gateway
                 }
 
                 moBaton.Messages.ProcessId = 1;
-                nReturnCode = loWrenchXchange.UpdateXChangeReceiptDetails(enrollWrenchXchangeRequest.XchangeObjectLinkDetail);
+                nReturnCode = loWrenchXchange.UpdateXChangeReceiptDetails(xchangeObjectLinkRequest.XchangeObjectLinkDetail);
 
 
                 moBaton.Messages.ProcessStatus = (int)nReturnCode;

@@ -1387,13 +1387,13 @@ namespace Wrench_Gateway
             try
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
-                lnSourceType = (int)(long)oGetVendorPrequalificationDetails.objectProperties.Where(x => x.PROPERTY.ToUpper().Equals("PREQUALIFICATION_DTL_ID") && x.PROPERTY_VALUE is long).Select(x => Convert.ToInt64(x.PROPERTY_VALUE)).FirstOrDefault();
+                lnSourceType = (int)oGetVendorPrequalificationDetails.objectProperties.Where(x => x.PROPERTY.ToUpper().Equals("PREQUALIFICATION_DTL_ID") && x.PROPERTY_VALUE is long).Select(x => Convert.ToInt64(x.PROPERTY_VALUE)).FirstOrDefault();
                 if (oGetVendorPrequalificationDetails != null && oGetVendorPrequalificationDetails.SOURCE_ID != null && oGetVendorPrequalificationDetails.SOURCE_ID.Length > 0)
                 {
                     if (oAccessControl.ManageGuestLogin(oGetVendorPrequalificationDetails.AUTHENTICATION_ID, oGetVendorPrequalificationDetails.PASSWORD, 85,
                                                                         out lnSourceType, out lsKey, oGetVendorPrequalificationDetails.SOURCE_ID) == -1)
                     {
-                        moBaton.Messages.ProcessStatus = -1;
+                        moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.ProcessFailure;
                         return oDataResponse;
                     }
                 }
@@ -1402,7 +1402,7 @@ namespace Wrench_Gateway
                     if (oAccessControl.ManageGuestLogin(oGetVendorPrequalificationDetails.AUTHENTICATION_ID, oGetVendorPrequalificationDetails.PASSWORD, 85,
                                                                             out lnSourceType, out lsKey, "") == -1)
                     {
-                        moBaton.Messages.ProcessStatus = -1;
+                        moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.ProcessFailure;
                         return oDataResponse;
                     }
                 }

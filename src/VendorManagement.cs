@@ -205,8 +205,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 for (i = 0; i < oCreateVendorRegistration.VendorRegistrations.Count; i++)
                 {
                     moBaton.Messages.ProcessId = (int)oCreateVendorRegistration.VendorRegistrations[i].PROCESS_ID;
@@ -302,8 +300,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 for (i = 0; i < oManageVendorRegistration.VendorRegistrations.Count; i++)
                 {
                     moBaton.Messages.ProcessId = (int)oManageVendorRegistration.VendorRegistrations[i].PROCESS_ID;
@@ -369,8 +365,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oRejectVendorRegistrationRequest.rejectVendorRegistrations.Count; i++)
                 {
@@ -677,8 +671,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oManageCertifyVendorRegistration.certifyVendorRegistrations.Count; i++)
                 {
@@ -1036,8 +1028,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 for (i = 0; i < oCreateVendorPrequalificationInfoRequest.vendorPrequalificationInfos.Count; i++)
                 {
                     moBaton.Messages.ProcessId = (int)oCreateVendorPrequalificationInfoRequest.vendorPrequalificationInfos[i].PROCESS_ID;
@@ -1116,8 +1106,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 for (i = 0; i < oUpdateVendorPrequalificationInfoRequest.vendorPrequalificationInfos.Count; i++)
                 {
                     moBaton.Messages.ProcessId = (int)oUpdateVendorPrequalificationInfoRequest.vendorPrequalificationInfos[i].PROCESS_ID;
@@ -1195,8 +1183,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oRemoveVendorPrequalificationInfoRequest.vendorPrequalificationInfos.Count; i++)
                 {
@@ -1533,8 +1519,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oCTools = new CTools(ref moBaton);
-
                 for (i = 0; i < oVendorPrequalificationInfo.vendorPrequalificationInfos.Count; i++)
                 {
                     moBaton.Messages.ProcessId = (int)oVendorPrequalificationInfo.vendorPrequalificationInfos[i].PROCESS_ID;
@@ -1610,8 +1594,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 moBaton.Messages.ProcessId = (int)oVendorPrequalificationRequest.vendorPrequalifications[0].PROCESS_ID;
                 lnResult = oCVendorManagement.ManagePrequalificationRequest(oVendorPrequalificationRequest.vendorPrequalifications[0]);
@@ -1732,8 +1714,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oProcessPrequalificationRequest.processPrequalification.Count; i++)
                 {

@@ -31,8 +31,6 @@ namespace Wrench_Gateway
             bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
-            string lsSQL = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -95,8 +93,6 @@ namespace Wrench_Gateway
             bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
-            string lsSQL = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -160,8 +156,6 @@ namespace Wrench_Gateway
             bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
-            string lsSQL = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -259,8 +253,6 @@ namespace Wrench_Gateway
             bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
-            string lsSQL = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -338,9 +330,7 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -518,9 +508,7 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -642,9 +630,7 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -1000,9 +986,7 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -1078,9 +1062,7 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -1156,9 +1138,7 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -1236,8 +1216,6 @@ namespace Wrench_Gateway
             bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
-            string lsSQL = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -1300,8 +1278,6 @@ namespace Wrench_Gateway
             bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
-            string lsSQL = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -1491,9 +1467,7 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -1557,9 +1531,7 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
@@ -1687,9 +1659,7 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);

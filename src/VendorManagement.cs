@@ -37,7 +37,6 @@ namespace Wrench_Gateway
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             ProcessResponse oProcessResponse = new ProcessResponse();
 
             try
@@ -99,7 +98,6 @@ namespace Wrench_Gateway
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
 
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -162,7 +160,6 @@ namespace Wrench_Gateway
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
 
@@ -258,7 +255,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
             int lnSourceType = 0;
 
@@ -330,14 +326,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsGeneratedKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -400,7 +394,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -456,7 +449,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -508,14 +500,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsGeneratedKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -578,7 +568,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -630,14 +619,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsGeneratedKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -766,7 +753,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -824,7 +810,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -880,7 +865,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -936,7 +920,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -986,14 +969,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsGeneratedKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -1062,14 +1043,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsGeneratedKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -1138,14 +1117,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsGeneratedKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -1222,7 +1199,6 @@ namespace Wrench_Gateway
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             ProcessResponse oProcessResponse = new ProcessResponse();
 
             try
@@ -1284,7 +1260,6 @@ namespace Wrench_Gateway
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
 
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -1467,14 +1442,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsGeneratedKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -1538,7 +1511,6 @@ namespace Wrench_Gateway
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             ProcessResponse oProcessResponse = new ProcessResponse();
             int lnSourceType = -1;
 
@@ -1606,7 +1578,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -1659,14 +1630,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsGeneratedKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();

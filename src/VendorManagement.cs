@@ -31,15 +31,12 @@ namespace Wrench_Gateway
             bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
-            string lsSQL = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             ProcessResponse oProcessResponse = new ProcessResponse();
 
             try
@@ -95,15 +92,12 @@ namespace Wrench_Gateway
             bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
-            string lsSQL = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
 
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -160,15 +154,12 @@ namespace Wrench_Gateway
             bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
-            string lsSQL = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
 
@@ -204,8 +195,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oCreateVendorRegistration.VendorRegistrations.Count; i++)
                 {
@@ -261,14 +250,11 @@ namespace Wrench_Gateway
             bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
-            string lsSQL = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
             int lnSourceType = 0;
 
@@ -301,8 +287,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oManageVendorRegistration.VendorRegistrations.Count; i++)
                 {
@@ -342,16 +326,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
-            string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -369,8 +349,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oRejectVendorRegistrationRequest.rejectVendorRegistrations.Count; i++)
                 {
@@ -416,7 +394,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -472,7 +449,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -524,16 +500,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
-            string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -596,7 +568,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -648,16 +619,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
-            string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -677,8 +644,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oManageCertifyVendorRegistration.certifyVendorRegistrations.Count; i++)
                 {
@@ -788,7 +753,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -846,7 +810,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -902,7 +865,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -958,7 +920,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -1008,16 +969,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
-            string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -1035,8 +992,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oCreateVendorPrequalificationInfoRequest.vendorPrequalificationInfos.Count; i++)
                 {
@@ -1088,16 +1043,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
-            string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -1115,8 +1066,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oUpdateVendorPrequalificationInfoRequest.vendorPrequalificationInfos.Count; i++)
                 {
@@ -1168,16 +1117,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
-            string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -1195,8 +1140,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oRemoveVendorPrequalificationInfoRequest.vendorPrequalificationInfos.Count; i++)
                 {
@@ -1250,15 +1193,12 @@ namespace Wrench_Gateway
             bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
-            string lsSQL = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             ProcessResponse oProcessResponse = new ProcessResponse();
 
             try
@@ -1314,15 +1254,12 @@ namespace Wrench_Gateway
             bool bIsRollback = false;
             string lsGeneratedKey = string.Empty;
 
-            string lsSQL = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
 
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -1387,13 +1324,13 @@ namespace Wrench_Gateway
             try
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
-                lnSourceType = (int)(long)oGetVendorPrequalificationDetails.objectProperties.Where(x => x.PROPERTY.ToUpper().Equals("PREQUALIFICATION_DTL_ID") && x.PROPERTY_VALUE is long).Select(x => Convert.ToInt64(x.PROPERTY_VALUE)).FirstOrDefault();
+                lnSourceType = (int)oGetVendorPrequalificationDetails.objectProperties.Where(x => x.PROPERTY.ToUpper().Equals("PREQUALIFICATION_DTL_ID") && x.PROPERTY_VALUE is long).Select(x => Convert.ToInt64(x.PROPERTY_VALUE)).FirstOrDefault();
                 if (oGetVendorPrequalificationDetails != null && oGetVendorPrequalificationDetails.SOURCE_ID != null && oGetVendorPrequalificationDetails.SOURCE_ID.Length > 0)
                 {
                     if (oAccessControl.ManageGuestLogin(oGetVendorPrequalificationDetails.AUTHENTICATION_ID, oGetVendorPrequalificationDetails.PASSWORD, 85,
                                                                         out lnSourceType, out lsKey, oGetVendorPrequalificationDetails.SOURCE_ID) == -1)
                     {
-                        moBaton.Messages.ProcessStatus = -1;
+                        moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.ProcessFailure;
                         return oDataResponse;
                     }
                 }
@@ -1402,7 +1339,7 @@ namespace Wrench_Gateway
                     if (oAccessControl.ManageGuestLogin(oGetVendorPrequalificationDetails.AUTHENTICATION_ID, oGetVendorPrequalificationDetails.PASSWORD, 85,
                                                                             out lnSourceType, out lsKey, "") == -1)
                     {
-                        moBaton.Messages.ProcessStatus = -1;
+                        moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.ProcessFailure;
                         return oDataResponse;
                     }
                 }
@@ -1505,16 +1442,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
-            string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -1532,8 +1465,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oVendorPrequalificationInfo.vendorPrequalificationInfos.Count; i++)
                 {
@@ -1573,16 +1504,13 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
             string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             ProcessResponse oProcessResponse = new ProcessResponse();
             int lnSourceType = -1;
 
@@ -1610,8 +1538,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 moBaton.Messages.ProcessId = (int)oVendorPrequalificationRequest.vendorPrequalifications[0].PROCESS_ID;
                 lnResult = oCVendorManagement.ManagePrequalificationRequest(oVendorPrequalificationRequest.vendorPrequalifications[0]);
@@ -1652,7 +1578,6 @@ namespace Wrench_Gateway
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
             List<string> loKPIList = null;
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
-            string lsKey = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
 
             try
@@ -1705,16 +1630,12 @@ namespace Wrench_Gateway
         {
             moBaton = new CBaton();
             bool bIsRollback = false;
-            string lsSQL = string.Empty;
-            string lsGeneratedKey = string.Empty;
-            string lsFunction = string.Empty;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CVendorManagement oCVendorManagement = new CVendorManagement(ref moBaton);
 
             List<ProcessDetail> loProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode lnResult = CEnumerator.ReturnCode.ProcessFailure;
-            List<string> loKPIList = new List<string>();
             int i = 0;
 
             ProcessResponse oProcessResponse = new ProcessResponse();
@@ -1732,8 +1653,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)lnResult;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oProcessPrequalificationRequest.processPrequalification.Count; i++)
                 {

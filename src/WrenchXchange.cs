@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Wrench_DataContract.Utilities;
 using Wrench_Shared;
-using Wrench_Gateway;
 using Wrench_BizLogic;
 using Wrench_DataContract.WrenchXchange;
 
@@ -28,7 +27,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse CreateXchangeRequest(XchangeRequest xchangeRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -54,8 +53,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)nReturnCode;
                     return loProcessResponse;
                 }
-
-                Wrench_Utilities.CTools loUtility = new Wrench_Utilities.CTools(ref moBaton);
 
                 for (lnI = 0; lnI < xchangeRequest.xchangeDetails.Count; lnI++)
                 {
@@ -89,7 +86,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse GetEnrollWrenchXchangeOTP(BaseRequest obaseRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -143,7 +140,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse EnrollWrenchXchange(EnrollWrenchXchangeRequest enrollWrenchXchangeRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -197,7 +194,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetWrenchXchangeDetails(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -252,7 +249,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetWrenchXchangeSystemDetails(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -306,7 +303,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse FetchXChangeInbox(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -359,7 +356,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse FetchXChangeInboxItemDetails(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -410,9 +407,9 @@ namespace Wrench_Gateway
         /// <summary>
         /// Update XChange ReceiptDetails
         /// </summary>
-        public ProcessResponse UpdateXChangeReceiptDetails(XchangeObjectLinkRequest enrollWrenchXchangeRequest)
+        public ProcessResponse UpdateXChangeReceiptDetails(XchangeObjectLinkRequest xchangeObjectLinkRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -426,7 +423,7 @@ namespace Wrench_Gateway
             try
             {
                 loDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Start);
-                loProcessResponse.Token = enrollWrenchXchangeRequest.Token;
+                loProcessResponse.Token = xchangeObjectLinkRequest.Token;
 
                 if (loAccessControl.ManageLogin(loProcessResponse.Token, ref bTokenReset) != CEnumerator.ReturnCode.Success)
                 {
@@ -439,7 +436,7 @@ namespace Wrench_Gateway
                 }
 
                 moBaton.Messages.ProcessId = 1;
-                nReturnCode = loWrenchXchange.UpdateXChangeReceiptDetails(enrollWrenchXchangeRequest.XchangeObjectLinkDetail);
+                nReturnCode = loWrenchXchange.UpdateXChangeReceiptDetails(xchangeObjectLinkRequest.XchangeObjectLinkDetail);
 
 
                 moBaton.Messages.ProcessStatus = (int)nReturnCode;
@@ -468,7 +465,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetXChangeReceiptDetails(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -523,7 +520,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetXChangeOutbox(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -576,7 +573,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetXChangeHistory(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -630,7 +627,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetXChangeHistoryItemDetails(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -683,7 +680,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse UploadToFileShare(UploadRequest uploadRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -710,8 +707,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)nReturnCode;
                     return loProcessResponse;
                 }
-
-                Wrench_Utilities.CTools loUtility = new Wrench_Utilities.CTools(ref moBaton);
 
                 for (lnI = 0; lnI < uploadRequest.uploadDetail.Count; lnI++)
                 {
@@ -757,7 +752,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse DownloadFromFileShare(DownloadRequest downloadRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -782,7 +777,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)nReturnCode;
                     return loProcessResponse;
                 }
-                Wrench_Utilities.CTools loUtility = new Wrench_Utilities.CTools(ref moBaton);
 
                 for (lnI = 0; lnI < downloadRequest.downloadDetail.Count; lnI++)
                 {
@@ -828,7 +822,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetFileShareInfo(DataRequest oGetFileShareInfoRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -882,7 +876,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse UpdateXChange(XchangeInfoRequest xchangeRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -908,11 +902,9 @@ namespace Wrench_Gateway
                     return loProcessResponse;
                 }
 
-                Wrench_Utilities.CTools loUtility = new Wrench_Utilities.CTools(ref moBaton);
-
                 for (lnI = 0; lnI < xchangeRequest.xchangeInfo.Count; lnI++)
                 {
-                    moBaton.Messages.ProcessId = (int)lnI + 1;
+                    moBaton.Messages.ProcessId = lnI + 1;
                     nReturnCode = loWrenchXchange.UpdateXChange(xchangeRequest.xchangeInfo[lnI]);
                     moBaton.Messages.ProcessStatus = (int)nReturnCode;
                 }
@@ -943,7 +935,7 @@ namespace Wrench_Gateway
         /// </summary>
         public DataResponse GetWrenchXchange(DataRequest dataRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             DataResponse loDataResponse = new DataResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -999,7 +991,7 @@ namespace Wrench_Gateway
         /// </summary>
         public ProcessResponse ManageXChangeFiles(XchangeFileManageRequest xchangeFileManageRequest)
         {
-            CEnumerator.ReturnCode nReturnCode = (CEnumerator.ReturnCode)(-1);
+            CEnumerator.ReturnCode nReturnCode = CEnumerator.ReturnCode.Failure;
             ProcessResponse loProcessResponse = new ProcessResponse();
             List<ProcessDetail> oProcessDetailsExitHandler = new List<ProcessDetail>();
 
@@ -1025,8 +1017,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)nReturnCode;
                     return loProcessResponse;
                 }
-
-                Wrench_Utilities.CTools loUtility = new Wrench_Utilities.CTools(ref moBaton);
 
                 for (lnI = 0; lnI < xchangeFileManageRequest.xchangeFileManage.Count; lnI++)
                 {

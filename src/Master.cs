@@ -1237,7 +1237,7 @@ namespace Wrench_Gateway
             CAccessControl oCAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             ProcessResponse oProcessResponse = new ProcessResponse();
-            CMaster oVoyageBiz = new CMaster(ref oBaton);
+            CMaster oMasterBiz = new CMaster(ref oBaton);
             List<ProcessDetail> colProcessdet = new List<ProcessDetail>();
             List<String> oMessage = new List<string>();
             int iIndex = 0;
@@ -1265,7 +1265,7 @@ namespace Wrench_Gateway
                 for (; iIndex < oBlockMasterRequest.blockMaster.Count; iIndex++)
                 {
                     oBaton.Messages.ProcessId = (int)oBlockMasterRequest.blockMaster[iIndex].PROCESS_ID;
-                    eReturnCode = oVoyageBiz.ManagePredefinedLov(oBlockMasterRequest.blockMaster[iIndex]);
+                    eReturnCode = oMasterBiz.ManagePredefinedLov(oBlockMasterRequest.blockMaster[iIndex]);
                     // The latest status is recorded for the current entry.
                     oBaton.Messages.ProcessStatus = (int)eReturnCode;
                 }
@@ -1287,7 +1287,7 @@ namespace Wrench_Gateway
 
                 oCAccessControl = null;
                 oCDiagnostics = null;
-                oVoyageBiz = null;
+                oMasterBiz = null;
                 colProcessdet = null;
             }
             return oProcessResponse;

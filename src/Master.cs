@@ -40,8 +40,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<OutputCreateCostCode> olstOutput = new List<OutputCreateCostCode>();
-            List<String> omanageCostCode = new List<string>();
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
             {
@@ -134,7 +132,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<String> omanageCostCode = new List<string>();
             Int32 iInc = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -284,7 +281,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<String> omanageCostCode = new List<string>();
             Int32 iInc = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -383,7 +379,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<String> omanageCostCode = new List<string>();
             Int32 iInc = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -459,7 +454,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<String> omanageCostCode = new List<string>();
             Int32 iInc = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -794,7 +788,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<String> omanageCostCode = new List<string>();
             Int32 iInc = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -889,7 +882,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<String> omanageCostCode = new List<string>();
             Int32 iInc = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -964,7 +956,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<String> omanageCostCode = new List<string>();
             Int32 iInc = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
             try

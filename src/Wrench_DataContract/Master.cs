@@ -105,7 +105,4 @@ namespace Wrench_DataContract.Master
         public long? LOV_ID { get; set; }
         public string LOV_VALUE { get; set; }
     }
-
-    /// <summary>The outcome of a cost-code creation; the user-disabling gateway declares a list of it.</summary>
-    public class OutputCreateCostCode { }
 }

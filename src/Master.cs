@@ -66,7 +66,6 @@ namespace Wrench_Gateway
                     // ProcessDetails with the failure status just recorded on the baton.
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 // Items run in request order, each under its own process id. An empty list gives a
                 // response with no item work and only the messages from login and diagnostics. A
                 // null list throws, and the exception is caught below.
@@ -155,7 +154,6 @@ namespace Wrench_Gateway
                     // The finally block still runs, so the failure status reaches ProcessDetails.
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 iInc = 0;
                 // Each profile is handled under its own PROCESS_ID. A failed profile does not stop
                 // the ones after it. A null profile list throws into the catch below.
@@ -300,7 +298,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
 
                 iInc = 0;
 
@@ -397,7 +394,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 iInc = 0;
                 // Updates run one item at a time in request order. No id is returned, unlike the
                 // create path. A null list throws into the catch below.
@@ -472,7 +468,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 iInc = 0;
                 // Each removal is attempted separately. A failed item does not stop the rest, and
                 // no ids are returned.
@@ -670,7 +665,6 @@ namespace Wrench_Gateway
                     oBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref oBaton);
 
                 iIndex = 0;
                 // Each origin entry is handled under its own process id, in request order. A
@@ -806,7 +800,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
 
                 iInc = 0;
 
@@ -900,7 +893,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 iInc = 0;
                 // Updates run in request order. No ids are returned, and a failed item does not
                 // stop later ones.
@@ -974,7 +966,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 iInc = 0;
                 // Each RFI type is removed separately. A failed item does not stop the rest.
                 for (; iInc < oRFITypeMasterRequest.rfiTypes.Count; iInc++)
@@ -1248,7 +1239,6 @@ namespace Wrench_Gateway
                     oBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref oBaton);
 
                 iIndex = 0;
                 // Each blockMaster entry goes to ManagePredefinedLov under its own process id. A

@@ -1034,7 +1034,7 @@ namespace Wrench_Gateway
                 // The status is preset to -1 before the business call. Whatever ends on the baton
                 // is the business call's own status or this preset.
                 moBaton.Messages.ProcessId = 1;
-                moBaton.Messages.ProcessStatus = -1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Failure;
                 // The response is passed by ref, so GetRFITypeDetails fills it directly. It may
                 // also replace the object. A non-success result returns early, but finally still
                 // attaches ProcessDetails.
@@ -1103,7 +1103,7 @@ namespace Wrench_Gateway
                 }
                 moBaton.Messages.ProcessId = 1;
                 // The status is preset to -1 before the business call.
-                moBaton.Messages.ProcessStatus = -1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Failure;
                 // The business call writes into oDataResponse by ref. Both the success and
                 // non-success paths return this same variable.
                 if (oCMaster.GetRFITypeList(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.Success)
@@ -1170,7 +1170,7 @@ namespace Wrench_Gateway
                 }
                 moBaton.Messages.ProcessId = 1;
                 // The status is preset to -1 before the business call.
-                moBaton.Messages.ProcessStatus = -1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Failure;
                 // The response is filled by ref. ProcessDetails is attached in finally on either
                 // outcome.
                 if (oCMaster.GetDocSheetSizeStandardList(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.Success)
@@ -1306,7 +1306,7 @@ namespace Wrench_Gateway
                 }
                 moBaton.Messages.ProcessId = 1;
                 // The status is preset to -1 before the business call.
-                moBaton.Messages.ProcessStatus = -1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Failure;
                 // The response is filled by ref, and both outcomes return it with details attached
                 // in finally.
                 if (oCMaster.GetActivityMasterList(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.Success)
@@ -1374,7 +1374,7 @@ namespace Wrench_Gateway
                 }
                 moBaton.Messages.ProcessId = 1;
                 // The status is preset to -1 before the business call.
-                moBaton.Messages.ProcessStatus = -1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Failure;
                 // The response is filled by ref. A non-success result returns early, but finally
                 // still runs.
                 if (oCMaster.GetActivityMasterDetails(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.Success)

@@ -35,7 +35,7 @@ namespace Wrench_Gateway
 
             CAccessControl bizAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
-            CProjects bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+            CProjects bizProjects = new CProjects(ref moBaton);
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.FAILURE;
             List<string> listOfAccessCode = new List<string>();
@@ -75,7 +75,7 @@ namespace Wrench_Gateway
                     // ProcessId is set before the business call so that any message raised for
                     // this item carries this item's id in ProcessDetails.
                     this.moBaton.Messages.ProcessId = (Int32)orderPrequalificationTemplateRequest.orderPrequalificationTemplate[iCounter].PROCESS_ID;
-                    eReturnCode = bizOrderPrequalificationTemplate.ManageOrderPrequalificationTemplate(orderPrequalificationTemplateRequest.orderPrequalificationTemplate[iCounter]);
+                    eReturnCode = bizProjects.ManageOrderPrequalificationTemplate(orderPrequalificationTemplateRequest.orderPrequalificationTemplate[iCounter]);
                     // ProcessStatus is overwritten on every pass, so the status left on the baton
                     // after the loop is only that of the last item.
                     this.moBaton.Messages.ProcessStatus = (int)eReturnCode;
@@ -109,7 +109,7 @@ namespace Wrench_Gateway
 
                 bizAccessControl = null;
                 objDiagnostics = null;
-                bizOrderPrequalificationTemplate = null;
+                bizProjects = null;
                 listProcessDetail = null;
             }
 
@@ -128,7 +128,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderPrequalificationTemplate = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -152,7 +152,7 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // The ProcessId is fixed at 1 because a read has a single process. Status starts
                 // at FAILURE so that, if the business call throws, the failure status is what
@@ -161,7 +161,7 @@ namespace Wrench_Gateway
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
                 // Only DataList is copied from the business result. Any other fields on that
                 // result are not passed to the caller.
-                oDataResponse.DataList = bizOrderPrequalificationTemplate.GetPrequalificationTemplateList(getPrequalificationTemplateListRequest).DataList;
+                oDataResponse.DataList = bizProjects.GetPrequalificationTemplateList(getPrequalificationTemplateListRequest).DataList;
 
             }
             catch (Exception ex)
@@ -218,7 +218,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderPrequalificationTemplate = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -242,13 +242,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // Status is preset to FAILURE so that an exception in the call below leaves a
                 // failed status for ExitHandler.
                 this.moBaton.Messages.ProcessId = 1;
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
-                oDataResponse.DataList = bizOrderPrequalificationTemplate.GetOrderPrequalificationTemplates(getOrderPrequalificationTemplates).DataList;
+                oDataResponse.DataList = bizProjects.GetOrderPrequalificationTemplates(getOrderPrequalificationTemplates).DataList;
 
             }
             catch (Exception ex)
@@ -302,7 +302,7 @@ namespace Wrench_Gateway
 
             CAccessControl bizAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
-            CProjects bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+            CProjects bizProjects = new CProjects(ref moBaton);
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.FAILURE;
             List<string> listOfAccessCode = new List<string>();
@@ -333,7 +333,7 @@ namespace Wrench_Gateway
                 for (iCounter = 0; iCounter < oSpecialisationRequest.specialisations.Count; iCounter++)
                 {
                     this.moBaton.Messages.ProcessId = (Int32)oSpecialisationRequest.specialisations[iCounter].PROCESS_ID;
-                    eReturnCode = bizOrderPrequalificationTemplate.ManageOrderSpecialisation(oSpecialisationRequest.specialisations[iCounter]);
+                    eReturnCode = bizProjects.ManageOrderSpecialisation(oSpecialisationRequest.specialisations[iCounter]);
                     // Only successful items get an ObjectInfo entry. Failed items show up only
                     // through ProcessDetails.
                     if (eReturnCode == CEnumerator.ReturnCode.SUCCESS)
@@ -376,7 +376,7 @@ namespace Wrench_Gateway
 
                 bizAccessControl = null;
                 objDiagnostics = null;
-                bizOrderPrequalificationTemplate = null;
+                bizProjects = null;
                 listProcessDetail = null;
             }
 
@@ -395,7 +395,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderPrequalificationTemplate = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -419,13 +419,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // ProcessId is fixed at 1 and status starts at FAILURE, so an exception below is
                 // reported as a failure of process 1.
                 this.moBaton.Messages.ProcessId = 1;
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
-                oDataResponse.DataList = bizOrderPrequalificationTemplate.GetOrderSpecialisationList(oDataRequest).DataList;
+                oDataResponse.DataList = bizProjects.GetOrderSpecialisationList(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -476,7 +476,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderSpec = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -500,13 +500,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderSpec = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // Status is preset to FAILURE before the read so that a throw leaves process 1
                 // marked failed.
                 this.moBaton.Messages.ProcessId = 1;
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
-                oDataResponse.DataList = bizOrderSpec.GetOrderSpecialisationDetails(odataRequest).DataList;
+                oDataResponse.DataList = bizProjects.GetOrderSpecialisationDetails(odataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -556,7 +556,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderPrequalificationTemplate = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -580,13 +580,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // ProcessId is fixed at 1 and status starts at FAILURE, for the same reason as in
                 // the other read methods.
                 this.moBaton.Messages.ProcessId = 1;
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
-                oDataResponse.DataList = bizOrderPrequalificationTemplate.GetOrderUserRoles(oDataRequest).DataList;
+                oDataResponse.DataList = bizProjects.GetOrderUserRoles(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -636,7 +636,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderPrequalificationTemplate = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -660,13 +660,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // Status is preset to FAILURE so that an exception in GetOrderAreaUsage is
                 // reported as failed.
                 this.moBaton.Messages.ProcessId = 1;
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
-                oDataResponse.DataList = bizOrderPrequalificationTemplate.GetOrderAreaUsage(oDataRequest).DataList;
+                oDataResponse.DataList = bizProjects.GetOrderAreaUsage(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -720,7 +720,7 @@ namespace Wrench_Gateway
 
             CAccessControl bizAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
-            CProjects bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+            CProjects bizProjects = new CProjects(ref moBaton);
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.FAILURE;
             List<string> listOfAccessCode = new List<string>();
@@ -752,7 +752,7 @@ namespace Wrench_Gateway
                 for (iCounter = 0; iCounter < oProjectRFITypeRequest.projectRFITypes.Count; iCounter++)
                 {
                     this.moBaton.Messages.ProcessId = (Int32)oProjectRFITypeRequest.projectRFITypes[iCounter].PROCESS_ID;
-                    eReturnCode = bizOrderPrequalificationTemplate.ManageProjectRFITypes(oProjectRFITypeRequest.projectRFITypes[iCounter]);
+                    eReturnCode = bizProjects.ManageProjectRFITypes(oProjectRFITypeRequest.projectRFITypes[iCounter]);
                     // Only successful saves are listed in ObjectInfo. ObjectInfo stays null if
                     // none succeed.
                     if (eReturnCode == CEnumerator.ReturnCode.SUCCESS)
@@ -787,7 +787,7 @@ namespace Wrench_Gateway
 
                 bizAccessControl = null;
                 objDiagnostics = null;
-                bizOrderPrequalificationTemplate = null;
+                bizProjects = null;
                 listProcessDetail = null;
             }
 
@@ -806,7 +806,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderSpec = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -830,13 +830,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderSpec = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // ProcessId is fixed at 1 and status starts at FAILURE, so a throw below leaves a
                 // failed result.
                 this.moBaton.Messages.ProcessId = 1;
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
-                oDataResponse.DataList = bizOrderSpec.GetProjectRFICoordinator(oDataRequest).DataList;
+                oDataResponse.DataList = bizProjects.GetProjectRFICoordinator(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -886,7 +886,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderPrequalificationTemplate = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -910,13 +910,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // Status is preset to FAILURE before the read so that an exception is reported as
                 // a failed process 1.
                 this.moBaton.Messages.ProcessId = 1;
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
-                oDataResponse.DataList = bizOrderPrequalificationTemplate.GetProjectRFITypes(oDataRequest).DataList;
+                oDataResponse.DataList = bizProjects.GetProjectRFITypes(oDataRequest).DataList;
 
             }
             catch (Exception ex)

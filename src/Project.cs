@@ -38,7 +38,6 @@ namespace Wrench_Gateway
             CProjects bizProjects = new CProjects(ref moBaton);
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.FAILURE;
-            List<string> listOfAccessCode = new List<string>();
             int iCounter = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
 
@@ -66,8 +65,6 @@ namespace Wrench_Gateway
                     this.moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-
-                CTools oCommonUtilities = new CTools(ref moBaton);
 
                 // An empty list runs no iterations, so ProcessStatus is never set here.
                 for (iCounter = 0; iCounter < orderPrequalificationTemplateRequest.orderPrequalificationTemplate.Count; iCounter++)
@@ -305,7 +302,6 @@ namespace Wrench_Gateway
             CProjects bizProjects = new CProjects(ref moBaton);
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.FAILURE;
-            List<string> listOfAccessCode = new List<string>();
             int iCounter = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
 
@@ -326,8 +322,6 @@ namespace Wrench_Gateway
                     this.moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-
-                CTools oCommonUtilities = new CTools(ref moBaton);
 
                 // An empty list leaves ObjectInfo null and sets no ProcessStatus.
                 for (iCounter = 0; iCounter < oSpecialisationRequest.specialisations.Count; iCounter++)
@@ -723,7 +717,6 @@ namespace Wrench_Gateway
             CProjects bizProjects = new CProjects(ref moBaton);
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.FAILURE;
-            List<string> listOfAccessCode = new List<string>();
             int iCounter = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
 
@@ -744,8 +737,6 @@ namespace Wrench_Gateway
                     this.moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-
-                CTools oCommonUtilities = new CTools(ref moBaton);
 
                 // Items are processed in list order. A throw on one item skips all the items after
                 // it.

@@ -12,7 +12,6 @@ using Wrench_DataContract.Utilities;
 using Wrench_MessageBank;
 using Wrench_Shared;
 using Wrench_Utilities;
-using WrenchShared = Wrench_Shared;
 using Wrench_DataContract.WorkBreakdownStructure;
 
 namespace Wrench_Gateway
@@ -142,7 +141,7 @@ namespace Wrench_Gateway
             CAccessControl oAccessControl = new CAccessControl(ref oBaton); bool bExpired = false;
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton); CTools oCTools;
-            WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             List<string> rsMessages = new List<string>(); string sErrorMessageTemp = string.Empty; DataSet oProcessInputData;
             string sMessage = string.Empty; int iRetVal = (int)Enumerators.ReturnCode.Failed;
             int iRowCount = 0, iProcessId = 0;
@@ -198,7 +197,7 @@ namespace Wrench_Gateway
                     // ValidationFailed. Other return codes leave the previous value. For example,
                     // Success followed by ValidationFailed returns ValidationFailed.
                     if (eReturnCode == Enumerators.ReturnCode.Success)
-                        iRetVal = (int)WrenchShared.CEnumerator.ReturnCode.Success;
+                        iRetVal = (int)Enumerators.ReturnCode.Success;
                     if (eReturnCode == Enumerators.ReturnCode.ValidationFailed)
                         iRetVal = (int)Enumerators.ReturnCode.ValidationFailed;
 
@@ -282,7 +281,7 @@ namespace Wrench_Gateway
             CAccessControl oAccessControl = new CAccessControl(ref oBaton); bool bExpired = false;
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton); CTools oCTools;
-            WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             List<string> rsMessages = new List<string>(); string sErrorMessageTemp = string.Empty; DataSet oProcessInputData;
             string sMessage = string.Empty; int iRetVal = (int)Enumerators.ReturnCode.Failed;
             int iRowCount = 0, iProcessId = 0;
@@ -319,7 +318,7 @@ namespace Wrench_Gateway
                     // As in ManageTaskEventLog, the last Success or ValidationFailed across the
                     // processes decides the returned value.
                     if (eReturnCode == Enumerators.ReturnCode.Success)
-                        iRetVal = (int)WrenchShared.CEnumerator.ReturnCode.Success;
+                        iRetVal = (int)Enumerators.ReturnCode.Success;
                     if (eReturnCode == Enumerators.ReturnCode.ValidationFailed)
                         iRetVal = (int)Enumerators.ReturnCode.ValidationFailed;
 
@@ -427,7 +426,7 @@ namespace Wrench_Gateway
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             List<String> rsMessages = new List<String>();
             DataResponse oGetAdvancedTaskListResponse = new DataResponse();
 
@@ -482,7 +481,7 @@ namespace Wrench_Gateway
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             List<String> rsMessages = new List<String>();
             DataResponse oGetDPRReportlogResponse = new DataResponse();
 
@@ -530,7 +529,7 @@ namespace Wrench_Gateway
             ProcessResponse oProcessResponse = new ProcessResponse();
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             List<String> rsMessages = new List<String>();
             int iIndex = 0;
             try
@@ -587,7 +586,7 @@ namespace Wrench_Gateway
             ProcessResponse oProcessResponse = new ProcessResponse();
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             List<String> rsMessages = new List<String>();
             int iIndex = 0;
             try
@@ -639,7 +638,7 @@ namespace Wrench_Gateway
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             List<String> rsMessages = new List<String>();
             DataResponse oSmartSchedulingResponse = new DataResponse();
             try
@@ -685,7 +684,7 @@ namespace Wrench_Gateway
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             SmartScheduleResponse oSmartSchedulingResponse = new SmartScheduleResponse();
             List<String> rsMessages = new List<String>();
             try
@@ -740,7 +739,7 @@ namespace Wrench_Gateway
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             ProcessResponse oProcessResponse = new ProcessResponse();
             List<String> rsMessages = new List<String>();
            
@@ -788,7 +787,7 @@ namespace Wrench_Gateway
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             ProcessResponse oProcessResponse = new ProcessResponse();
             List<String> rsMessages = new List<String>();
             
@@ -836,7 +835,7 @@ namespace Wrench_Gateway
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             List<String> rsMessages = new List<String>();
             DataResponse oGetDeliverableLinkListResponse = new DataResponse();
             try

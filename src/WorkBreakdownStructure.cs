@@ -445,7 +445,6 @@ namespace Wrench_Gateway
                     return oGetAdvancedTaskListResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
                 // This is a single request, so every message is filed under process 1.
                 oBaton.Messages.ProcessId = 1;
                 oGetAdvancedTaskListResponse.DataList = oCWBS.GetAdvancedTaskList(oGetAdvancedTaskList).DataList;
@@ -496,7 +495,6 @@ namespace Wrench_Gateway
                     return oGetDPRReportlogResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
                 oBaton.Messages.ProcessId = 1;
                 oGetDPRReportlogResponse.DataList = oCWBS.GetDPRReportlog(oGetDPRReportlog).DataList;
             }
@@ -542,8 +540,6 @@ namespace Wrench_Gateway
                     oBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref oBaton);
 
                 // A null tasks list throws here. The exception is caught and the failure is
                 // reported through the messages.
@@ -600,8 +596,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
-
                 for (iIndex = 0; iIndex < oWBSRequest.wbs.Count; iIndex++)
                 {
                     oBaton.Messages.ProcessId = (int)oWBSRequest.wbs[iIndex].PROCESS_ID;
@@ -652,7 +646,6 @@ namespace Wrench_Gateway
                     return oSmartSchedulingResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
                 oBaton.Messages.ProcessId = 1;
                 oSmartSchedulingResponse.DataList = oCWBS.GetSmartScheduledTaskList(oDataRequest).DataList;
             }
@@ -698,7 +691,6 @@ namespace Wrench_Gateway
                     return oSmartSchedulingResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
                 oBaton.Messages.ProcessId = 1;
                 // The whole response object is replaced by the business logic's result. The token
                 // is set again afterwards, so the caller always gets back its own request token.
@@ -754,7 +746,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
                 oBaton.Messages.ProcessId = 1;
                 eReturnCode = oCWBS.UpdateCriticalPath(oRequest);
                 oBaton.Messages.ProcessStatus = (int)eReturnCode;
@@ -802,7 +793,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
                 oBaton.Messages.ProcessId = 1;
                 eReturnCode = oCWBS.RescheduleUnCompletedTasks(oRequest);
                 oBaton.Messages.ProcessStatus = (int)eReturnCode;
@@ -849,7 +839,6 @@ namespace Wrench_Gateway
                     return oGetDeliverableLinkListResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
                 oBaton.Messages.ProcessId = 1;
                 oGetDeliverableLinkListResponse.DataList = oCWBS.GetScheduleDeliverableLinkList(oDataRequest).DataList;
             }

@@ -43,7 +43,7 @@ namespace Wrench_Gateway
         /// </summary>
         public int GetPlannedProgressAsOn(ref string sToken, int iTaskId,DateTime dAsOnDate, ref DataSet oDsProgress, ref string[] rsError)
         {
-            oBaton = new CBaton(); string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton();
             CAccessControl oAccessControl = new CAccessControl(ref oBaton); bool bExpired = false;
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton); int iEvalReturn = (int)Enumerators.ReturnCode.Failed, iRetVal = (int)Enumerators.ReturnCode.Failed;
@@ -97,7 +97,7 @@ namespace Wrench_Gateway
         /// </summary>
         public int GetSchemaManageTaskEventLog(ref string sToken, ref DataSet roDsSchema, ref string[] rsError)
         {
-            oBaton = new CBaton(); string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton();
             CAccessControl oAccessControl = new CAccessControl(ref oBaton); bool bExpired = false;
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton); int iRetVal = (int)Enumerators.ReturnCode.Failed;
@@ -142,7 +142,7 @@ namespace Wrench_Gateway
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton); CTools oCTools;
             Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
-            List<string> rsMessages = new List<string>(); string sErrorMessageTemp = string.Empty; DataSet oProcessInputData;
+            List<string> rsMessages = new List<string>(); DataSet oProcessInputData;
             string sMessage = string.Empty; int iRetVal = (int)Enumerators.ReturnCode.Failed;
             int iRowCount = 0, iProcessId = 0;
             try
@@ -282,7 +282,7 @@ namespace Wrench_Gateway
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton); CTools oCTools;
             Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
-            List<string> rsMessages = new List<string>(); string sErrorMessageTemp = string.Empty; DataSet oProcessInputData;
+            List<string> rsMessages = new List<string>(); DataSet oProcessInputData;
             string sMessage = string.Empty; int iRetVal = (int)Enumerators.ReturnCode.Failed;
             int iRowCount = 0, iProcessId = 0;
             try
@@ -379,7 +379,7 @@ namespace Wrench_Gateway
         /// </summary>
         public int GetTaskEventLogDetails(ref string sToken, int iEventLogId, List<int> iVersionList, ref DataSet oDsTaskEventLogDetails, ref string[] rsError)
         {
-            oBaton = new CBaton(); string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton();
             CAccessControl oAccessControl = new CAccessControl(ref oBaton); bool bExpired = false;
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton); int iEvalReturn = (int)Enumerators.ReturnCode.Failed, iRetVal = (int)Enumerators.ReturnCode.Failed;
@@ -422,7 +422,7 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public DataResponse GetAdvancedTaskList(DataRequest oGetAdvancedTaskList)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
@@ -476,7 +476,7 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public DataResponse GetDPRReportlog(DataRequest oGetDPRReportlog)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
@@ -522,7 +522,7 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public ProcessResponse ManageTaskRuleLinking(TaskRequest oTaskRequest)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             ProcessResponse oProcessResponse = new ProcessResponse();
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
@@ -577,7 +577,7 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public ProcessResponse LockUnlockWBS(WBSRequest oWBSRequest)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             ProcessResponse oProcessResponse = new ProcessResponse();
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
@@ -628,7 +628,7 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public DataResponse GetSmartScheduledTaskList(DataRequest oDataRequest)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
@@ -673,7 +673,7 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public SmartScheduleResponse SmartScheduleWBS(SmartScheduleRequest oRequest, ref List<ScheduleTaskDetails> scheduleTaskList)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
@@ -727,7 +727,7 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public ProcessResponse UpdateCriticalPath(RescheduleTaskDetails oRequest)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
@@ -774,7 +774,7 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public ProcessResponse RescheduleUnCompletedTasks(RescheduleTaskDetails oRequest)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
@@ -821,7 +821,7 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public DataResponse GetScheduleDeliverableLinkList(DataRequest oDataRequest)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);

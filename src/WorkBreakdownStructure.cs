@@ -174,9 +174,7 @@ namespace Wrench_Gateway
                 // iteration has a target in the caller's DataSet.
                 if (!roDsInput.Tables.Contains("PROCESS_DETAILS"))
                 {
-                    DataTable dtOutputProcessDetails = null;
-                    dtOutputProcessDetails = new DataTable();
-                    dtOutputProcessDetails = oCTools.CreateTableProcessDetails();
+                    DataTable dtOutputProcessDetails = oCTools.CreateTableProcessDetails();
                     roDsInput.Tables.Add(dtOutputProcessDetails);
                 }
 
@@ -184,7 +182,6 @@ namespace Wrench_Gateway
                 // process.
                 for (int i = 0; i < iRowCount; i++)
                 {
-                    oProcessInputData = new DataSet();
                     // A PROCESS_ID that cannot be parsed leaves iProcessId at 0, and the subset is
                     // then fetched for process 0.
                     int.TryParse(roDsInput.Tables["INPUT_MAIN"].Rows[i]["PROCESS_ID"].ToString(), out iProcessId);
@@ -310,7 +307,6 @@ namespace Wrench_Gateway
 
                 for (int i = 0; i < iRowCount; i++)
                 {
-                    oProcessInputData = new DataSet();
                     int.TryParse(roDsInput.Tables["INPUT_MAIN"].Rows[i]["PROCESS_ID"].ToString(), out iProcessId);
                     oProcessInputData = oCTools.GetSingleProcessInputData<DataSet>(iProcessId, roDsInput, true);
                     eReturnCode = oCWBS.ValidateManageTaskEventLog(oProcessInputData);

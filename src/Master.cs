@@ -40,8 +40,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<OutputCreateCostCode> olstOutput = new List<OutputCreateCostCode>();
-            List<String> omanageCostCode = new List<string>();
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
             {
@@ -68,7 +66,6 @@ namespace Wrench_Gateway
                     // ProcessDetails with the failure status just recorded on the baton.
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 // Items run in request order, each under its own process id. An empty list gives a
                 // response with no item work and only the messages from login and diagnostics. A
                 // null list throws, and the exception is caught below.
@@ -134,7 +131,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<String> omanageCostCode = new List<string>();
             Int32 iInc = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -158,7 +154,6 @@ namespace Wrench_Gateway
                     // The finally block still runs, so the failure status reaches ProcessDetails.
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 iInc = 0;
                 // Each profile is handled under its own PROCESS_ID. A failed profile does not stop
                 // the ones after it. A null profile list throws into the catch below.
@@ -284,7 +279,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<String> omanageCostCode = new List<string>();
             Int32 iInc = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -304,7 +298,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
 
                 iInc = 0;
 
@@ -383,7 +376,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<String> omanageCostCode = new List<string>();
             Int32 iInc = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -402,7 +394,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 iInc = 0;
                 // Updates run one item at a time in request order. No id is returned, unlike the
                 // create path. A null list throws into the catch below.
@@ -459,7 +450,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<String> omanageCostCode = new List<string>();
             Int32 iInc = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -478,7 +468,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 iInc = 0;
                 // Each removal is attempted separately. A failed item does not stop the rest, and
                 // no ids are returned.
@@ -676,7 +665,6 @@ namespace Wrench_Gateway
                     oBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref oBaton);
 
                 iIndex = 0;
                 // Each origin entry is handled under its own process id, in request order. A
@@ -794,7 +782,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<String> omanageCostCode = new List<string>();
             Int32 iInc = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -813,7 +800,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
 
                 iInc = 0;
 
@@ -889,7 +875,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<String> omanageCostCode = new List<string>();
             Int32 iInc = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -908,7 +893,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 iInc = 0;
                 // Updates run in request order. No ids are returned, and a failed item does not
                 // stop later ones.
@@ -964,7 +948,6 @@ namespace Wrench_Gateway
             CMaster oMasterBiz = new CMaster(ref moBaton);
             List<ProcessDetail> colProcessDetails = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.Failure;
-            List<String> omanageCostCode = new List<string>();
             Int32 iInc = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
             try
@@ -983,7 +966,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 iInc = 0;
                 // Each RFI type is removed separately. A failed item does not stop the rest.
                 for (; iInc < oRFITypeMasterRequest.rfiTypes.Count; iInc++)
@@ -1052,7 +1034,7 @@ namespace Wrench_Gateway
                 // The status is preset to -1 before the business call. Whatever ends on the baton
                 // is the business call's own status or this preset.
                 moBaton.Messages.ProcessId = 1;
-                moBaton.Messages.ProcessStatus = -1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Failure;
                 // The response is passed by ref, so GetRFITypeDetails fills it directly. It may
                 // also replace the object. A non-success result returns early, but finally still
                 // attaches ProcessDetails.
@@ -1121,7 +1103,7 @@ namespace Wrench_Gateway
                 }
                 moBaton.Messages.ProcessId = 1;
                 // The status is preset to -1 before the business call.
-                moBaton.Messages.ProcessStatus = -1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Failure;
                 // The business call writes into oDataResponse by ref. Both the success and
                 // non-success paths return this same variable.
                 if (oCMaster.GetRFITypeList(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.Success)
@@ -1188,7 +1170,7 @@ namespace Wrench_Gateway
                 }
                 moBaton.Messages.ProcessId = 1;
                 // The status is preset to -1 before the business call.
-                moBaton.Messages.ProcessStatus = -1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Failure;
                 // The response is filled by ref. ProcessDetails is attached in finally on either
                 // outcome.
                 if (oCMaster.GetDocSheetSizeStandardList(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.Success)
@@ -1237,7 +1219,7 @@ namespace Wrench_Gateway
             CAccessControl oCAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             ProcessResponse oProcessResponse = new ProcessResponse();
-            CMaster oVoyageBiz = new CMaster(ref oBaton);
+            CMaster oMasterBiz = new CMaster(ref oBaton);
             List<ProcessDetail> colProcessdet = new List<ProcessDetail>();
             List<String> oMessage = new List<string>();
             int iIndex = 0;
@@ -1257,7 +1239,6 @@ namespace Wrench_Gateway
                     oBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-                CTools oTools = new CTools(ref oBaton);
 
                 iIndex = 0;
                 // Each blockMaster entry goes to ManagePredefinedLov under its own process id. A
@@ -1265,7 +1246,7 @@ namespace Wrench_Gateway
                 for (; iIndex < oBlockMasterRequest.blockMaster.Count; iIndex++)
                 {
                     oBaton.Messages.ProcessId = (int)oBlockMasterRequest.blockMaster[iIndex].PROCESS_ID;
-                    eReturnCode = oVoyageBiz.ManagePredefinedLov(oBlockMasterRequest.blockMaster[iIndex]);
+                    eReturnCode = oMasterBiz.ManagePredefinedLov(oBlockMasterRequest.blockMaster[iIndex]);
                     // The latest status is recorded for the current entry.
                     oBaton.Messages.ProcessStatus = (int)eReturnCode;
                 }
@@ -1287,7 +1268,7 @@ namespace Wrench_Gateway
 
                 oCAccessControl = null;
                 oCDiagnostics = null;
-                oVoyageBiz = null;
+                oMasterBiz = null;
                 colProcessdet = null;
             }
             return oProcessResponse;
@@ -1325,7 +1306,7 @@ namespace Wrench_Gateway
                 }
                 moBaton.Messages.ProcessId = 1;
                 // The status is preset to -1 before the business call.
-                moBaton.Messages.ProcessStatus = -1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Failure;
                 // The response is filled by ref, and both outcomes return it with details attached
                 // in finally.
                 if (oCMaster.GetActivityMasterList(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.Success)
@@ -1393,7 +1374,7 @@ namespace Wrench_Gateway
                 }
                 moBaton.Messages.ProcessId = 1;
                 // The status is preset to -1 before the business call.
-                moBaton.Messages.ProcessStatus = -1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Failure;
                 // The response is filled by ref. A non-success result returns early, but finally
                 // still runs.
                 if (oCMaster.GetActivityMasterDetails(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.Success)

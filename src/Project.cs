@@ -35,10 +35,9 @@ namespace Wrench_Gateway
 
             CAccessControl bizAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
-            CProjects bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+            CProjects bizProjects = new CProjects(ref moBaton);
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.FAILURE;
-            List<string> listOfAccessCode = new List<string>();
             int iCounter = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
 
@@ -67,15 +66,13 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oCommonUtilities = new CTools(ref moBaton);
-
                 // An empty list runs no iterations, so ProcessStatus is never set here.
                 for (iCounter = 0; iCounter < orderPrequalificationTemplateRequest.orderPrequalificationTemplate.Count; iCounter++)
                 {
                     // ProcessId is set before the business call so that any message raised for
                     // this item carries this item's id in ProcessDetails.
                     this.moBaton.Messages.ProcessId = (Int32)orderPrequalificationTemplateRequest.orderPrequalificationTemplate[iCounter].PROCESS_ID;
-                    eReturnCode = bizOrderPrequalificationTemplate.ManageOrderPrequalificationTemplate(orderPrequalificationTemplateRequest.orderPrequalificationTemplate[iCounter]);
+                    eReturnCode = bizProjects.ManageOrderPrequalificationTemplate(orderPrequalificationTemplateRequest.orderPrequalificationTemplate[iCounter]);
                     // ProcessStatus is overwritten on every pass, so the status left on the baton
                     // after the loop is only that of the last item.
                     this.moBaton.Messages.ProcessStatus = (int)eReturnCode;
@@ -109,7 +106,7 @@ namespace Wrench_Gateway
 
                 bizAccessControl = null;
                 objDiagnostics = null;
-                bizOrderPrequalificationTemplate = null;
+                bizProjects = null;
                 listProcessDetail = null;
             }
 
@@ -128,7 +125,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderPrequalificationTemplate = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -152,7 +149,7 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // The ProcessId is fixed at 1 because a read has a single process. Status starts
                 // at FAILURE so that, if the business call throws, the failure status is what
@@ -161,7 +158,7 @@ namespace Wrench_Gateway
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
                 // Only DataList is copied from the business result. Any other fields on that
                 // result are not passed to the caller.
-                oDataResponse.DataList = bizOrderPrequalificationTemplate.GetPrequalificationTemplateList(getPrequalificationTemplateListRequest).DataList;
+                oDataResponse.DataList = bizProjects.GetPrequalificationTemplateList(getPrequalificationTemplateListRequest).DataList;
 
             }
             catch (Exception ex)
@@ -218,7 +215,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderPrequalificationTemplate = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -242,13 +239,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // Status is preset to FAILURE so that an exception in the call below leaves a
                 // failed status for ExitHandler.
                 this.moBaton.Messages.ProcessId = 1;
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
-                oDataResponse.DataList = bizOrderPrequalificationTemplate.GetOrderPrequalificationTemplates(getOrderPrequalificationTemplates).DataList;
+                oDataResponse.DataList = bizProjects.GetOrderPrequalificationTemplates(getOrderPrequalificationTemplates).DataList;
 
             }
             catch (Exception ex)
@@ -302,10 +299,9 @@ namespace Wrench_Gateway
 
             CAccessControl bizAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
-            CProjects bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+            CProjects bizProjects = new CProjects(ref moBaton);
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.FAILURE;
-            List<string> listOfAccessCode = new List<string>();
             int iCounter = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
 
@@ -327,13 +323,11 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oCommonUtilities = new CTools(ref moBaton);
-
                 // An empty list leaves ObjectInfo null and sets no ProcessStatus.
                 for (iCounter = 0; iCounter < oSpecialisationRequest.specialisations.Count; iCounter++)
                 {
                     this.moBaton.Messages.ProcessId = (Int32)oSpecialisationRequest.specialisations[iCounter].PROCESS_ID;
-                    eReturnCode = bizOrderPrequalificationTemplate.ManageOrderSpecialisation(oSpecialisationRequest.specialisations[iCounter]);
+                    eReturnCode = bizProjects.ManageOrderSpecialisation(oSpecialisationRequest.specialisations[iCounter]);
                     // Only successful items get an ObjectInfo entry. Failed items show up only
                     // through ProcessDetails.
                     if (eReturnCode == CEnumerator.ReturnCode.SUCCESS)
@@ -376,7 +370,7 @@ namespace Wrench_Gateway
 
                 bizAccessControl = null;
                 objDiagnostics = null;
-                bizOrderPrequalificationTemplate = null;
+                bizProjects = null;
                 listProcessDetail = null;
             }
 
@@ -395,7 +389,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderPrequalificationTemplate = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -419,13 +413,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // ProcessId is fixed at 1 and status starts at FAILURE, so an exception below is
                 // reported as a failure of process 1.
                 this.moBaton.Messages.ProcessId = 1;
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
-                oDataResponse.DataList = bizOrderPrequalificationTemplate.GetOrderSpecialisationList(oDataRequest).DataList;
+                oDataResponse.DataList = bizProjects.GetOrderSpecialisationList(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -476,7 +470,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderSpec = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -500,13 +494,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderSpec = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // Status is preset to FAILURE before the read so that a throw leaves process 1
                 // marked failed.
                 this.moBaton.Messages.ProcessId = 1;
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
-                oDataResponse.DataList = bizOrderSpec.GetOrderSpecialisationDetails(odataRequest).DataList;
+                oDataResponse.DataList = bizProjects.GetOrderSpecialisationDetails(odataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -556,7 +550,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderPrequalificationTemplate = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -580,13 +574,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // ProcessId is fixed at 1 and status starts at FAILURE, for the same reason as in
                 // the other read methods.
                 this.moBaton.Messages.ProcessId = 1;
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
-                oDataResponse.DataList = bizOrderPrequalificationTemplate.GetOrderUserRoles(oDataRequest).DataList;
+                oDataResponse.DataList = bizProjects.GetOrderUserRoles(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -636,7 +630,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderPrequalificationTemplate = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -660,13 +654,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // Status is preset to FAILURE so that an exception in GetOrderAreaUsage is
                 // reported as failed.
                 this.moBaton.Messages.ProcessId = 1;
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
-                oDataResponse.DataList = bizOrderPrequalificationTemplate.GetOrderAreaUsage(oDataRequest).DataList;
+                oDataResponse.DataList = bizProjects.GetOrderAreaUsage(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -720,10 +714,9 @@ namespace Wrench_Gateway
 
             CAccessControl bizAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
-            CProjects bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+            CProjects bizProjects = new CProjects(ref moBaton);
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode eReturnCode = CEnumerator.ReturnCode.FAILURE;
-            List<string> listOfAccessCode = new List<string>();
             int iCounter = 0;
             ProcessResponse oProcessResponse = new ProcessResponse();
 
@@ -745,14 +738,12 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oCommonUtilities = new CTools(ref moBaton);
-
                 // Items are processed in list order. A throw on one item skips all the items after
                 // it.
                 for (iCounter = 0; iCounter < oProjectRFITypeRequest.projectRFITypes.Count; iCounter++)
                 {
                     this.moBaton.Messages.ProcessId = (Int32)oProjectRFITypeRequest.projectRFITypes[iCounter].PROCESS_ID;
-                    eReturnCode = bizOrderPrequalificationTemplate.ManageProjectRFITypes(oProjectRFITypeRequest.projectRFITypes[iCounter]);
+                    eReturnCode = bizProjects.ManageProjectRFITypes(oProjectRFITypeRequest.projectRFITypes[iCounter]);
                     // Only successful saves are listed in ObjectInfo. ObjectInfo stays null if
                     // none succeed.
                     if (eReturnCode == CEnumerator.ReturnCode.SUCCESS)
@@ -787,7 +778,7 @@ namespace Wrench_Gateway
 
                 bizAccessControl = null;
                 objDiagnostics = null;
-                bizOrderPrequalificationTemplate = null;
+                bizProjects = null;
                 listProcessDetail = null;
             }
 
@@ -806,7 +797,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderSpec = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -830,13 +821,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderSpec = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // ProcessId is fixed at 1 and status starts at FAILURE, so a throw below leaves a
                 // failed result.
                 this.moBaton.Messages.ProcessId = 1;
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
-                oDataResponse.DataList = bizOrderSpec.GetProjectRFICoordinator(oDataRequest).DataList;
+                oDataResponse.DataList = bizProjects.GetProjectRFICoordinator(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -886,7 +877,7 @@ namespace Wrench_Gateway
             CDiagnostics objDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
 
-            CProjects bizOrderPrequalificationTemplate = null;
+            CProjects bizProjects = null;
             List<String> listMessageParameters = null;
 
             List<ProcessDetail> listProcessDetail = new List<ProcessDetail>();
@@ -910,13 +901,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                bizOrderPrequalificationTemplate = new CProjects(ref moBaton);
+                bizProjects = new CProjects(ref moBaton);
 
                 // Status is preset to FAILURE before the read so that an exception is reported as
                 // a failed process 1.
                 this.moBaton.Messages.ProcessId = 1;
                 this.moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILURE;
-                oDataResponse.DataList = bizOrderPrequalificationTemplate.GetProjectRFITypes(oDataRequest).DataList;
+                oDataResponse.DataList = bizProjects.GetProjectRFITypes(oDataRequest).DataList;
 
             }
             catch (Exception ex)

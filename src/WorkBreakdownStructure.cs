@@ -12,7 +12,6 @@ using Wrench_DataContract.Utilities;
 using Wrench_MessageBank;
 using Wrench_Shared;
 using Wrench_Utilities;
-using WrenchShared = Wrench_Shared;
 using Wrench_DataContract.WorkBreakdownStructure;
 
 namespace Wrench_Gateway
@@ -44,7 +43,7 @@ namespace Wrench_Gateway
         /// </summary>
         public int GetPlannedProgressAsOn(ref string sToken, int iTaskId,DateTime dAsOnDate, ref DataSet oDsProgress, ref string[] rsError)
         {
-            oBaton = new CBaton(); string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton();
             CAccessControl oAccessControl = new CAccessControl(ref oBaton); bool bExpired = false;
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton); int iEvalReturn = (int)Enumerators.ReturnCode.Failed, iRetVal = (int)Enumerators.ReturnCode.Failed;
@@ -98,7 +97,7 @@ namespace Wrench_Gateway
         /// </summary>
         public int GetSchemaManageTaskEventLog(ref string sToken, ref DataSet roDsSchema, ref string[] rsError)
         {
-            oBaton = new CBaton(); string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton();
             CAccessControl oAccessControl = new CAccessControl(ref oBaton); bool bExpired = false;
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton); int iRetVal = (int)Enumerators.ReturnCode.Failed;
@@ -142,8 +141,8 @@ namespace Wrench_Gateway
             CAccessControl oAccessControl = new CAccessControl(ref oBaton); bool bExpired = false;
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton); CTools oCTools;
-            WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
-            List<string> rsMessages = new List<string>(); string sErrorMessageTemp = string.Empty; DataSet oProcessInputData;
+            Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<string> rsMessages = new List<string>(); DataSet oProcessInputData;
             string sMessage = string.Empty; int iRetVal = (int)Enumerators.ReturnCode.Failed;
             int iRowCount = 0, iProcessId = 0;
             try
@@ -175,9 +174,7 @@ namespace Wrench_Gateway
                 // iteration has a target in the caller's DataSet.
                 if (!roDsInput.Tables.Contains("PROCESS_DETAILS"))
                 {
-                    DataTable dtOutputProcessDetails = null;
-                    dtOutputProcessDetails = new DataTable();
-                    dtOutputProcessDetails = oCTools.CreateTableProcessDetails();
+                    DataTable dtOutputProcessDetails = oCTools.CreateTableProcessDetails();
                     roDsInput.Tables.Add(dtOutputProcessDetails);
                 }
 
@@ -185,7 +182,6 @@ namespace Wrench_Gateway
                 // process.
                 for (int i = 0; i < iRowCount; i++)
                 {
-                    oProcessInputData = new DataSet();
                     // A PROCESS_ID that cannot be parsed leaves iProcessId at 0, and the subset is
                     // then fetched for process 0.
                     int.TryParse(roDsInput.Tables["INPUT_MAIN"].Rows[i]["PROCESS_ID"].ToString(), out iProcessId);
@@ -198,7 +194,7 @@ namespace Wrench_Gateway
                     // ValidationFailed. Other return codes leave the previous value. For example,
                     // Success followed by ValidationFailed returns ValidationFailed.
                     if (eReturnCode == Enumerators.ReturnCode.Success)
-                        iRetVal = (int)WrenchShared.CEnumerator.ReturnCode.Success;
+                        iRetVal = (int)Enumerators.ReturnCode.Success;
                     if (eReturnCode == Enumerators.ReturnCode.ValidationFailed)
                         iRetVal = (int)Enumerators.ReturnCode.ValidationFailed;
 
@@ -282,8 +278,8 @@ namespace Wrench_Gateway
             CAccessControl oAccessControl = new CAccessControl(ref oBaton); bool bExpired = false;
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton); CTools oCTools;
-            WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
-            List<string> rsMessages = new List<string>(); string sErrorMessageTemp = string.Empty; DataSet oProcessInputData;
+            Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<string> rsMessages = new List<string>(); DataSet oProcessInputData;
             string sMessage = string.Empty; int iRetVal = (int)Enumerators.ReturnCode.Failed;
             int iRowCount = 0, iProcessId = 0;
             try
@@ -311,7 +307,6 @@ namespace Wrench_Gateway
 
                 for (int i = 0; i < iRowCount; i++)
                 {
-                    oProcessInputData = new DataSet();
                     int.TryParse(roDsInput.Tables["INPUT_MAIN"].Rows[i]["PROCESS_ID"].ToString(), out iProcessId);
                     oProcessInputData = oCTools.GetSingleProcessInputData<DataSet>(iProcessId, roDsInput, true);
                     eReturnCode = oCWBS.ValidateManageTaskEventLog(oProcessInputData);
@@ -319,7 +314,7 @@ namespace Wrench_Gateway
                     // As in ManageTaskEventLog, the last Success or ValidationFailed across the
                     // processes decides the returned value.
                     if (eReturnCode == Enumerators.ReturnCode.Success)
-                        iRetVal = (int)WrenchShared.CEnumerator.ReturnCode.Success;
+                        iRetVal = (int)Enumerators.ReturnCode.Success;
                     if (eReturnCode == Enumerators.ReturnCode.ValidationFailed)
                         iRetVal = (int)Enumerators.ReturnCode.ValidationFailed;
 
@@ -380,7 +375,7 @@ namespace Wrench_Gateway
         /// </summary>
         public int GetTaskEventLogDetails(ref string sToken, int iEventLogId, List<int> iVersionList, ref DataSet oDsTaskEventLogDetails, ref string[] rsError)
         {
-            oBaton = new CBaton(); string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton();
             CAccessControl oAccessControl = new CAccessControl(ref oBaton); bool bExpired = false;
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton); int iEvalReturn = (int)Enumerators.ReturnCode.Failed, iRetVal = (int)Enumerators.ReturnCode.Failed;
@@ -423,11 +418,11 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public DataResponse GetAdvancedTaskList(DataRequest oGetAdvancedTaskList)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             List<String> rsMessages = new List<String>();
             DataResponse oGetAdvancedTaskListResponse = new DataResponse();
 
@@ -446,7 +441,6 @@ namespace Wrench_Gateway
                     return oGetAdvancedTaskListResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
                 // This is a single request, so every message is filed under process 1.
                 oBaton.Messages.ProcessId = 1;
                 oGetAdvancedTaskListResponse.DataList = oCWBS.GetAdvancedTaskList(oGetAdvancedTaskList).DataList;
@@ -478,11 +472,11 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public DataResponse GetDPRReportlog(DataRequest oGetDPRReportlog)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             List<String> rsMessages = new List<String>();
             DataResponse oGetDPRReportlogResponse = new DataResponse();
 
@@ -497,7 +491,6 @@ namespace Wrench_Gateway
                     return oGetDPRReportlogResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
                 oBaton.Messages.ProcessId = 1;
                 oGetDPRReportlogResponse.DataList = oCWBS.GetDPRReportlog(oGetDPRReportlog).DataList;
             }
@@ -525,12 +518,12 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public ProcessResponse ManageTaskRuleLinking(TaskRequest oTaskRequest)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             ProcessResponse oProcessResponse = new ProcessResponse();
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             List<String> rsMessages = new List<String>();
             int iIndex = 0;
             try
@@ -543,8 +536,6 @@ namespace Wrench_Gateway
                     oBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref oBaton);
 
                 // A null tasks list throws here. The exception is caught and the failure is
                 // reported through the messages.
@@ -582,12 +573,12 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public ProcessResponse LockUnlockWBS(WBSRequest oWBSRequest)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             ProcessResponse oProcessResponse = new ProcessResponse();
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             List<String> rsMessages = new List<String>();
             int iIndex = 0;
             try
@@ -600,8 +591,6 @@ namespace Wrench_Gateway
                     oBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-
-                CTools oCTools = new CTools(ref oBaton);
 
                 for (iIndex = 0; iIndex < oWBSRequest.wbs.Count; iIndex++)
                 {
@@ -635,11 +624,11 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public DataResponse GetSmartScheduledTaskList(DataRequest oDataRequest)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             List<String> rsMessages = new List<String>();
             DataResponse oSmartSchedulingResponse = new DataResponse();
             try
@@ -653,7 +642,6 @@ namespace Wrench_Gateway
                     return oSmartSchedulingResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
                 oBaton.Messages.ProcessId = 1;
                 oSmartSchedulingResponse.DataList = oCWBS.GetSmartScheduledTaskList(oDataRequest).DataList;
             }
@@ -681,11 +669,11 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public SmartScheduleResponse SmartScheduleWBS(SmartScheduleRequest oRequest, ref List<ScheduleTaskDetails> scheduleTaskList)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             SmartScheduleResponse oSmartSchedulingResponse = new SmartScheduleResponse();
             List<String> rsMessages = new List<String>();
             try
@@ -699,7 +687,6 @@ namespace Wrench_Gateway
                     return oSmartSchedulingResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
                 oBaton.Messages.ProcessId = 1;
                 // The whole response object is replaced by the business logic's result. The token
                 // is set again afterwards, so the caller always gets back its own request token.
@@ -736,11 +723,11 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public ProcessResponse UpdateCriticalPath(RescheduleTaskDetails oRequest)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             ProcessResponse oProcessResponse = new ProcessResponse();
             List<String> rsMessages = new List<String>();
            
@@ -755,7 +742,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
                 oBaton.Messages.ProcessId = 1;
                 eReturnCode = oCWBS.UpdateCriticalPath(oRequest);
                 oBaton.Messages.ProcessStatus = (int)eReturnCode;
@@ -784,11 +770,11 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public ProcessResponse RescheduleUnCompletedTasks(RescheduleTaskDetails oRequest)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             ProcessResponse oProcessResponse = new ProcessResponse();
             List<String> rsMessages = new List<String>();
             
@@ -803,7 +789,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
                 oBaton.Messages.ProcessId = 1;
                 eReturnCode = oCWBS.RescheduleUnCompletedTasks(oRequest);
                 oBaton.Messages.ProcessStatus = (int)eReturnCode;
@@ -832,11 +817,11 @@ namespace Wrench_Gateway
         /// <returns></returns>
         public DataResponse GetScheduleDeliverableLinkList(DataRequest oDataRequest)
         {
-            oBaton = new CBaton(); bool bExpired = false; string sUserType1 = string.Empty, sUserType2 = string.Empty, sUserType3 = string.Empty;
+            oBaton = new CBaton(); bool bExpired = false;
             CAccessControl oAccessControl = new CAccessControl(ref oBaton);
             CDiagnostics oCDiagnostics = new CDiagnostics(ref oBaton);
             var oCWBS = new CWorkBreakdownStructure(ref oBaton);
-            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); WrenchShared.CEnumerator.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
+            List<ProcessDetail> lProcessDetails = new List<ProcessDetail>(); Enumerators.ReturnCode eReturnCode = Enumerators.ReturnCode.Failed;
             List<String> rsMessages = new List<String>();
             DataResponse oGetDeliverableLinkListResponse = new DataResponse();
             try
@@ -850,7 +835,6 @@ namespace Wrench_Gateway
                     return oGetDeliverableLinkListResponse;
                 }
 
-                CTools oCTools = new CTools(ref oBaton);
                 oBaton.Messages.ProcessId = 1;
                 oGetDeliverableLinkListResponse.DataList = oCWBS.GetScheduleDeliverableLinkList(oDataRequest).DataList;
             }

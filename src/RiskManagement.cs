@@ -37,15 +37,11 @@ namespace Wrench_Gateway
             // collection that ExitHandler later turns into ProcessDetails.
             moBaton = new CBaton();
             bool blnExpireToken = false;
-            string tokenMessage = string.Empty;
-            string userMessage = string.Empty;
-            string userLogMessage = string.Empty;
             CAccessControl root = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CRiskManagement root2 = new CRiskManagement(ref moBaton);
             List<ProcessDetail> oUIProcessDetails = new List<ProcessDetail>();
             ReturnCode returnCode = ReturnCode.Failuer;
-            List<string> parameters = new List<string>();
             int i = 0;
             int bULK_OPERATION_ID = -1;
             DataSet dataSet = null;
@@ -71,7 +67,6 @@ namespace Wrench_Gateway
                     return processResponse;
                 }
 
-                CTools cTools = new CTools(ref moBaton);
                 cUtility = new CUtility(ref moBaton);
                 // A null BULK_OPERATION_ID leaves the value at -1, and every progress update below
                 // is skipped because they all require a value greater than zero.
@@ -91,14 +86,13 @@ namespace Wrench_Gateway
                     // UpdateBulkOperation.
                     if (bULK_OPERATION_ID > 0)
                     {
-                        dataSet = new DataSet();
                         dataSet = cUtility.GetSchemaBulkOperation();
                         dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
                         // This PROCESS_ID is the row key of the progress input row, not the item's
                         // own process id.
-                        dataRow["PROCESS_ID"] = (object)1;
-                        dataRow["BULK_OPERATION_ID"] = (object)bULK_OPERATION_ID;
-                        dataRow["TOTAL_COUNT"] = (object)oCreateRiskRequest.risk.Count;
+                        dataRow["PROCESS_ID"] = 1;
+                        dataRow["BULK_OPERATION_ID"] = bULK_OPERATION_ID;
+                        dataRow["TOTAL_COUNT"] = oCreateRiskRequest.risk.Count;
                         dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                         cUtility.UpdateBulkOperation(dataSet);
                     }
@@ -114,7 +108,7 @@ namespace Wrench_Gateway
                     // item's ProcessId with the risk id or with -1 when there is none.
                     processResponse.ObjectInfo.Add(new ObjectInfo
                     {
-                        ObjectId = Convert.ToInt32(((oCreateRiskRequest.risk[i].risk.RISK_ID != null) ? ((int?)oCreateRiskRequest.risk[i].risk.RISK_ID) : ((int?)(-1))).Value),
+                        ObjectId = (int?)oCreateRiskRequest.risk[i].risk.RISK_ID ?? -1,
                         ProcessId = Convert.ToInt32(oCreateRiskRequest.risk[i].PROCESS_ID)
                     });
                     // Assigning ProcessStatus records the result for the current ProcessId. These
@@ -124,14 +118,13 @@ namespace Wrench_Gateway
                     #region BULK OPERATION STATUS
                     if (bULK_OPERATION_ID > 0)
                     {
-                        dataSet = new DataSet();
                         dataSet = cUtility.GetSchemaBulkOperation();
                         dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
-                        dataRow["PROCESS_ID"] = (object)1;
-                        dataRow["BULK_OPERATION_ID"] = (object)bULK_OPERATION_ID;
+                        dataRow["PROCESS_ID"] = 1;
+                        dataRow["BULK_OPERATION_ID"] = bULK_OPERATION_ID;
                         // Progress is reported as i + 1 after the item finishes. For example, the
                         // second of five items writes PROCESS_COUNT 2 against TOTAL_COUNT 5.
-                        dataRow["PROCESS_COUNT"] = (object)(i + 1);
+                        dataRow["PROCESS_COUNT"] = i + 1;
                         dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                         cUtility.UpdateBulkOperation(dataSet);
                     }
@@ -159,12 +152,11 @@ namespace Wrench_Gateway
                 // status.
                 if (bULK_OPERATION_ID > 0)
                 {
-                    dataSet = new DataSet();
                     dataSet = cUtility.GetSchemaBulkOperation();
                     dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
-                    dataRow["PROCESS_ID"] = (object)1;
-                    dataRow["BULK_OPERATION_ID"] = (object)bULK_OPERATION_ID;
-                    dataRow["PROCESS_STATUS"] = (object)process_Status;
+                    dataRow["PROCESS_ID"] = 1;
+                    dataRow["BULK_OPERATION_ID"] = bULK_OPERATION_ID;
+                    dataRow["PROCESS_STATUS"] = process_Status;
                     dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                     cUtility.UpdateBulkOperation(dataSet);
                 }
@@ -204,15 +196,11 @@ namespace Wrench_Gateway
             // matches results by ProcessId through ProcessDetails.
             moBaton = new CBaton();
             bool blnExpireToken = false;
-            string tokenMessage = string.Empty;
-            string userMessage = string.Empty;
-            string userLogMessage = string.Empty;
             CAccessControl root = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CRiskManagement root2 = new CRiskManagement(ref moBaton);
             List<ProcessDetail> oUIProcessDetails = new List<ProcessDetail>();
             ReturnCode returnCode = ReturnCode.Failuer;
-            List<string> parameters = new List<string>();
             int i = 0;
             ProcessResponse processResponse = new ProcessResponse();
             int bULK_OPERATION_ID = -1;
@@ -235,7 +223,6 @@ namespace Wrench_Gateway
                     return processResponse;
                 }
 
-                CTools cTools = new CTools(ref moBaton);
                 cUtility = new CUtility(ref moBaton);
                 if (oUpdateRiskRequest.BULK_OPERATION_ID != null)
                     bULK_OPERATION_ID = oUpdateRiskRequest.BULK_OPERATION_ID.Value;
@@ -247,12 +234,11 @@ namespace Wrench_Gateway
                     #region BULK OPERATION STATUS
                     if (bULK_OPERATION_ID > 0)
                     {
-                        dataSet = new DataSet();
                         dataSet = cUtility.GetSchemaBulkOperation();
                         dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
-                        dataRow["PROCESS_ID"] = (object)1;
-                        dataRow["BULK_OPERATION_ID"] = (object)bULK_OPERATION_ID;
-                        dataRow["TOTAL_COUNT"] = (object)oUpdateRiskRequest.risk.Count;
+                        dataRow["PROCESS_ID"] = 1;
+                        dataRow["BULK_OPERATION_ID"] = bULK_OPERATION_ID;
+                        dataRow["TOTAL_COUNT"] = oUpdateRiskRequest.risk.Count;
                         dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                         cUtility.UpdateBulkOperation(dataSet);
                     }
@@ -262,12 +248,11 @@ namespace Wrench_Gateway
                     #region BULK OPERATION STATUS
                     if (bULK_OPERATION_ID > 0)
                     {
-                        dataSet = new DataSet();
                         dataSet = cUtility.GetSchemaBulkOperation();
                         dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
-                        dataRow["PROCESS_ID"] = (object)1;
-                        dataRow["BULK_OPERATION_ID"] = (object)bULK_OPERATION_ID;
-                        dataRow["PROCESS_COUNT"] = (object)(i + 1);
+                        dataRow["PROCESS_ID"] = 1;
+                        dataRow["BULK_OPERATION_ID"] = bULK_OPERATION_ID;
+                        dataRow["PROCESS_COUNT"] = i + 1;
                         dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                         cUtility.UpdateBulkOperation(dataSet);
                     }
@@ -289,12 +274,11 @@ namespace Wrench_Gateway
                 #region BULK OPERATION STATUS
                 if (bULK_OPERATION_ID > 0)
                 {
-                    dataSet = new DataSet();
                     dataSet = cUtility.GetSchemaBulkOperation();
                     dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
-                    dataRow["PROCESS_ID"] = (object)1;
-                    dataRow["BULK_OPERATION_ID"] = (object)bULK_OPERATION_ID;
-                    dataRow["PROCESS_STATUS"] = (object)process_Status;
+                    dataRow["PROCESS_ID"] = 1;
+                    dataRow["BULK_OPERATION_ID"] = bULK_OPERATION_ID;
+                    dataRow["PROCESS_STATUS"] = process_Status;
                     dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                     cUtility.UpdateBulkOperation(dataSet);
                 }
@@ -334,7 +318,6 @@ namespace Wrench_Gateway
             CRiskManagement oRiskManagement = new CRiskManagement(ref moBaton);
             List<string> lstParam = null;
             List<ProcessDetail> oUIProcessDetails = new List<ProcessDetail>();
-            string tokenMessage = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             try
             {
@@ -392,7 +375,6 @@ namespace Wrench_Gateway
             CRiskManagement oRiskManagement = new CRiskManagement(ref moBaton);
             List<string> lstParam = null;
             List<ProcessDetail> oUIProcessDetails = new List<ProcessDetail>();
-            string tokenMessage = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             try
             {

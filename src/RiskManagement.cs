@@ -37,13 +37,13 @@ namespace Wrench_Gateway
             // collection that ExitHandler later turns into ProcessDetails.
             moBaton = new CBaton();
             bool blnExpireToken = false;
-            CAccessControl root = new CAccessControl(ref moBaton);
+            CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
-            CRiskManagement root2 = new CRiskManagement(ref moBaton);
+            CRiskManagement oRiskManagement = new CRiskManagement(ref moBaton);
             List<ProcessDetail> oUIProcessDetails = new List<ProcessDetail>();
             ReturnCode returnCode = ReturnCode.Failuer;
             int i = 0;
-            int bULK_OPERATION_ID = -1;
+            int iBulkOperationId = -1;
             DataSet dataSet = null;
             DataRow dataRow = null;
             CUtility cUtility = null;
@@ -57,7 +57,7 @@ namespace Wrench_Gateway
                 // If the token is rejected, the method returns early, but the finally block still
                 // runs and fills ProcessDetails. An expired token is cleared in the response so
                 // the caller must sign in again.
-                if (root.ManageLogin(processResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failuer)
+                if (oCAccessControl.ManageLogin(processResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failuer)
                 {
                     if (blnExpireToken)
                     {
@@ -71,7 +71,7 @@ namespace Wrench_Gateway
                 // A null BULK_OPERATION_ID leaves the value at -1, and every progress update below
                 // is skipped because they all require a value greater than zero.
                 if (oCreateRiskRequest.BULK_OPERATION_ID != null)
-                    bULK_OPERATION_ID = oCreateRiskRequest.BULK_OPERATION_ID.Value;
+                    iBulkOperationId = oCreateRiskRequest.BULK_OPERATION_ID.Value;
                 // A null risk list throws here and ends up as a message from the catch block. An
                 // empty list runs no iterations, so with no failures recorded the overall status
                 // becomes 1.
@@ -84,14 +84,14 @@ namespace Wrench_Gateway
                     // The total count is written again on every iteration rather than once before
                     // the loop. Each write reaches the bulk operation record only through
                     // UpdateBulkOperation.
-                    if (bULK_OPERATION_ID > 0)
+                    if (iBulkOperationId > 0)
                     {
                         dataSet = cUtility.GetSchemaBulkOperation();
                         dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
                         // This PROCESS_ID is the row key of the progress input row, not the item's
                         // own process id.
                         dataRow["PROCESS_ID"] = 1;
-                        dataRow["BULK_OPERATION_ID"] = bULK_OPERATION_ID;
+                        dataRow["BULK_OPERATION_ID"] = iBulkOperationId;
                         dataRow["TOTAL_COUNT"] = oCreateRiskRequest.risk.Count;
                         dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                         cUtility.UpdateBulkOperation(dataSet);
@@ -99,7 +99,7 @@ namespace Wrench_Gateway
                     #endregion
                     // Items are processed one at a time with no transaction across the batch. A
                     // failure on one item does not stop the remaining items.
-                    returnCode = root2.CreateRisk(oCreateRiskRequest.risk[i]);
+                    returnCode = oRiskManagement.CreateRisk(oCreateRiskRequest.risk[i]);
                     if (processResponse.ObjectInfo == null)
                     {
                         processResponse.ObjectInfo = new List<ObjectInfo>();
@@ -116,12 +116,12 @@ namespace Wrench_Gateway
                     // loop.
                     moBaton.Messages.ProcessStatus = (int)returnCode;
                     #region BULK OPERATION STATUS
-                    if (bULK_OPERATION_ID > 0)
+                    if (iBulkOperationId > 0)
                     {
                         dataSet = cUtility.GetSchemaBulkOperation();
                         dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
                         dataRow["PROCESS_ID"] = 1;
-                        dataRow["BULK_OPERATION_ID"] = bULK_OPERATION_ID;
+                        dataRow["BULK_OPERATION_ID"] = iBulkOperationId;
                         // Progress is reported as i + 1 after the item finishes. For example, the
                         // second of five items writes PROCESS_COUNT 2 against TOTAL_COUNT 5.
                         dataRow["PROCESS_COUNT"] = i + 1;
@@ -150,12 +150,12 @@ namespace Wrench_Gateway
                 // The final status is written only when the loop completes. If an exception
                 // escapes, the bulk operation keeps its last PROCESS_COUNT and gets no final
                 // status.
-                if (bULK_OPERATION_ID > 0)
+                if (iBulkOperationId > 0)
                 {
                     dataSet = cUtility.GetSchemaBulkOperation();
                     dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
                     dataRow["PROCESS_ID"] = 1;
-                    dataRow["BULK_OPERATION_ID"] = bULK_OPERATION_ID;
+                    dataRow["BULK_OPERATION_ID"] = iBulkOperationId;
                     dataRow["PROCESS_STATUS"] = process_Status;
                     dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                     cUtility.UpdateBulkOperation(dataSet);
@@ -177,9 +177,9 @@ namespace Wrench_Gateway
                 new CUtility(ref moBaton).ManageScheduledProcess(false);
                 cTools.ExitHandler(null, ref oUIProcessDetails);
                 processResponse.ProcessDetails = oUIProcessDetails;
-                root = null;
+                oCAccessControl = null;
                 oDiagnostics = null;
-                root2 = null;
+                oRiskManagement = null;
                 oUIProcessDetails = null;
             }
             return processResponse;
@@ -196,14 +196,14 @@ namespace Wrench_Gateway
             // matches results by ProcessId through ProcessDetails.
             moBaton = new CBaton();
             bool blnExpireToken = false;
-            CAccessControl root = new CAccessControl(ref moBaton);
+            CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
-            CRiskManagement root2 = new CRiskManagement(ref moBaton);
+            CRiskManagement oRiskManagement = new CRiskManagement(ref moBaton);
             List<ProcessDetail> oUIProcessDetails = new List<ProcessDetail>();
             ReturnCode returnCode = ReturnCode.Failuer;
             int i = 0;
             ProcessResponse processResponse = new ProcessResponse();
-            int bULK_OPERATION_ID = -1;
+            int iBulkOperationId = -1;
             DataSet dataSet = null;
             DataRow dataRow = null;
             CUtility cUtility = null;
@@ -213,7 +213,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(DiagnosisTrigger.Start);
                 processResponse.Token = oUpdateRiskRequest.Token;
-                if (root.ManageLogin(processResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failuer)
+                if (oCAccessControl.ManageLogin(processResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failuer)
                 {
                     if (blnExpireToken)
                     {
@@ -225,33 +225,33 @@ namespace Wrench_Gateway
 
                 cUtility = new CUtility(ref moBaton);
                 if (oUpdateRiskRequest.BULK_OPERATION_ID != null)
-                    bULK_OPERATION_ID = oUpdateRiskRequest.BULK_OPERATION_ID.Value;
+                    iBulkOperationId = oUpdateRiskRequest.BULK_OPERATION_ID.Value;
                 // A null risk list or a null PROCESS_ID throws and is caught below. Items already
                 // processed stay updated, because nothing is rolled back.
                 for (i = 0; i < oUpdateRiskRequest.risk.Count; i++)
                 {
                     moBaton.Messages.ProcessId = oUpdateRiskRequest.risk[i].PROCESS_ID.Value;
                     #region BULK OPERATION STATUS
-                    if (bULK_OPERATION_ID > 0)
+                    if (iBulkOperationId > 0)
                     {
                         dataSet = cUtility.GetSchemaBulkOperation();
                         dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
                         dataRow["PROCESS_ID"] = 1;
-                        dataRow["BULK_OPERATION_ID"] = bULK_OPERATION_ID;
+                        dataRow["BULK_OPERATION_ID"] = iBulkOperationId;
                         dataRow["TOTAL_COUNT"] = oUpdateRiskRequest.risk.Count;
                         dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                         cUtility.UpdateBulkOperation(dataSet);
                     }
                     #endregion
-                    returnCode = root2.UpdateRisk(oUpdateRiskRequest.risk[i]);
+                    returnCode = oRiskManagement.UpdateRisk(oUpdateRiskRequest.risk[i]);
                     moBaton.Messages.ProcessStatus = (int)returnCode;
                     #region BULK OPERATION STATUS
-                    if (bULK_OPERATION_ID > 0)
+                    if (iBulkOperationId > 0)
                     {
                         dataSet = cUtility.GetSchemaBulkOperation();
                         dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
                         dataRow["PROCESS_ID"] = 1;
-                        dataRow["BULK_OPERATION_ID"] = bULK_OPERATION_ID;
+                        dataRow["BULK_OPERATION_ID"] = iBulkOperationId;
                         dataRow["PROCESS_COUNT"] = i + 1;
                         dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                         cUtility.UpdateBulkOperation(dataSet);
@@ -272,12 +272,12 @@ namespace Wrench_Gateway
                     process_Status = 1;//on sucess
 
                 #region BULK OPERATION STATUS
-                if (bULK_OPERATION_ID > 0)
+                if (iBulkOperationId > 0)
                 {
                     dataSet = cUtility.GetSchemaBulkOperation();
                     dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
                     dataRow["PROCESS_ID"] = 1;
-                    dataRow["BULK_OPERATION_ID"] = bULK_OPERATION_ID;
+                    dataRow["BULK_OPERATION_ID"] = iBulkOperationId;
                     dataRow["PROCESS_STATUS"] = process_Status;
                     dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                     cUtility.UpdateBulkOperation(dataSet);
@@ -295,9 +295,9 @@ namespace Wrench_Gateway
                 new CUtility(ref moBaton).ManageScheduledProcess(false);
                 cTools.ExitHandler(null, ref oUIProcessDetails);
                 processResponse.ProcessDetails = oUIProcessDetails;
-                root = null;
+                oCAccessControl = null;
                 oDiagnostics = null;
-                root2 = null;
+                oRiskManagement = null;
                 oUIProcessDetails = null;
             }
             return processResponse;

@@ -62,8 +62,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             // An empty rFIs list skips the loop, so the response carries only the token and
             // process details. A null rFIs throws on Count and is handled by the catch below.
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
@@ -154,8 +152,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
                 // As in CreateRFI, a null PROCESS_ID throws here and stops the rest of the batch.
@@ -216,8 +212,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
                 moBaton.Messages.ProcessId = oRfiRequest.rFIs[i].PROCESS_ID!.Value;
@@ -277,8 +271,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
                 moBaton.Messages.ProcessId = oRfiRequest.rFIs[i].PROCESS_ID!.Value;
@@ -336,8 +328,6 @@ public class RequestForInformation
                 moBaton.Messages.ProcessStatus = (int)responseCode;
                 return response;
             }
-
-            var oTools = new CTools(ref moBaton);
 
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
@@ -397,8 +387,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
                 moBaton.Messages.ProcessId = oRfiRequest.rFIs[i].PROCESS_ID!.Value;
@@ -456,8 +444,6 @@ public class RequestForInformation
                 moBaton.Messages.ProcessStatus = (int)responseCode;
                 return response;
             }
-
-            var oTools = new CTools(ref moBaton);
 
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
@@ -518,8 +504,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
                 moBaton.Messages.ProcessId = oRfiRequest.rFIs[i].PROCESS_ID!.Value;
@@ -577,8 +561,6 @@ public class RequestForInformation
                 moBaton.Messages.ProcessStatus = (int)responseCode;
                 return response;
             }
-
-            var oTools = new CTools(ref moBaton);
 
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
@@ -638,8 +620,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
                 moBaton.Messages.ProcessId = oRfiRequest.rFIs[i].PROCESS_ID!.Value;
@@ -698,8 +678,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
                 moBaton.Messages.ProcessId = oRfiRequest.rFIs[i].PROCESS_ID!.Value;
@@ -757,8 +735,6 @@ public class RequestForInformation
                 moBaton.Messages.ProcessStatus = (int)responseCode;
                 return response;
             }
-
-            var oTools = new CTools(ref moBaton);
 
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {

@@ -788,7 +788,7 @@ public class RequestForInformation
                 // Unlike the batch methods, no ProcessStatus is set before this early return.
                 return dataResponse;
             }
-            var oHelpSeekingTopicsManagement = new CRequestForInformation(ref moBaton);
+            var rfiManagement = new CRequestForInformation(ref moBaton);
 
             // Process id and status are set only after login succeeds, so a failed login leaves
             // them as the new baton holds them.
@@ -797,7 +797,7 @@ public class RequestForInformation
             // dataResponse is passed by ref, so GetRFIList may put another object in its place.
             // The Token copied above survives only if the same instance is filled in. On a
             // non-success result the early return still runs the finally block.
-            if (oHelpSeekingTopicsManagement.GetRFIList(oDataRequest, ref dataResponse) != ReturnCode.Successfull)
+            if (rfiManagement.GetRFIList(oDataRequest, ref dataResponse) != ReturnCode.Successfull)
                 return dataResponse;
         }
         catch (Exception oException)

@@ -47,7 +47,7 @@ namespace Wrench_BizLogic.GateWay
             bool isTokenDestroyed = false;
             int i, j, intReqCount = 0, intObjCount = 0, iHead, rObj, int_cust_data_count = 0, intProcessId;
 
-            DataSet oValDS = new DataSet();
+            DataSet oValDS = null;
             DataRow nRow = null;
 
             try
@@ -76,7 +76,6 @@ namespace Wrench_BizLogic.GateWay
                 // CR_CUSTOM_PROPERTY) are reached by name, so the schema must contain those table
                 // names.
                 oValDS = oCRMgmt.GetSchemaCreateCR();
-                CTools oTools = new CTools(ref moBaton);
 
                 //For Batch Purpose
                 for (j = 0; j < oCRRequest.changeRequest.Count; j++)
@@ -338,8 +337,6 @@ namespace Wrench_BizLogic.GateWay
                     return oProcessResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
-
                 // Entries are updated one at a time. A failure status does not stop the loop, but
                 // an exception does.
                 for (iIndex = 0; iIndex < oCRRequest.changeRequest.Count; iIndex++)
@@ -415,8 +412,6 @@ namespace Wrench_BizLogic.GateWay
                     return oProcessResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
-
                 // A null changeRequest list throws here. The exception is caught below and
                 // reported as a failure message.
                 for (iIndex = 0; iIndex < oCRRequest.changeRequest.Count; iIndex++)
@@ -489,8 +484,6 @@ namespace Wrench_BizLogic.GateWay
                     return oProcessResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
-
                 // Each submit entry is handed to the business layer as is, with no gateway-side
                 // validation.
                 for (iIndex = 0; iIndex < oSubmitCRRequest.submitCR.Count; iIndex++)
@@ -562,7 +555,6 @@ namespace Wrench_BizLogic.GateWay
                     return oProcessResponse;
                 }
 
-                oDS = new DataSet();                
                 // The approve schema is required. When it is null the call stops with
                 // OperationFailed before any entry is approved.
                 oDS = oCRMgmt.GetSchemaApproveCR();
@@ -571,8 +563,6 @@ namespace Wrench_BizLogic.GateWay
                     moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.OperationFailed;
                     return oProcessResponse;
                 }
-
-                CTools oTools = new CTools(ref moBaton);
 
                 for (iIndex = 0; iIndex < oCRRequest.changeRequest.Count; iIndex++)
                 {
@@ -668,8 +658,6 @@ namespace Wrench_BizLogic.GateWay
                     return oProcessResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
-
                 // Reject is applied per entry, tagged with the entry's PROCESS_ID.
                 for (iIndex = 0; iIndex < oCRRequest.changeRequest.Count; iIndex++)
                 {
@@ -740,8 +728,6 @@ namespace Wrench_BizLogic.GateWay
                     moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.OperationFailed;
                     return oProcessResponse;
                 }
-
-                CTools oTools = new CTools(ref moBaton);
 
                 // Close is applied per entry, tagged with the entry's PROCESS_ID.
                 for (iIndex = 0; iIndex < oCRRequest.changeRequest.Count; iIndex++)
@@ -814,8 +800,6 @@ namespace Wrench_BizLogic.GateWay
                     return oProcessResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
-
                 // Each flush entry is passed straight to the business layer, and its status
                 // overwrites the previous one.
                 for (iIndex = 0; iIndex < oFlushCRWFRequest.flushCRWF.Count; iIndex++)
@@ -883,8 +867,6 @@ namespace Wrench_BizLogic.GateWay
                     moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.OperationFailed;
                     return oProcessResponse;
                 }
-
-                CTools oTools = new CTools(ref moBaton);
 
                 // Request rejection works on whole CRRequestProcess entries, each carrying its own
                 // PROCESS_ID.
@@ -956,8 +938,6 @@ namespace Wrench_BizLogic.GateWay
                     moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.OperationFailed;
                     return oProcessResponse;
                 }
-
-                CTools oTools = new CTools(ref moBaton);
 
                 // Revocation follows the same per-entry pattern as rejection.
                 for (iIndex = 0; iIndex < oCRRequestProcessRequest.cRRequestProcess.Count; iIndex++)
@@ -1032,7 +1012,6 @@ namespace Wrench_BizLogic.GateWay
                     return oProcessResponse;
                 }
 
-                oDS = new DataSet();
                 // The accept schema is required. When it is null the call stops with
                 // OperationFailed before any request is accepted.
                 oDS = oCRMgmt.GetSchemaAcceptRequest();
@@ -1041,8 +1020,6 @@ namespace Wrench_BizLogic.GateWay
                     moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.OperationFailed;
                     return oProcessResponse;
                 }
-
-                CTools oTools = new CTools(ref moBaton);
 
                 for (iIndex = 0; iIndex < oCRRequestProcessRequest.cRRequestProcess.Count; iIndex++)
                 {
@@ -1133,7 +1110,6 @@ namespace Wrench_BizLogic.GateWay
                     return oDataResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
                 // ProcessStatus is -1 while the read runs and is set to 1 only after success. A
                 // failed read returns with -1, and finally still attaches the details.
                 moBaton.Messages.ProcessStatus = -1;
@@ -1213,7 +1189,6 @@ namespace Wrench_BizLogic.GateWay
                     return oDataResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
                 // Same status convention as GetCRDetails: -1 until the list is read successfully,
                 // then 1.
                 moBaton.Messages.ProcessStatus = -1;
@@ -1288,7 +1263,6 @@ namespace Wrench_BizLogic.GateWay
                     return oDataResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
                 // Same status convention: -1 during the count, 1 only on success.
                 moBaton.Messages.ProcessStatus = -1;
 
@@ -1362,7 +1336,6 @@ namespace Wrench_BizLogic.GateWay
                     return oDataResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
                 // Same status convention: -1 during the read, 1 only on success.
                 moBaton.Messages.ProcessStatus = -1;
 

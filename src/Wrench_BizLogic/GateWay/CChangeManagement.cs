@@ -1112,7 +1112,7 @@ namespace Wrench_BizLogic.GateWay
 
                 // ProcessStatus is -1 while the read runs and is set to 1 only after success. A
                 // failed read returns with -1, and finally still attaches the details.
-                moBaton.Messages.ProcessStatus = -1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.OperationFailed;
 
                 // The business layer fills oDataResponse by reference. Any partial data it set
                 // before failing is returned as is.
@@ -1124,7 +1124,7 @@ namespace Wrench_BizLogic.GateWay
                 if (status != CEnumerator.ReturnCode.Success)
                     return oDataResponse;
 
-                moBaton.Messages.ProcessStatus = 1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Success;
 
 
             }
@@ -1191,7 +1191,7 @@ namespace Wrench_BizLogic.GateWay
 
                 // Same status convention as GetCRDetails: -1 until the list is read successfully,
                 // then 1.
-                moBaton.Messages.ProcessStatus = -1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.OperationFailed;
 
                 status = oCRMgmt.GetCRList(oDataRequest, ref oDataResponse);
 
@@ -1200,7 +1200,7 @@ namespace Wrench_BizLogic.GateWay
                 if (status != CEnumerator.ReturnCode.Success)
                     return oDataResponse;
 
-                moBaton.Messages.ProcessStatus = 1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Success;
 
 
             }
@@ -1264,7 +1264,7 @@ namespace Wrench_BizLogic.GateWay
                 }
 
                 // Same status convention: -1 during the count, 1 only on success.
-                moBaton.Messages.ProcessStatus = -1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.OperationFailed;
 
                 status = oCRMgmt.GetCRWorkspaceCount(oDataRequest, ref oDataResponse);
 
@@ -1273,7 +1273,7 @@ namespace Wrench_BizLogic.GateWay
                 if (status != CEnumerator.ReturnCode.Success)
                     return oDataResponse;
 
-                moBaton.Messages.ProcessStatus = 1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Success;
 
 
             }
@@ -1337,14 +1337,14 @@ namespace Wrench_BizLogic.GateWay
                 }
 
                 // Same status convention: -1 during the read, 1 only on success.
-                moBaton.Messages.ProcessStatus = -1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.OperationFailed;
 
                 status = oCRMgmt.GetCRNotificationDetails(oDataRequest, ref oDataResponse);
 
                 if (status != CEnumerator.ReturnCode.Success)
                     return oDataResponse;
 
-                moBaton.Messages.ProcessStatus = 1;
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Success;
             }
 
             catch (Exception ex)

@@ -45,7 +45,7 @@ namespace Wrench_BizLogic.GateWay
             List<string> strParam = null;
 
             bool isTokenDestroyed = false;
-            int i, j, intReqCount = 0, intObjCount = 0, iHead, rObj, int_cust_data_count = 0, intProcessId;
+            int i, j, intReqCount = 0, intObjCount = 0, iHead, iProp, int_cust_data_count = 0, intProcessId;
 
             DataSet oValDS = null;
             DataRow nRow = null;
@@ -218,16 +218,16 @@ namespace Wrench_BizLogic.GateWay
                             int_cust_data_count = oCRRequest.changeRequest[j].cRCustomProperty.Count();
                         }
 
-                        for (rObj = 0; rObj < int_cust_data_count; rObj++)
+                        for (iProp = 0; iProp < int_cust_data_count; iProp++)
                         {
                             nRow = oValDS.Tables["CR_CUSTOM_PROPERTY"].NewRow();
 
                             nRow["PROCESS_ID"] = intProcessId;
-                            nRow["CHAR_FIELD"] = oCRRequest.changeRequest[j].cRCustomProperty[rObj].CHAR_FIELD;
-                            nRow["CHAR_VALUE"] = oCRRequest.changeRequest[j].cRCustomProperty[rObj].CHAR_VALUE;
-                            if (oCRRequest.changeRequest[j].cRCustomProperty[rObj].LOV_ID != null)
+                            nRow["CHAR_FIELD"] = oCRRequest.changeRequest[j].cRCustomProperty[iProp].CHAR_FIELD;
+                            nRow["CHAR_VALUE"] = oCRRequest.changeRequest[j].cRCustomProperty[iProp].CHAR_VALUE;
+                            if (oCRRequest.changeRequest[j].cRCustomProperty[iProp].LOV_ID != null)
                             {
-                                nRow["LOV_ID"] = oCRRequest.changeRequest[j].cRCustomProperty[rObj].LOV_ID;
+                                nRow["LOV_ID"] = oCRRequest.changeRequest[j].cRCustomProperty[iProp].LOV_ID;
                             }
 
                             oValDS.Tables["CR_CUSTOM_PROPERTY"].Rows.Add(nRow);

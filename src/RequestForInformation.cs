@@ -62,8 +62,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             // An empty rFIs list skips the loop, so the response carries only the token and
             // process details. A null rFIs throws on Count and is handled by the catch below.
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
@@ -154,8 +152,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
                 // As in CreateRFI, a null PROCESS_ID throws here and stops the rest of the batch.
@@ -216,8 +212,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
                 moBaton.Messages.ProcessId = oRfiRequest.rFIs[i].PROCESS_ID!.Value;
@@ -277,8 +271,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
                 moBaton.Messages.ProcessId = oRfiRequest.rFIs[i].PROCESS_ID!.Value;
@@ -336,8 +328,6 @@ public class RequestForInformation
                 moBaton.Messages.ProcessStatus = (int)responseCode;
                 return response;
             }
-
-            var oTools = new CTools(ref moBaton);
 
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
@@ -397,8 +387,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
                 moBaton.Messages.ProcessId = oRfiRequest.rFIs[i].PROCESS_ID!.Value;
@@ -456,8 +444,6 @@ public class RequestForInformation
                 moBaton.Messages.ProcessStatus = (int)responseCode;
                 return response;
             }
-
-            var oTools = new CTools(ref moBaton);
 
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
@@ -518,8 +504,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
                 moBaton.Messages.ProcessId = oRfiRequest.rFIs[i].PROCESS_ID!.Value;
@@ -577,8 +561,6 @@ public class RequestForInformation
                 moBaton.Messages.ProcessStatus = (int)responseCode;
                 return response;
             }
-
-            var oTools = new CTools(ref moBaton);
 
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
@@ -638,8 +620,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
                 moBaton.Messages.ProcessId = oRfiRequest.rFIs[i].PROCESS_ID!.Value;
@@ -697,8 +677,6 @@ public class RequestForInformation
                 moBaton.Messages.ProcessStatus = (int)responseCode;
                 return response;
             }
-
-            var oTools = new CTools(ref moBaton);
 
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
@@ -758,8 +736,6 @@ public class RequestForInformation
                 return response;
             }
 
-            var oTools = new CTools(ref moBaton);
-
             for (i = 0; i < oRfiRequest.rFIs.Count; i++)
             {
                 moBaton.Messages.ProcessId = oRfiRequest.rFIs[i].PROCESS_ID!.Value;
@@ -812,7 +788,7 @@ public class RequestForInformation
                 // Unlike the batch methods, no ProcessStatus is set before this early return.
                 return dataResponse;
             }
-            var oHelpSeekingTopicsManagement = new CRequestForInformation(ref moBaton);
+            var rfiManagement = new CRequestForInformation(ref moBaton);
 
             // Process id and status are set only after login succeeds, so a failed login leaves
             // them as the new baton holds them.
@@ -821,7 +797,7 @@ public class RequestForInformation
             // dataResponse is passed by ref, so GetRFIList may put another object in its place.
             // The Token copied above survives only if the same instance is filled in. On a
             // non-success result the early return still runs the finally block.
-            if (oHelpSeekingTopicsManagement.GetRFIList(oDataRequest, ref dataResponse) != ReturnCode.Successfull)
+            if (rfiManagement.GetRFIList(oDataRequest, ref dataResponse) != ReturnCode.Successfull)
                 return dataResponse;
         }
         catch (Exception oException)

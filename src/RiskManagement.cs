@@ -37,17 +37,13 @@ namespace Wrench_Gateway
             // collection that ExitHandler later turns into ProcessDetails.
             moBaton = new CBaton();
             bool blnExpireToken = false;
-            string tokenMessage = string.Empty;
-            string userMessage = string.Empty;
-            string userLogMessage = string.Empty;
-            CAccessControl root = new CAccessControl(ref moBaton);
+            CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
-            CRiskManagement root2 = new CRiskManagement(ref moBaton);
+            CRiskManagement oRiskManagement = new CRiskManagement(ref moBaton);
             List<ProcessDetail> oUIProcessDetails = new List<ProcessDetail>();
             ReturnCode returnCode = ReturnCode.Failuer;
-            List<string> parameters = new List<string>();
             int i = 0;
-            int bULK_OPERATION_ID = -1;
+            int iBulkOperationId = -1;
             DataSet dataSet = null;
             DataRow dataRow = null;
             CUtility cUtility = null;
@@ -61,7 +57,7 @@ namespace Wrench_Gateway
                 // If the token is rejected, the method returns early, but the finally block still
                 // runs and fills ProcessDetails. An expired token is cleared in the response so
                 // the caller must sign in again.
-                if (root.ManageLogin(processResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failuer)
+                if (oCAccessControl.ManageLogin(processResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failuer)
                 {
                     if (blnExpireToken)
                     {
@@ -71,12 +67,11 @@ namespace Wrench_Gateway
                     return processResponse;
                 }
 
-                CTools cTools = new CTools(ref moBaton);
                 cUtility = new CUtility(ref moBaton);
                 // A null BULK_OPERATION_ID leaves the value at -1, and every progress update below
                 // is skipped because they all require a value greater than zero.
                 if (oCreateRiskRequest.BULK_OPERATION_ID != null)
-                    bULK_OPERATION_ID = oCreateRiskRequest.BULK_OPERATION_ID.Value;
+                    iBulkOperationId = oCreateRiskRequest.BULK_OPERATION_ID.Value;
                 // A null risk list throws here and ends up as a message from the catch block. An
                 // empty list runs no iterations, so with no failures recorded the overall status
                 // becomes 1.
@@ -89,23 +84,22 @@ namespace Wrench_Gateway
                     // The total count is written again on every iteration rather than once before
                     // the loop. Each write reaches the bulk operation record only through
                     // UpdateBulkOperation.
-                    if (bULK_OPERATION_ID > 0)
+                    if (iBulkOperationId > 0)
                     {
-                        dataSet = new DataSet();
                         dataSet = cUtility.GetSchemaBulkOperation();
                         dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
                         // This PROCESS_ID is the row key of the progress input row, not the item's
                         // own process id.
-                        dataRow["PROCESS_ID"] = (object)1;
-                        dataRow["BULK_OPERATION_ID"] = (object)bULK_OPERATION_ID;
-                        dataRow["TOTAL_COUNT"] = (object)oCreateRiskRequest.risk.Count;
+                        dataRow["PROCESS_ID"] = 1;
+                        dataRow["BULK_OPERATION_ID"] = iBulkOperationId;
+                        dataRow["TOTAL_COUNT"] = oCreateRiskRequest.risk.Count;
                         dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                         cUtility.UpdateBulkOperation(dataSet);
                     }
                     #endregion
                     // Items are processed one at a time with no transaction across the batch. A
                     // failure on one item does not stop the remaining items.
-                    returnCode = root2.CreateRisk(oCreateRiskRequest.risk[i]);
+                    returnCode = oRiskManagement.CreateRisk(oCreateRiskRequest.risk[i]);
                     if (processResponse.ObjectInfo == null)
                     {
                         processResponse.ObjectInfo = new List<ObjectInfo>();
@@ -114,7 +108,7 @@ namespace Wrench_Gateway
                     // item's ProcessId with the risk id or with -1 when there is none.
                     processResponse.ObjectInfo.Add(new ObjectInfo
                     {
-                        ObjectId = Convert.ToInt32(((oCreateRiskRequest.risk[i].risk.RISK_ID != null) ? ((int?)oCreateRiskRequest.risk[i].risk.RISK_ID) : ((int?)(-1))).Value),
+                        ObjectId = (int?)oCreateRiskRequest.risk[i].risk.RISK_ID ?? -1,
                         ProcessId = Convert.ToInt32(oCreateRiskRequest.risk[i].PROCESS_ID)
                     });
                     // Assigning ProcessStatus records the result for the current ProcessId. These
@@ -122,16 +116,15 @@ namespace Wrench_Gateway
                     // loop.
                     moBaton.Messages.ProcessStatus = (int)returnCode;
                     #region BULK OPERATION STATUS
-                    if (bULK_OPERATION_ID > 0)
+                    if (iBulkOperationId > 0)
                     {
-                        dataSet = new DataSet();
                         dataSet = cUtility.GetSchemaBulkOperation();
                         dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
-                        dataRow["PROCESS_ID"] = (object)1;
-                        dataRow["BULK_OPERATION_ID"] = (object)bULK_OPERATION_ID;
+                        dataRow["PROCESS_ID"] = 1;
+                        dataRow["BULK_OPERATION_ID"] = iBulkOperationId;
                         // Progress is reported as i + 1 after the item finishes. For example, the
                         // second of five items writes PROCESS_COUNT 2 against TOTAL_COUNT 5.
-                        dataRow["PROCESS_COUNT"] = (object)(i + 1);
+                        dataRow["PROCESS_COUNT"] = i + 1;
                         dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                         cUtility.UpdateBulkOperation(dataSet);
                     }
@@ -157,14 +150,13 @@ namespace Wrench_Gateway
                 // The final status is written only when the loop completes. If an exception
                 // escapes, the bulk operation keeps its last PROCESS_COUNT and gets no final
                 // status.
-                if (bULK_OPERATION_ID > 0)
+                if (iBulkOperationId > 0)
                 {
-                    dataSet = new DataSet();
                     dataSet = cUtility.GetSchemaBulkOperation();
                     dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
-                    dataRow["PROCESS_ID"] = (object)1;
-                    dataRow["BULK_OPERATION_ID"] = (object)bULK_OPERATION_ID;
-                    dataRow["PROCESS_STATUS"] = (object)process_Status;
+                    dataRow["PROCESS_ID"] = 1;
+                    dataRow["BULK_OPERATION_ID"] = iBulkOperationId;
+                    dataRow["PROCESS_STATUS"] = process_Status;
                     dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                     cUtility.UpdateBulkOperation(dataSet);
                 }
@@ -185,9 +177,9 @@ namespace Wrench_Gateway
                 new CUtility(ref moBaton).ManageScheduledProcess(false);
                 cTools.ExitHandler(null, ref oUIProcessDetails);
                 processResponse.ProcessDetails = oUIProcessDetails;
-                root = null;
+                oCAccessControl = null;
                 oDiagnostics = null;
-                root2 = null;
+                oRiskManagement = null;
                 oUIProcessDetails = null;
             }
             return processResponse;
@@ -204,18 +196,14 @@ namespace Wrench_Gateway
             // matches results by ProcessId through ProcessDetails.
             moBaton = new CBaton();
             bool blnExpireToken = false;
-            string tokenMessage = string.Empty;
-            string userMessage = string.Empty;
-            string userLogMessage = string.Empty;
-            CAccessControl root = new CAccessControl(ref moBaton);
+            CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
-            CRiskManagement root2 = new CRiskManagement(ref moBaton);
+            CRiskManagement oRiskManagement = new CRiskManagement(ref moBaton);
             List<ProcessDetail> oUIProcessDetails = new List<ProcessDetail>();
             ReturnCode returnCode = ReturnCode.Failuer;
-            List<string> parameters = new List<string>();
             int i = 0;
             ProcessResponse processResponse = new ProcessResponse();
-            int bULK_OPERATION_ID = -1;
+            int iBulkOperationId = -1;
             DataSet dataSet = null;
             DataRow dataRow = null;
             CUtility cUtility = null;
@@ -225,7 +213,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(DiagnosisTrigger.Start);
                 processResponse.Token = oUpdateRiskRequest.Token;
-                if (root.ManageLogin(processResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failuer)
+                if (oCAccessControl.ManageLogin(processResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failuer)
                 {
                     if (blnExpireToken)
                     {
@@ -235,39 +223,36 @@ namespace Wrench_Gateway
                     return processResponse;
                 }
 
-                CTools cTools = new CTools(ref moBaton);
                 cUtility = new CUtility(ref moBaton);
                 if (oUpdateRiskRequest.BULK_OPERATION_ID != null)
-                    bULK_OPERATION_ID = oUpdateRiskRequest.BULK_OPERATION_ID.Value;
+                    iBulkOperationId = oUpdateRiskRequest.BULK_OPERATION_ID.Value;
                 // A null risk list or a null PROCESS_ID throws and is caught below. Items already
                 // processed stay updated, because nothing is rolled back.
                 for (i = 0; i < oUpdateRiskRequest.risk.Count; i++)
                 {
                     moBaton.Messages.ProcessId = oUpdateRiskRequest.risk[i].PROCESS_ID.Value;
                     #region BULK OPERATION STATUS
-                    if (bULK_OPERATION_ID > 0)
+                    if (iBulkOperationId > 0)
                     {
-                        dataSet = new DataSet();
                         dataSet = cUtility.GetSchemaBulkOperation();
                         dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
-                        dataRow["PROCESS_ID"] = (object)1;
-                        dataRow["BULK_OPERATION_ID"] = (object)bULK_OPERATION_ID;
-                        dataRow["TOTAL_COUNT"] = (object)oUpdateRiskRequest.risk.Count;
+                        dataRow["PROCESS_ID"] = 1;
+                        dataRow["BULK_OPERATION_ID"] = iBulkOperationId;
+                        dataRow["TOTAL_COUNT"] = oUpdateRiskRequest.risk.Count;
                         dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                         cUtility.UpdateBulkOperation(dataSet);
                     }
                     #endregion
-                    returnCode = root2.UpdateRisk(oUpdateRiskRequest.risk[i]);
+                    returnCode = oRiskManagement.UpdateRisk(oUpdateRiskRequest.risk[i]);
                     moBaton.Messages.ProcessStatus = (int)returnCode;
                     #region BULK OPERATION STATUS
-                    if (bULK_OPERATION_ID > 0)
+                    if (iBulkOperationId > 0)
                     {
-                        dataSet = new DataSet();
                         dataSet = cUtility.GetSchemaBulkOperation();
                         dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
-                        dataRow["PROCESS_ID"] = (object)1;
-                        dataRow["BULK_OPERATION_ID"] = (object)bULK_OPERATION_ID;
-                        dataRow["PROCESS_COUNT"] = (object)(i + 1);
+                        dataRow["PROCESS_ID"] = 1;
+                        dataRow["BULK_OPERATION_ID"] = iBulkOperationId;
+                        dataRow["PROCESS_COUNT"] = i + 1;
                         dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                         cUtility.UpdateBulkOperation(dataSet);
                     }
@@ -287,14 +272,13 @@ namespace Wrench_Gateway
                     process_Status = 1;//on sucess
 
                 #region BULK OPERATION STATUS
-                if (bULK_OPERATION_ID > 0)
+                if (iBulkOperationId > 0)
                 {
-                    dataSet = new DataSet();
                     dataSet = cUtility.GetSchemaBulkOperation();
                     dataRow = dataSet.Tables["INPUT_MAIN"].NewRow();
-                    dataRow["PROCESS_ID"] = (object)1;
-                    dataRow["BULK_OPERATION_ID"] = (object)bULK_OPERATION_ID;
-                    dataRow["PROCESS_STATUS"] = (object)process_Status;
+                    dataRow["PROCESS_ID"] = 1;
+                    dataRow["BULK_OPERATION_ID"] = iBulkOperationId;
+                    dataRow["PROCESS_STATUS"] = process_Status;
                     dataSet.Tables["INPUT_MAIN"].Rows.Add(dataRow);
                     cUtility.UpdateBulkOperation(dataSet);
                 }
@@ -311,9 +295,9 @@ namespace Wrench_Gateway
                 new CUtility(ref moBaton).ManageScheduledProcess(false);
                 cTools.ExitHandler(null, ref oUIProcessDetails);
                 processResponse.ProcessDetails = oUIProcessDetails;
-                root = null;
+                oCAccessControl = null;
                 oDiagnostics = null;
-                root2 = null;
+                oRiskManagement = null;
                 oUIProcessDetails = null;
             }
             return processResponse;
@@ -334,7 +318,6 @@ namespace Wrench_Gateway
             CRiskManagement oRiskManagement = new CRiskManagement(ref moBaton);
             List<string> lstParam = null;
             List<ProcessDetail> oUIProcessDetails = new List<ProcessDetail>();
-            string tokenMessage = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             try
             {
@@ -392,7 +375,6 @@ namespace Wrench_Gateway
             CRiskManagement oRiskManagement = new CRiskManagement(ref moBaton);
             List<string> lstParam = null;
             List<ProcessDetail> oUIProcessDetails = new List<ProcessDetail>();
-            string tokenMessage = string.Empty;
             CAccessControl oCAccessControl = new CAccessControl(ref moBaton);
             try
             {

@@ -153,7 +153,6 @@ namespace Wrench_Gateway
                     oBOQItemRequest.boqItem = oBOQ.ReOrderBOQItems(oBOQItemRequest.boqItem);
                 }
 
-                var oTools = new CTools(ref moBaton);
                 for (int i = 0; i < oBOQItemRequest.boqItem.Count; i++)
                 {
                     // ProcessId is set before each item's call so that messages raised for that
@@ -560,7 +559,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                var oTools = new CTools(ref moBaton);
                 // The revision's PROCESS_ID tags all messages the business layer raises for this
                 // call.
                 moBaton.Messages.ProcessId = (int)oBOQRevisionRequest.boQRevision.PROCESS_ID;
@@ -639,7 +637,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                var oTools = new CTools(ref moBaton);
                 moBaton.Messages.ProcessId = (int)oBOQRevisionRequest.boQRevision.PROCESS_ID;
                 enReturnCode = oBOQ.RemoveBOQRevision(oBOQRevisionRequest.boQRevision);
                 // As in ReviseBOQ, ObjectInfo is filled only when removal succeeds.

@@ -253,7 +253,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return oResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
               
                 // A null cop list throws here and is caught below as a plain message. An empty
                 // list skips the loop, adds no ObjectInfo and leaves ProcessStatus as the baton's
@@ -344,7 +343,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return oResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oCOPRequest.cop.Count; i++)
                 {
@@ -415,7 +413,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return oResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oCOPRequest.cop.Count; i++)
                 {
@@ -482,7 +479,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return oResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oCOPRequest.cop.Count; i++)
                 {
@@ -549,7 +545,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return oResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oCOPRequest.cop.Count; i++)
                 {
@@ -616,7 +611,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return oResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oCOPRequest.cop.Count; i++)
                 {
@@ -683,7 +677,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return oResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oCOPRequest.cop.Count; i++)
                 {
@@ -750,7 +743,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)ReturnCode;
                     return oResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
 
                 for (i = 0; i < oCOPRequest.cop.Count; i++)
                 {

@@ -73,7 +73,6 @@ namespace Wrench_Gateway
                     return oResponse;
                 }
 
-                CTools tools = new CTools(ref moBaton);
                 #endregion
                 // If jms is empty, the loop does nothing and ObjectInfo stays null. An exception
                 // on one sheet ends the loop, and sheets already handled keep their results.
@@ -165,8 +164,6 @@ namespace Wrench_Gateway
                     return oResponse;
                 }
 
-                CTools tools = new CTools(ref moBaton);
-
                 #endregion
                 for (index = 0; index < oJMSRequest.jms.Count; index++)
                 {
@@ -233,7 +230,6 @@ namespace Wrench_Gateway
                     return oResponse;
                 }
 
-                CTools tools = new CTools(ref moBaton);
                 #endregion
                 for (index = 0; index < oJMSRequest.jms.Count; index++)
                 {
@@ -310,7 +306,6 @@ namespace Wrench_Gateway
                     return oResponse;
                 }
 
-                CTools tools = new CTools(ref moBaton);
                 #endregion
                 for (index = 0; index < oJMSRequest.jms.Count; index++)
                 {

@@ -166,7 +166,7 @@ namespace Wrench_Gateway
                     // always has the same count and order as the processed items.
                     oProcessResponse.ObjectInfo.Add(new ObjectInfo()
                     {
-                        ObjectId = Convert.ToInt32((oBOQItemRequest.boqItem[i].boqItemDetails.BOQ_ITEM_ID == null) ? -1 : Convert.ToInt32(oBOQItemRequest.boqItem[i].boqItemDetails.BOQ_ITEM_ID)),
+                        ObjectId = (oBOQItemRequest.boqItem[i].boqItemDetails.BOQ_ITEM_ID == null) ? -1 : Convert.ToInt32(oBOQItemRequest.boqItem[i].boqItemDetails.BOQ_ITEM_ID),
                         ProcessId = Convert.ToInt32(oBOQItemRequest.boqItem[i].PROCESS_ID)
                     });
                     // ProcessStatus is overwritten on every pass, so after the loop it holds the

@@ -35,7 +35,7 @@ namespace Wrench_Gateway
             var oAccessControl = new CAccessControl(ref moBaton);
             var oDiagnostics = new CDiagnostics(ref moBaton);
             var oDataResponse = new Wrench_DataContract.Utilities.DataResponse();
-            CBillOfQuantity oAsset = null;
+            CBillOfQuantity oBOQ = null;
             List<string> lsParam = null;
             var oProcessDetails = new List<Wrench_DataContract.Utilities.ProcessDetail>();
             String sLoggedInName = string.Empty;
@@ -64,7 +64,7 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                oAsset = new CBillOfQuantity(ref moBaton);
+                oBOQ = new CBillOfQuantity(ref moBaton);
                 // Read calls report under process id 1 with a MetaData status, so the exit handler
                 // tags the returned details as a data fetch rather than a change.
                 moBaton.Messages.ProcessId = 1;
@@ -72,7 +72,7 @@ namespace Wrench_Gateway
 
                 // Only DataList is taken from the business layer's response; its other fields are
                 // dropped, and any messages travel through the shared baton instead.
-                oDataResponse.DataList = oAsset.GetBOQDetails(oDataRequest).DataList;
+                oDataResponse.DataList = oBOQ.GetBOQDetails(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -99,7 +99,7 @@ namespace Wrench_Gateway
                 oDataRequest = null;
                 oAccessControl = null;
                 oProcessDetails = null;
-                oAsset = null;
+                oBOQ = null;
             }
             return oDataResponse;
         }
@@ -276,7 +276,7 @@ namespace Wrench_Gateway
             var oAccessControl = new CAccessControl(ref moBaton);
             var oDiagnostics = new CDiagnostics(ref moBaton);
             var oDataResponse = new Wrench_DataContract.Utilities.DataResponse();
-            CBillOfQuantity oAsset = null;
+            CBillOfQuantity oBOQ = null;
             List<string> lsParam = null;
             var oProcessDetails = new List<Wrench_DataContract.Utilities.ProcessDetail>();
             String sLoggedInName = string.Empty;
@@ -297,12 +297,12 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                oAsset = new CBillOfQuantity(ref moBaton);
+                oBOQ = new CBillOfQuantity(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.MetaData;
 
                 // Same pattern as GetBOQDetails: only DataList is copied from the business result.
-                oDataResponse.DataList = oAsset.GetBOQList(oDataRequest).DataList;
+                oDataResponse.DataList = oBOQ.GetBOQList(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -323,7 +323,7 @@ namespace Wrench_Gateway
                 oDataRequest = null;
                 oAccessControl = null;
                 oProcessDetails = null;
-                oAsset = null;
+                oBOQ = null;
             }
             return oDataResponse;
         }
@@ -361,13 +361,13 @@ namespace Wrench_Gateway
 
                 // Unlike the list calls, the business layer fills the response directly through
                 // ref, including fields other than DataList.
-                var oAsset = new CBillOfQuantity(ref moBaton);
+                var oBOQ = new CBillOfQuantity(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.MetaData;
                 // A non-success result returns early; the finally block still attaches
                 // ProcessDetails, and whatever the business layer already wrote into the response
                 // is kept.
-                if (oAsset.GetBOQItemDetails(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
+                if (oBOQ.GetBOQItemDetails(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
                     return oDataResponse;
 
             }
@@ -404,7 +404,7 @@ namespace Wrench_Gateway
             var oAccessControl = new CAccessControl(ref moBaton);
             var oDiagnostics = new CDiagnostics(ref moBaton);
             var oDataResponse = new Wrench_DataContract.Utilities.DataResponse();
-            CBillOfQuantity oSpecialization = null;
+            CBillOfQuantity oBOQ = null;
             List<string> lsParam = null;
             var oProcessDetails = new List<Wrench_DataContract.Utilities.ProcessDetail>();
             string sLoggedInName = string.Empty;
@@ -425,13 +425,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                oSpecialization = new CBillOfQuantity(ref moBaton);
+                oBOQ = new CBillOfQuantity(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.MetaData;
 
                 // Same pattern as the other list calls: only DataList is copied from the business
                 // result.
-                oDataResponse.DataList = oSpecialization.GetBOQHeaderList(oDataRequest).DataList;
+                oDataResponse.DataList = oBOQ.GetBOQHeaderList(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -452,7 +452,7 @@ namespace Wrench_Gateway
                 oDataRequest = null;
                 oAccessControl = null;
                 oProcessDetails = null;
-                oSpecialization = null;
+                oBOQ = null;
             }
             return oDataResponse;
         }
@@ -469,7 +469,7 @@ namespace Wrench_Gateway
             var oAccessControl = new CAccessControl(ref moBaton);
             var oDiagnostics = new CDiagnostics(ref moBaton);
             var oDataResponse = new Wrench_DataContract.Utilities.DataResponse();
-            CBillOfQuantity oSpecialization = null;
+            CBillOfQuantity oBOQ = null;
             List<string> lsParam = null;
             var oProcessDetails = new List<Wrench_DataContract.Utilities.ProcessDetail>();
             string sLoggedInName = string.Empty;
@@ -490,13 +490,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                oSpecialization = new CBillOfQuantity(ref moBaton);
+                oBOQ = new CBillOfQuantity(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.MetaData;
 
                 // Same pattern as the other list calls: only DataList is copied from the business
                 // result.
-                oDataResponse.DataList = oSpecialization.GetBOQHeaderDetails(oDataRequest).DataList;
+                oDataResponse.DataList = oBOQ.GetBOQHeaderDetails(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -517,7 +517,7 @@ namespace Wrench_Gateway
                 oDataRequest = null;
                 oAccessControl = null;
                 oProcessDetails = null;
-                oSpecialization = null;
+                oBOQ = null;
             }
             return oDataResponse;
         }
@@ -685,7 +685,7 @@ namespace Wrench_Gateway
             var oAccessControl = new CAccessControl(ref moBaton);
             var oDiagnostics = new CDiagnostics(ref moBaton);
             var oDataResponse = new Wrench_DataContract.Utilities.DataResponse();
-            CBillOfQuantity oSpecialization = null;
+            CBillOfQuantity oBOQ = null;
             List<string> lsParam = null;
             var oProcessDetails = new List<Wrench_DataContract.Utilities.ProcessDetail>();
             string sLoggedInName = string.Empty;
@@ -706,13 +706,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                oSpecialization = new CBillOfQuantity(ref moBaton);
+                oBOQ = new CBillOfQuantity(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.MetaData;
 
                 // Same pattern as the other list calls: only DataList is copied from the business
                 // result.
-                oDataResponse.DataList = oSpecialization.GetBOQRevisionList(oDataRequest).DataList;
+                oDataResponse.DataList = oBOQ.GetBOQRevisionList(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -733,7 +733,7 @@ namespace Wrench_Gateway
                 oDataRequest = null;
                 oAccessControl = null;
                 oProcessDetails = null;
-                oSpecialization = null;
+                oBOQ = null;
             }
             return oDataResponse;
         }
@@ -749,7 +749,7 @@ namespace Wrench_Gateway
             var oAccessControl = new CAccessControl(ref moBaton);
             var oDiagnostics = new CDiagnostics(ref moBaton);
             var oDataResponse = new Wrench_DataContract.Utilities.DataResponse();
-            CBillOfQuantity oSpecialization = null;
+            CBillOfQuantity oBOQ = null;
             List<string> lsParam = null;
             var oProcessDetails = new List<Wrench_DataContract.Utilities.ProcessDetail>();
             string sLoggedInName = string.Empty;
@@ -770,13 +770,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                oSpecialization = new CBillOfQuantity(ref moBaton);
+                oBOQ = new CBillOfQuantity(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.MetaData;
 
                 // Same pattern as the other list calls: only DataList is copied from the business
                 // result.
-                oDataResponse.DataList = oSpecialization.GetBOQRevisionItemDetails(oDataRequest).DataList;
+                oDataResponse.DataList = oBOQ.GetBOQRevisionItemDetails(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -797,7 +797,7 @@ namespace Wrench_Gateway
                 oDataRequest = null;
                 oAccessControl = null;
                 oProcessDetails = null;
-                oSpecialization = null;
+                oBOQ = null;
             }
             return oDataResponse;
         }
@@ -813,7 +813,7 @@ namespace Wrench_Gateway
             var oAccessControl = new CAccessControl(ref moBaton);
             var oDiagnostics = new CDiagnostics(ref moBaton);
             var oDataResponse = new Wrench_DataContract.Utilities.DataResponse();
-            CBillOfQuantity oSpecialization = null;
+            CBillOfQuantity oBOQ = null;
             List<string> lsParam = null;
             var oProcessDetails = new List<Wrench_DataContract.Utilities.ProcessDetail>();
             string sLoggedInName = string.Empty;
@@ -834,12 +834,12 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                oSpecialization = new CBillOfQuantity(ref moBaton);
+                oBOQ = new CBillOfQuantity(ref moBaton);
                 // Only ProcessId is set here; ProcessStatus is not assigned to MetaData before the
                 // call, unlike the other read calls.
                 moBaton.Messages.ProcessId = 1;
 
-                oDataResponse.DataList = oSpecialization.GetOrderBOQItemList(oDataRequest).DataList;
+                oDataResponse.DataList = oBOQ.GetOrderBOQItemList(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -860,7 +860,7 @@ namespace Wrench_Gateway
                 oDataRequest = null;
                 oAccessControl = null;
                 oProcessDetails = null;
-                oSpecialization = null;
+                oBOQ = null;
             }
             return oDataResponse;
         }
@@ -898,12 +898,12 @@ namespace Wrench_Gateway
 
                 // As with GetBOQItemDetails, the business layer writes into the response through
                 // ref rather than returning a DataList.
-                var oAsset = new CBillOfQuantity(ref moBaton);
+                var oBOQ = new CBillOfQuantity(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.MetaData;
                 // A non-success result returns early, and the finally block still adds
                 // ProcessDetails to whatever the business layer put in the response.
-                if (oAsset.GetBOQItemHierarchy(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
+                if (oBOQ.GetBOQItemHierarchy(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
                     return oDataResponse;
 
             }

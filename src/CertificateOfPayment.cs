@@ -38,9 +38,9 @@ namespace Wrench_Gateway
                 // login check still gets its token echoed back unless ManageLogin flags it.
                 oResponse.Token = oDataRequest.Token;
 
-                // ManageLogin's result is compared as an int against ReturnCode.Error. Any other
+                // ManageLogin's result is compared against ReturnCode.Error. Any other
                 // code, not only Completed, lets the call continue.
-                if ((int)oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == (int)CEnumerator.ReturnCode.Error)
+                if (oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == CEnumerator.ReturnCode.Error)
                 {
                     // ManageLogin sets lbtoken through the ref argument. When it is set, the token
                     // is blanked on the response instead of echoed.
@@ -62,7 +62,7 @@ namespace Wrench_Gateway
                 // Any result other than Completed returns at once. The response keeps whatever
                 // GetCOPList wrote into it through the ref argument, and the finally block still
                 // runs.
-                if ((CEnumerator.ReturnCode)copManager.GetCOPList(oDataRequest, ref oResponse) != CEnumerator.ReturnCode.Completed)
+                if (copManager.GetCOPList(oDataRequest, ref oResponse) != CEnumerator.ReturnCode.Completed)
                     return oResponse;
             }
             catch (Exception ex)
@@ -120,7 +120,7 @@ namespace Wrench_Gateway
 
                 oResponse.Token = oDataRequest.Token;
 
-                if ((int)oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == (int)CEnumerator.ReturnCode.Error)
+                if (oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == CEnumerator.ReturnCode.Error)
                 {
                     if (lbtoken)
                     {
@@ -132,7 +132,7 @@ namespace Wrench_Gateway
                 moBaton.Messages.ProcessId =    (int)CEnumerator.ProcessStep.Init;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ProcessStatus.Pending;
 
-                if ((CEnumerator.ReturnCode)copManager.GetCOPDetails(oDataRequest, ref oResponse) != CEnumerator.ReturnCode.Completed)
+                if (copManager.GetCOPDetails(oDataRequest, ref oResponse) != CEnumerator.ReturnCode.Completed)
                     return oResponse;
             }
             catch (Exception ex)
@@ -177,7 +177,7 @@ namespace Wrench_Gateway
 
                 oResponse.Token = oDataRequest.Token;
 
-                if ((int)oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == (int)CEnumerator.ReturnCode.Error)
+                if (oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == CEnumerator.ReturnCode.Error)
                 {
                     if (lbtoken)
                     {
@@ -189,7 +189,7 @@ namespace Wrench_Gateway
                 moBaton.Messages.ProcessId = (int)CEnumerator.ProcessStep.Init;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ProcessStatus.Pending;
 
-                if ((CEnumerator.ReturnCode)copManager.GetCOPOperationLog(oDataRequest, ref oResponse) != CEnumerator.ReturnCode.Completed)
+                if (copManager.GetCOPOperationLog(oDataRequest, ref oResponse) != CEnumerator.ReturnCode.Completed)
                     return oResponse;
             }
             catch (Exception ex)
@@ -242,7 +242,7 @@ namespace Wrench_Gateway
 
                 oResponse.Token = oCOPRequest.Token;
 
-                if ((int)oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == (int)CEnumerator.ReturnCode.Error)
+                if (oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == CEnumerator.ReturnCode.Error)
                 {
                     if (lbtoken)
                     {
@@ -334,7 +334,7 @@ namespace Wrench_Gateway
 
                 oResponse.Token = oCOPRequest.Token;
 
-                if ((int)oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == (int)CEnumerator.ReturnCode.Error)
+                if (oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == CEnumerator.ReturnCode.Error)
                 {
                     if (lbtoken)
                     {
@@ -404,7 +404,7 @@ namespace Wrench_Gateway
 
                 oResponse.Token = oCOPRequest.Token;
 
-                if ((int)oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == (int)CEnumerator.ReturnCode.Error)
+                if (oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == CEnumerator.ReturnCode.Error)
                 {
                     if (lbtoken)
                     {
@@ -470,7 +470,7 @@ namespace Wrench_Gateway
 
                 oResponse.Token = oCOPRequest.Token;
 
-                if ((int)oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == (int)CEnumerator.ReturnCode.Error)
+                if (oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == CEnumerator.ReturnCode.Error)
                 {
                     if (lbtoken)
                     {
@@ -536,7 +536,7 @@ namespace Wrench_Gateway
 
                 oResponse.Token = oCOPRequest.Token;
 
-                if ((int)oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == (int)CEnumerator.ReturnCode.Error)
+                if (oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == CEnumerator.ReturnCode.Error)
                 {
                     if (lbtoken)
                     {
@@ -602,7 +602,7 @@ namespace Wrench_Gateway
 
                 oResponse.Token = oCOPRequest.Token;
 
-                if ((int)oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == (int)CEnumerator.ReturnCode.Error)
+                if (oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == CEnumerator.ReturnCode.Error)
                 {
                     if (lbtoken)
                     {
@@ -668,7 +668,7 @@ namespace Wrench_Gateway
 
                 oResponse.Token = oCOPRequest.Token;
 
-                if ((int)oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == (int)CEnumerator.ReturnCode.Error)
+                if (oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == CEnumerator.ReturnCode.Error)
                 {
                     if (lbtoken)
                     {
@@ -734,7 +734,7 @@ namespace Wrench_Gateway
 
                 oResponse.Token = oCOPRequest.Token;
 
-                if ((int)oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == (int)CEnumerator.ReturnCode.Error)
+                if (oManageLogin.ManageLogin(oResponse.Token, ref lbtoken) == CEnumerator.ReturnCode.Error)
                 {
                     if (lbtoken)
                     {

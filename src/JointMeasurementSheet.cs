@@ -407,7 +407,7 @@ namespace Wrench_Gateway
                 Params.Add(ex.Message);
                 // Wraps the exception text in QHSE message 1, so it reaches the caller as a
                 // formatted error and not as raw text.
-                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.QHSE, 1, Params, 1), String.Empty, -1, -1, String.Empty, 1, null, CEnumerator.MessageType.ERROR, null, CEnumerator.ReturnCode.ERROR, null);
+                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.QHSE, 1, Params, (int)CEnumerator.MessageType.ERROR), String.Empty, -1, -1, String.Empty, 1, null, CEnumerator.MessageType.ERROR, null, CEnumerator.ReturnCode.ERROR, null);
 
             }
             finally
@@ -483,7 +483,7 @@ namespace Wrench_Gateway
                 Params = new List<String>();
                 Params.Add(ex.Message);
                 // The exception text goes out as QHSE message 1.
-                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.QHSE, 1, Params, 1), String.Empty, -1, -1, String.Empty, 1, null, CEnumerator.MessageType.ERROR, null, CEnumerator.ReturnCode.ERROR, null);
+                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.QHSE, 1, Params, (int)CEnumerator.MessageType.ERROR), String.Empty, -1, -1, String.Empty, 1, null, CEnumerator.MessageType.ERROR, null, CEnumerator.ReturnCode.ERROR, null);
 
             }
             finally
@@ -557,7 +557,7 @@ namespace Wrench_Gateway
                 Params = new List<String>();
                 Params.Add(ex.Message);
                 // The exception text goes out as QHSE message 1.
-                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.QHSE, 1, Params, 1), String.Empty, -1, -1, String.Empty, 1, null, CEnumerator.MessageType.ERROR, null, CEnumerator.ReturnCode.ERROR, null);
+                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.QHSE, 1, Params, (int)CEnumerator.MessageType.ERROR), String.Empty, -1, -1, String.Empty, 1, null, CEnumerator.MessageType.ERROR, null, CEnumerator.ReturnCode.ERROR, null);
 
             }
             finally

@@ -28,7 +28,7 @@ namespace Wrench_Gateway
         
         #endregion
      
-        #region Membeships
+        #region Public Methods
         /// <summary>
         /// Saves every sheet in the request in order and returns one ObjectInfo per sheet handled.
         /// The baton's ProcessStatus ends up holding the outcome of the last sheet handled.

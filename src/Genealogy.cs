@@ -83,14 +83,11 @@ namespace Wrench_Gateway
                 oCDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.MANAGE);
                 //Assign Client Token to local variable to send authentication
                 oProcessResponse.Token = oGenealogyRequest.Token;
-                // This flag is passed to the login check unchanged; it is always true in this
-                // method.
-                bool response = true;
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oProcessResponse.Token,
                     ref bOpen,
-                    response,
+                    true,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
                     false) == CEnumerator.ReturnCode.FAILED)
@@ -204,12 +201,11 @@ namespace Wrench_Gateway
                 oCDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.MANAGE);
                 //Assign Client Token to local variable to send authentication
                 oProcessResponse.Token = oGenealogyRequest.Token;
-                bool response = true;
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oProcessResponse.Token,
                     ref bOpen,
-                    response,
+                    true,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
                     false) == CEnumerator.ReturnCode.FAILED)
@@ -288,11 +284,10 @@ namespace Wrench_Gateway
             {
                 oCDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.MANAGE);
                 oProcessResponse.Token = oGenealogyRequest.Token;
-                bool response = true;
                 if (oAccessControl.ManageLogin(
                     oProcessResponse.Token,
                     ref bOpen,
-                    response,
+                    true,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
                     false) == CEnumerator.ReturnCode.FAILED)
@@ -374,12 +369,11 @@ namespace Wrench_Gateway
                 oCDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.MANAGE);
                 //Assign Client Token to local variable to send authentication
                 oProcessResponse.Token = oGenealogyCopyRequest.Token;
-                bool response = true;
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oProcessResponse.Token,
                     ref bOpen,
-                    response,
+                    true,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
                     false) == CEnumerator.ReturnCode.FAILED)
@@ -461,12 +455,11 @@ namespace Wrench_Gateway
 
                 //Assign Client Token to local variable to send authentication
                 oProcessResponse.Token = oGenealogyRequest.Token;
-                bool response = true;
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oProcessResponse.Token,
                     ref bOpen,
-                    response,
+                    true,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
                     false) == CEnumerator.ReturnCode.FAILED)
@@ -538,13 +531,12 @@ namespace Wrench_Gateway
 
                 //Assign Client Token to local variable to send authentication
                 oDataResponse.Token = oDataRequest.Token;
-                bool response = true;
 
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oDataResponse.Token,
                     ref bOpen,
-                    response,
+                    true,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
                     false) == CEnumerator.ReturnCode.FAILED)
@@ -620,13 +612,12 @@ namespace Wrench_Gateway
 
                 //Assign Client Token to local variable to send authentication
                 oDataResponse.Token = oDataRequest.Token;
-                bool response = true;
 
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oDataResponse.Token,
                     ref bOpen,
-                    response,
+                    true,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
                     false) == CEnumerator.ReturnCode.FAILED)
@@ -707,12 +698,11 @@ namespace Wrench_Gateway
 
                 //Assign Client Token to local variable to send authentication
                 oProcessResponse.Token = oGenoSettingRequest.Token;
-                bool response = true;
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oGenoSettingRequest.Token,
                     ref bOpen,
-                    response,
+                    true,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
                     false) == CEnumerator.ReturnCode.FAILED)
@@ -793,12 +783,11 @@ namespace Wrench_Gateway
 
                 //Assign Client Token to local variable to send authentication
                 oProcessResponse.Token = oGenoSettingRequest.Token;
-                bool response = true;
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oGenoSettingRequest.Token,
                     ref bOpen,
-                    response,
+                    true,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
                     false) == CEnumerator.ReturnCode.FAILED)
@@ -873,13 +862,12 @@ namespace Wrench_Gateway
 
                 //Assign Client Token to local variable to send authentication.
                 oDataResponse.Token = oDataRequest.Token;
-                bool response = true;
 
                 //Checking Authentication Process
                 if (oAccessControl.ManageLogin(
                     oDataResponse.Token,
                     ref bOpen,
-                    response,
+                    true,
                     CEnumerator.Modules.NONE,
                     CEnumerator.SubModules.NONE,
                     false) == CEnumerator.ReturnCode.FAILED)

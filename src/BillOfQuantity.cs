@@ -35,7 +35,7 @@ namespace Wrench_Gateway
             var oAccessControl = new CAccessControl(ref moBaton);
             var oDiagnostics = new CDiagnostics(ref moBaton);
             var oDataResponse = new Wrench_DataContract.Utilities.DataResponse();
-            CBillOfQuantity oAsset = null;
+            CBillOfQuantity oBOQ = null;
             List<string> lsParam = null;
             var oProcessDetails = new List<Wrench_DataContract.Utilities.ProcessDetail>();
             String sLoggedInName = string.Empty;
@@ -64,7 +64,7 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                oAsset = new CBillOfQuantity(ref moBaton);
+                oBOQ = new CBillOfQuantity(ref moBaton);
                 // Read calls report under process id 1 with a MetaData status, so the exit handler
                 // tags the returned details as a data fetch rather than a change.
                 moBaton.Messages.ProcessId = 1;
@@ -72,7 +72,7 @@ namespace Wrench_Gateway
 
                 // Only DataList is taken from the business layer's response; its other fields are
                 // dropped, and any messages travel through the shared baton instead.
-                oDataResponse.DataList = oAsset.GetBOQDetails(oDataRequest).DataList;
+                oDataResponse.DataList = oBOQ.GetBOQDetails(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -99,7 +99,7 @@ namespace Wrench_Gateway
                 oDataRequest = null;
                 oAccessControl = null;
                 oProcessDetails = null;
-                oAsset = null;
+                oBOQ = null;
             }
             return oDataResponse;
         }
@@ -153,7 +153,6 @@ namespace Wrench_Gateway
                     oBOQItemRequest.boqItem = oBOQ.ReOrderBOQItems(oBOQItemRequest.boqItem);
                 }
 
-                var oTools = new CTools(ref moBaton);
                 for (int i = 0; i < oBOQItemRequest.boqItem.Count; i++)
                 {
                     // ProcessId is set before each item's call so that messages raised for that
@@ -167,7 +166,7 @@ namespace Wrench_Gateway
                     // always has the same count and order as the processed items.
                     oProcessResponse.ObjectInfo.Add(new ObjectInfo()
                     {
-                        ObjectId = Convert.ToInt32((oBOQItemRequest.boqItem[i].boqItemDetails.BOQ_ITEM_ID == null) ? -1 : Convert.ToInt32(oBOQItemRequest.boqItem[i].boqItemDetails.BOQ_ITEM_ID)),
+                        ObjectId = (oBOQItemRequest.boqItem[i].boqItemDetails.BOQ_ITEM_ID == null) ? -1 : Convert.ToInt32(oBOQItemRequest.boqItem[i].boqItemDetails.BOQ_ITEM_ID),
                         ProcessId = Convert.ToInt32(oBOQItemRequest.boqItem[i].PROCESS_ID)
                     });
                     // ProcessStatus is overwritten on every pass, so after the loop it holds the
@@ -277,7 +276,7 @@ namespace Wrench_Gateway
             var oAccessControl = new CAccessControl(ref moBaton);
             var oDiagnostics = new CDiagnostics(ref moBaton);
             var oDataResponse = new Wrench_DataContract.Utilities.DataResponse();
-            CBillOfQuantity oAsset = null;
+            CBillOfQuantity oBOQ = null;
             List<string> lsParam = null;
             var oProcessDetails = new List<Wrench_DataContract.Utilities.ProcessDetail>();
             String sLoggedInName = string.Empty;
@@ -298,12 +297,12 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                oAsset = new CBillOfQuantity(ref moBaton);
+                oBOQ = new CBillOfQuantity(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.MetaData;
 
                 // Same pattern as GetBOQDetails: only DataList is copied from the business result.
-                oDataResponse.DataList = oAsset.GetBOQList(oDataRequest).DataList;
+                oDataResponse.DataList = oBOQ.GetBOQList(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -324,7 +323,7 @@ namespace Wrench_Gateway
                 oDataRequest = null;
                 oAccessControl = null;
                 oProcessDetails = null;
-                oAsset = null;
+                oBOQ = null;
             }
             return oDataResponse;
         }
@@ -362,13 +361,13 @@ namespace Wrench_Gateway
 
                 // Unlike the list calls, the business layer fills the response directly through
                 // ref, including fields other than DataList.
-                var oAsset = new CBillOfQuantity(ref moBaton);
+                var oBOQ = new CBillOfQuantity(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.MetaData;
                 // A non-success result returns early; the finally block still attaches
                 // ProcessDetails, and whatever the business layer already wrote into the response
                 // is kept.
-                if (oAsset.GetBOQItemDetails(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
+                if (oBOQ.GetBOQItemDetails(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
                     return oDataResponse;
 
             }
@@ -405,7 +404,7 @@ namespace Wrench_Gateway
             var oAccessControl = new CAccessControl(ref moBaton);
             var oDiagnostics = new CDiagnostics(ref moBaton);
             var oDataResponse = new Wrench_DataContract.Utilities.DataResponse();
-            CBillOfQuantity oSpecialization = null;
+            CBillOfQuantity oBOQ = null;
             List<string> lsParam = null;
             var oProcessDetails = new List<Wrench_DataContract.Utilities.ProcessDetail>();
             string sLoggedInName = string.Empty;
@@ -426,13 +425,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                oSpecialization = new CBillOfQuantity(ref moBaton);
+                oBOQ = new CBillOfQuantity(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.MetaData;
 
                 // Same pattern as the other list calls: only DataList is copied from the business
                 // result.
-                oDataResponse.DataList = oSpecialization.GetBOQHeaderList(oDataRequest).DataList;
+                oDataResponse.DataList = oBOQ.GetBOQHeaderList(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -453,7 +452,7 @@ namespace Wrench_Gateway
                 oDataRequest = null;
                 oAccessControl = null;
                 oProcessDetails = null;
-                oSpecialization = null;
+                oBOQ = null;
             }
             return oDataResponse;
         }
@@ -470,7 +469,7 @@ namespace Wrench_Gateway
             var oAccessControl = new CAccessControl(ref moBaton);
             var oDiagnostics = new CDiagnostics(ref moBaton);
             var oDataResponse = new Wrench_DataContract.Utilities.DataResponse();
-            CBillOfQuantity oSpecialization = null;
+            CBillOfQuantity oBOQ = null;
             List<string> lsParam = null;
             var oProcessDetails = new List<Wrench_DataContract.Utilities.ProcessDetail>();
             string sLoggedInName = string.Empty;
@@ -491,13 +490,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                oSpecialization = new CBillOfQuantity(ref moBaton);
+                oBOQ = new CBillOfQuantity(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.MetaData;
 
                 // Same pattern as the other list calls: only DataList is copied from the business
                 // result.
-                oDataResponse.DataList = oSpecialization.GetBOQHeaderDetails(oDataRequest).DataList;
+                oDataResponse.DataList = oBOQ.GetBOQHeaderDetails(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -518,7 +517,7 @@ namespace Wrench_Gateway
                 oDataRequest = null;
                 oAccessControl = null;
                 oProcessDetails = null;
-                oSpecialization = null;
+                oBOQ = null;
             }
             return oDataResponse;
         }
@@ -560,7 +559,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                var oTools = new CTools(ref moBaton);
                 // The revision's PROCESS_ID tags all messages the business layer raises for this
                 // call.
                 moBaton.Messages.ProcessId = (int)oBOQRevisionRequest.boQRevision.PROCESS_ID;
@@ -639,7 +637,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                var oTools = new CTools(ref moBaton);
                 moBaton.Messages.ProcessId = (int)oBOQRevisionRequest.boQRevision.PROCESS_ID;
                 enReturnCode = oBOQ.RemoveBOQRevision(oBOQRevisionRequest.boQRevision);
                 // As in ReviseBOQ, ObjectInfo is filled only when removal succeeds.
@@ -688,7 +685,7 @@ namespace Wrench_Gateway
             var oAccessControl = new CAccessControl(ref moBaton);
             var oDiagnostics = new CDiagnostics(ref moBaton);
             var oDataResponse = new Wrench_DataContract.Utilities.DataResponse();
-            CBillOfQuantity oSpecialization = null;
+            CBillOfQuantity oBOQ = null;
             List<string> lsParam = null;
             var oProcessDetails = new List<Wrench_DataContract.Utilities.ProcessDetail>();
             string sLoggedInName = string.Empty;
@@ -709,13 +706,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                oSpecialization = new CBillOfQuantity(ref moBaton);
+                oBOQ = new CBillOfQuantity(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.MetaData;
 
                 // Same pattern as the other list calls: only DataList is copied from the business
                 // result.
-                oDataResponse.DataList = oSpecialization.GetBOQRevisionList(oDataRequest).DataList;
+                oDataResponse.DataList = oBOQ.GetBOQRevisionList(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -736,7 +733,7 @@ namespace Wrench_Gateway
                 oDataRequest = null;
                 oAccessControl = null;
                 oProcessDetails = null;
-                oSpecialization = null;
+                oBOQ = null;
             }
             return oDataResponse;
         }
@@ -752,7 +749,7 @@ namespace Wrench_Gateway
             var oAccessControl = new CAccessControl(ref moBaton);
             var oDiagnostics = new CDiagnostics(ref moBaton);
             var oDataResponse = new Wrench_DataContract.Utilities.DataResponse();
-            CBillOfQuantity oSpecialization = null;
+            CBillOfQuantity oBOQ = null;
             List<string> lsParam = null;
             var oProcessDetails = new List<Wrench_DataContract.Utilities.ProcessDetail>();
             string sLoggedInName = string.Empty;
@@ -773,13 +770,13 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                oSpecialization = new CBillOfQuantity(ref moBaton);
+                oBOQ = new CBillOfQuantity(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.MetaData;
 
                 // Same pattern as the other list calls: only DataList is copied from the business
                 // result.
-                oDataResponse.DataList = oSpecialization.GetBOQRevisionItemDetails(oDataRequest).DataList;
+                oDataResponse.DataList = oBOQ.GetBOQRevisionItemDetails(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -800,7 +797,7 @@ namespace Wrench_Gateway
                 oDataRequest = null;
                 oAccessControl = null;
                 oProcessDetails = null;
-                oSpecialization = null;
+                oBOQ = null;
             }
             return oDataResponse;
         }
@@ -816,7 +813,7 @@ namespace Wrench_Gateway
             var oAccessControl = new CAccessControl(ref moBaton);
             var oDiagnostics = new CDiagnostics(ref moBaton);
             var oDataResponse = new Wrench_DataContract.Utilities.DataResponse();
-            CBillOfQuantity oSpecialization = null;
+            CBillOfQuantity oBOQ = null;
             List<string> lsParam = null;
             var oProcessDetails = new List<Wrench_DataContract.Utilities.ProcessDetail>();
             string sLoggedInName = string.Empty;
@@ -837,12 +834,12 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
 
-                oSpecialization = new CBillOfQuantity(ref moBaton);
+                oBOQ = new CBillOfQuantity(ref moBaton);
                 // Only ProcessId is set here; ProcessStatus is not assigned to MetaData before the
                 // call, unlike the other read calls.
                 moBaton.Messages.ProcessId = 1;
 
-                oDataResponse.DataList = oSpecialization.GetOrderBOQItemList(oDataRequest).DataList;
+                oDataResponse.DataList = oBOQ.GetOrderBOQItemList(oDataRequest).DataList;
 
             }
             catch (Exception ex)
@@ -863,7 +860,7 @@ namespace Wrench_Gateway
                 oDataRequest = null;
                 oAccessControl = null;
                 oProcessDetails = null;
-                oSpecialization = null;
+                oBOQ = null;
             }
             return oDataResponse;
         }
@@ -901,12 +898,12 @@ namespace Wrench_Gateway
 
                 // As with GetBOQItemDetails, the business layer writes into the response through
                 // ref rather than returning a DataList.
-                var oAsset = new CBillOfQuantity(ref moBaton);
+                var oBOQ = new CBillOfQuantity(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.MetaData;
                 // A non-success result returns early, and the finally block still adds
                 // ProcessDetails to whatever the business layer put in the response.
-                if (oAsset.GetBOQItemHierarchy(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
+                if (oBOQ.GetBOQItemHierarchy(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
                     return oDataResponse;
 
             }

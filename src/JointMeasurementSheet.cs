@@ -28,7 +28,7 @@ namespace Wrench_Gateway
         
         #endregion
      
-        #region Membeships
+        #region Public Methods
         /// <summary>
         /// Saves every sheet in the request in order and returns one ObjectInfo per sheet handled.
         /// The baton's ProcessStatus ends up holding the outcome of the last sheet handled.
@@ -73,7 +73,6 @@ namespace Wrench_Gateway
                     return oResponse;
                 }
 
-                CTools tools = new CTools(ref moBaton);
                 #endregion
                 // If jms is empty, the loop does nothing and ObjectInfo stays null. An exception
                 // on one sheet ends the loop, and sheets already handled keep their results.
@@ -165,8 +164,6 @@ namespace Wrench_Gateway
                     return oResponse;
                 }
 
-                CTools tools = new CTools(ref moBaton);
-
                 #endregion
                 for (index = 0; index < oJMSRequest.jms.Count; index++)
                 {
@@ -233,7 +230,6 @@ namespace Wrench_Gateway
                     return oResponse;
                 }
 
-                CTools tools = new CTools(ref moBaton);
                 #endregion
                 for (index = 0; index < oJMSRequest.jms.Count; index++)
                 {
@@ -310,7 +306,6 @@ namespace Wrench_Gateway
                     return oResponse;
                 }
 
-                CTools tools = new CTools(ref moBaton);
                 #endregion
                 for (index = 0; index < oJMSRequest.jms.Count; index++)
                 {
@@ -412,7 +407,7 @@ namespace Wrench_Gateway
                 Params.Add(ex.Message);
                 // Wraps the exception text in QHSE message 1, so it reaches the caller as a
                 // formatted error and not as raw text.
-                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.QHSE, 1, Params, 1), String.Empty, -1, -1, String.Empty, 1, null, CEnumerator.MessageType.ERROR, null, CEnumerator.ReturnCode.ERROR, null);
+                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.QHSE, 1, Params, (int)CEnumerator.MessageType.ERROR), String.Empty, -1, -1, String.Empty, 1, null, CEnumerator.MessageType.ERROR, null, CEnumerator.ReturnCode.ERROR, null);
 
             }
             finally
@@ -488,7 +483,7 @@ namespace Wrench_Gateway
                 Params = new List<String>();
                 Params.Add(ex.Message);
                 // The exception text goes out as QHSE message 1.
-                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.QHSE, 1, Params, 1), String.Empty, -1, -1, String.Empty, 1, null, CEnumerator.MessageType.ERROR, null, CEnumerator.ReturnCode.ERROR, null);
+                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.QHSE, 1, Params, (int)CEnumerator.MessageType.ERROR), String.Empty, -1, -1, String.Empty, 1, null, CEnumerator.MessageType.ERROR, null, CEnumerator.ReturnCode.ERROR, null);
 
             }
             finally
@@ -562,7 +557,7 @@ namespace Wrench_Gateway
                 Params = new List<String>();
                 Params.Add(ex.Message);
                 // The exception text goes out as QHSE message 1.
-                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.QHSE, 1, Params, 1), String.Empty, -1, -1, String.Empty, 1, null, CEnumerator.MessageType.ERROR, null, CEnumerator.ReturnCode.ERROR, null);
+                moBaton.Messages.Add(CMsgManager.GetMessage(CEnumerator.Modules.QHSE, 1, Params, (int)CEnumerator.MessageType.ERROR), String.Empty, -1, -1, String.Empty, 1, null, CEnumerator.MessageType.ERROR, null, CEnumerator.ReturnCode.ERROR, null);
 
             }
             finally

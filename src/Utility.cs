@@ -231,7 +231,7 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessId = oDeviceRegistrationRequest.deviceRegistration[liCntr].PROCESS_ID.Value;
                     // The process id is set before the call so that any messages the call raises
                     // are filed under this item.
-                    leReturnCode = oUtility.RegisterDivice(oDeviceRegistrationRequest.deviceRegistration[liCntr]);
+                    leReturnCode = oUtility.RegisterDevice(oDeviceRegistrationRequest.deviceRegistration[liCntr]);
 
                     // A registration code is returned only when the call succeeded and the code is
                     // not blank after trimming. For example, "  " is skipped, while "AB12" is
@@ -314,7 +314,7 @@ namespace Wrench_Gateway
                 for (liCntr = 0; liCntr < oDeviceRegistrationRequest.deviceRegistration.Count; liCntr++)
                 {
                     moBaton.Messages.ProcessId = oDeviceRegistrationRequest.deviceRegistration[liCntr].PROCESS_ID.Value;
-                    leReturnCode = oUtility.RemoveDivice(oDeviceRegistrationRequest.deviceRegistration[liCntr]);
+                    leReturnCode = oUtility.RemoveDevice(oDeviceRegistrationRequest.deviceRegistration[liCntr]);
                     moBaton.Messages.ProcessStatus = (int)leReturnCode;
                 }
             }
@@ -603,7 +603,7 @@ namespace Wrench_Gateway
                 oDataResponse.Token = oBetaDistribution.Token;
                 // Failure is set before the login check so that an early return from that check
                 // reports failure, since that branch sets no status itself.
-                moBaton.Messages.ProcessStatus = (int)(CEnumerator.ReturnCode.Failure);
+                moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Failure;
                 if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref lbIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
                     if (lbIsFirstLogin)
@@ -738,7 +738,7 @@ namespace Wrench_Gateway
                 moBaton.Messages.ProcessId = (int)CEnumerator.MessageProcess.SEMANTIC;
 				// The status is set before the lookup. Whatever the lookup does not overwrite is
 				// what ExitHandler reports.
-				moBaton.Messages.ProcessStatus = -1;
+				moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Failure;
 
 				oDataResponse.DataList = oUtility.GetExternalEMailIds(oDataRequest).DataList;
             }

@@ -67,7 +67,7 @@ namespace Wrench_BizLogic
 
         #region Devices
         /// <summary>Registers the caller's device for push messages, making its registration code when none is given.</summary>
-        public CEnumerator.ReturnCode RegisterDivice(DeviceRegistration oDevice)
+        public CEnumerator.ReturnCode RegisterDevice(DeviceRegistration oDevice)
         {
             if (string.IsNullOrWhiteSpace(oDevice.REGISTRATION_CODE))
             {
@@ -77,7 +77,7 @@ namespace Wrench_BizLogic
         }
 
         /// <summary>Removes the caller's device DEVICE_ID.</summary>
-        public CEnumerator.ReturnCode RemoveDivice(DeviceRegistration oDevice)
+        public CEnumerator.ReturnCode RemoveDevice(DeviceRegistration oDevice)
         {
             return ManageDevice(oDevice, CEnumerator.Notification.Operations.Remove);
         }

@@ -42,7 +42,7 @@ namespace Wrench_Gateway
                 // The guest login is opened with the IPv6 loopback address as its client address,
                 // not the caller's real address. If it fails, the method returns with no token and
                 // a NotOkay status.
-                if (((int)objCAccessControl.ManageGuestLogin(ref astrToken, "::1")) == (int)CEnumerator.ReturnCode.NotOkay)
+                if (objCAccessControl.ManageGuestLogin(ref astrToken, "::1") == (int)CEnumerator.ReturnCode.NotOkay)
                 {
                     moBaton.Messages.ProcessStatus = (int)rcRet;
                     return oProcessResponse;
@@ -158,7 +158,7 @@ namespace Wrench_Gateway
                 objCDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.StartTransaction);
                 // The guest session again uses the loopback address. A failure here returns with
                 // no token and no data.
-                if (((int)objCAccessControl.ManageGuestLogin(ref astrToken, "::1")) == (int)CEnumerator.ReturnCode.NotOkay)
+                if (objCAccessControl.ManageGuestLogin(ref astrToken, "::1") == (int)CEnumerator.ReturnCode.NotOkay)
                 {
                     moBaton.Messages.ProcessStatus = (int)rcRet;
                     return oDataResponse;
@@ -175,7 +175,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)rcRet;
                     return oDataResponse;
                 }
-                CTools objTools = new CTools(ref moBaton);
                 moBaton.Messages.ProcessId = (int)CEnumerator.Processes.ClientSiteApp;
                 // Only the DataList of the business-layer result is copied, so the guest token set
                 // above stays on the response and everything else in that result is dropped.
@@ -331,9 +330,6 @@ namespace Wrench_Gateway
             try
             {
                 objCDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.StartTransaction);
-                // This CTools instance is created but not used further in the try block; the
-                // finally block makes its own.
-                CTools ctools = new CTools(ref moBaton); 
                 moBaton.Messages.ProcessId = (int)CEnumerator.Processes.ClientSiteApp;
                 // The business-layer logout result is stored as the process status, so a failed
                 // logout shows only in the returned ProcessDetails.
@@ -392,7 +388,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)rcRet;
                     return oDataResponse;
                 }
-                CTools objTools = new CTools(ref moBaton);
                 moBaton.Messages.ProcessId = (int)CEnumerator.Processes.ClientSiteApp;
                 // Only DataList is copied, so the caller's token already set on the response is
                 // kept.
@@ -437,7 +432,7 @@ namespace Wrench_Gateway
                 objCDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.StartTransaction);
                 // A failed guest login returns an empty response with a NotOkay status, and no
                 // prerequisites are sent.
-                if (((int)objCAccessControl.ManageGuestLogin(ref astrToken, "::1")) == (int)CEnumerator.ReturnCode.NotOkay)
+                if (objCAccessControl.ManageGuestLogin(ref astrToken, "::1") == (int)CEnumerator.ReturnCode.NotOkay)
                 {
                     moBaton.Messages.ProcessStatus = (int)rcRet;
                     return oDataResponse;
@@ -454,7 +449,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)rcRet;
                     return oDataResponse;
                 }
-                CTools objTools = new CTools(ref moBaton);
                 moBaton.Messages.ProcessId = (int)CEnumerator.Processes.ClientSiteApp;
                 // Only the DataList is taken from the business-layer result, so the guest token
                 // stays on the response given to the client.

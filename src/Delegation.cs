@@ -34,7 +34,7 @@ namespace Wrench_Gateway
             bool isNewToken = false;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
-            CDelegation moDelegation = new CDelegation(ref moBaton);
+            CDelegation oDelegation = new CDelegation(ref moBaton);
             List<ProcessDetail> lstProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode enReturnCode = CEnumerator.ReturnCode.FAILED;
             int iLoop = 0;
@@ -58,8 +58,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
-
                 // An empty delegation list skips the loop. ProcessStatus is then never set here
                 // and ObjectInfo stays null. A null list throws, and the catch below records the
                 // message.
@@ -69,7 +67,7 @@ namespace Wrench_Gateway
                     // are filed under its own process. PROCESS_ID.Value throws when PROCESS_ID is
                     // null, which ends the loop for the remaining items.
                     moBaton.Messages.ProcessId = oDelegationRequest.delegation[iLoop].PROCESS_ID.Value;
-                    enReturnCode = moDelegation.ManageDelegation(oDelegationRequest.delegation[iLoop]);
+                    enReturnCode = oDelegation.ManageDelegation(oDelegationRequest.delegation[iLoop]);
                     // ObjectInfo is created lazily, so it stays null unless at least one item
                     // reaches this point.
                     if (oProcessResponse.ObjectInfo == null)
@@ -108,7 +106,7 @@ namespace Wrench_Gateway
                 //Clear Objects
                 oAccessControl = null;
                 oDiagnostics = null;
-                moDelegation = null;
+                oDelegation = null;
                 lstProcessDetail = null;
             }
 
@@ -132,7 +130,7 @@ namespace Wrench_Gateway
             bool isNewToken = false;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
-            CDelegation moDelegation = new CDelegation(ref moBaton);
+            CDelegation oDelegation = new CDelegation(ref moBaton);
             List<ProcessDetail> lstProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode enReturnCode = CEnumerator.ReturnCode.FAILED;
             int iLoop = 0;
@@ -152,8 +150,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
-
                 // Items are cancelled in request order. ProcessStatus reflects only the last item,
                 // and an exception stops the remaining items.
                 for (iLoop = 0; iLoop < oDelegationRequest.delegation.Count; iLoop++)
@@ -161,7 +157,7 @@ namespace Wrench_Gateway
                     // The ProcessId must be set before the cancel call so that that item's
                     // messages land under its process.
                     moBaton.Messages.ProcessId = oDelegationRequest.delegation[iLoop].PROCESS_ID.Value;
-                    enReturnCode = moDelegation.CancelDelegation(oDelegationRequest.delegation[iLoop]);
+                    enReturnCode = oDelegation.CancelDelegation(oDelegationRequest.delegation[iLoop]);
                     moBaton.Messages.ProcessStatus = (int)enReturnCode;
                 }
             }
@@ -183,7 +179,7 @@ namespace Wrench_Gateway
                 //Clear Objects
                 oAccessControl = null;
                 oDiagnostics = null;
-                moDelegation = null;
+                oDelegation = null;
                 lstProcessDetail = null;
             }
 
@@ -209,7 +205,7 @@ namespace Wrench_Gateway
             bool isNewToken = false;
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
-            CDelegation objOrder = new CDelegation(ref moBaton);
+            CDelegation oDelegation = new CDelegation(ref moBaton);
             List<string> args = null;
             List<ProcessDetail> lstProcessDetail = new List<ProcessDetail>();
             CAccessControl oAccessControl = new CAccessControl(ref moBaton); //AccessControler obj
@@ -232,7 +228,7 @@ namespace Wrench_Gateway
 
                 // The early return on failure and normal completion both fall through the finally
                 // block, so the response always carries process details.
-                if (objOrder.GetDelegationItemList(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
+                if (oDelegation.GetDelegationItemList(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
                     return oDataResponse;
 
             }
@@ -256,7 +252,7 @@ namespace Wrench_Gateway
 
                 //Clear objects
                 oDiagnostics = null;
-                objOrder = null;
+                oDelegation = null;
                 oAccessControl = null;
                 lstProcessDetail = null;
 
@@ -270,7 +266,7 @@ namespace Wrench_Gateway
             bool isNewToken = false;
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
-            CDelegation objOrder = new CDelegation(ref moBaton);
+            CDelegation oDelegation = new CDelegation(ref moBaton);
             List<string> args = null;
             List<ProcessDetail> lstProcessDetail = new List<ProcessDetail>();
             CAccessControl oAccessControl = new CAccessControl(ref moBaton); //AccessControler obj
@@ -291,7 +287,7 @@ namespace Wrench_Gateway
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILED;
 
-                if (objOrder.GetDelegationList(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
+                if (oDelegation.GetDelegationList(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
                     return oDataResponse;
 
             }
@@ -313,7 +309,7 @@ namespace Wrench_Gateway
 
                 //Clear objects
                 oDiagnostics = null;
-                objOrder = null;
+                oDelegation = null;
                 oAccessControl = null;
                 lstProcessDetail = null;
 
@@ -336,7 +332,7 @@ namespace Wrench_Gateway
             bool isNewToken = false;
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
-            CDelegation objOrder = new CDelegation(ref moBaton);
+            CDelegation oDelegation = new CDelegation(ref moBaton);
             List<string> args = null;
             List<ProcessDetail> lstProcessDetail = new List<ProcessDetail>();
             CAccessControl oAccessControl = new CAccessControl(ref moBaton); //AccessControler obj
@@ -357,7 +353,7 @@ namespace Wrench_Gateway
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILED;
 
-                if (objOrder.GetDelegationDetails(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
+                if (oDelegation.GetDelegationDetails(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
                     return oDataResponse;
 
             }
@@ -379,7 +375,7 @@ namespace Wrench_Gateway
 
                 //Clear objects
                 oDiagnostics = null;
-                objOrder = null;
+                oDelegation = null;
                 oAccessControl = null;
                 lstProcessDetail = null;
 
@@ -402,7 +398,7 @@ namespace Wrench_Gateway
             bool isNewToken = false;
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
-            CDelegation objOrder = new CDelegation(ref moBaton);
+            CDelegation oDelegation = new CDelegation(ref moBaton);
             List<string> args = null;
             List<ProcessDetail> lstProcessDetail = new List<ProcessDetail>();
             CAccessControl oAccessControl = new CAccessControl(ref moBaton); //AccessControler obj
@@ -423,7 +419,7 @@ namespace Wrench_Gateway
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILED;
 
-                if (objOrder.GetDelegationHistory(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
+                if (oDelegation.GetDelegationHistory(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
                     return oDataResponse;
 
             }
@@ -445,7 +441,7 @@ namespace Wrench_Gateway
 
                 //Clear objects
                 oDiagnostics = null;
-                objOrder = null;
+                oDelegation = null;
                 oAccessControl = null;
                 lstProcessDetail = null;
 
@@ -470,7 +466,7 @@ namespace Wrench_Gateway
             bool isNewToken = false;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
-            CDelegation moDelegation = new CDelegation(ref moBaton);
+            CDelegation oDelegation = new CDelegation(ref moBaton);
             List<ProcessDetail> lstProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode enReturnCode = CEnumerator.ReturnCode.FAILED;
 
@@ -490,14 +486,13 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
                 // The close-out runs as a single process with id 1, and the business call takes no
                 // input from the request.
                 moBaton.Messages.ProcessId = 1;
 
                 // The returned code becomes the process status. An exception leaves the status as
                 // set before this point and records only the raw message.
-                enReturnCode = moDelegation.CompleteDelegation();
+                enReturnCode = oDelegation.CompleteDelegation();
                 moBaton.Messages.ProcessStatus = (int)enReturnCode;
             }
             catch (Exception ex)
@@ -518,7 +513,7 @@ namespace Wrench_Gateway
                 //Clear Objects
                 oAccessControl = null;
                 oDiagnostics = null;
-                moDelegation = null;
+                oDelegation = null;
                 lstProcessDetail = null;
             }
 

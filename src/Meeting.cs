@@ -26,11 +26,11 @@ namespace Wrench_Gateway
             // baton must exist before any of them is constructed. Messages and process status from
             // this call all gather on this one instance.
             moBaton = new CBaton();
-            bool bStatus = false;
-            string sToken = string.Empty; ;
+            bool bNewToken = false;
+            string sToken = string.Empty;
             string sLastLoginDate = string.Empty;
             string sLastLoginTime = string.Empty;
-            CAccessControl oSecurity = new CAccessControl(ref moBaton);
+            CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiag = new CDiagnostics(ref moBaton);
             CMeeting oMeeting = new CMeeting(ref moBaton);
             List<ProcessDetail> processDetails = new List<ProcessDetail>();
@@ -44,11 +44,11 @@ namespace Wrench_Gateway
                 //GateWay Login         
                 oProcessResponse.Token = oMeetingTypeMailOperationlink.Token;
                 // The token is copied into the response before the check. When login fails and
-                // bStatus comes back true, the token is blanked so the caller does not get it
+                // bNewToken comes back true, the token is blanked so the caller does not get it
                 // back.
-                if ((int)oSecurity.ManageLogin(oProcessResponse.Token, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
+                if (oAccessControl.ManageLogin(oProcessResponse.Token, out bNewToken, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == CEnumerator.ReturnCode.IS_NOT_OK)
                 {
-                    if (bStatus)
+                    if (bNewToken)
                         oProcessResponse.Token = string.Empty;
 
                     // On a failed login the status is the initial IS_NOT_SAVED value. The early
@@ -58,7 +58,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
                 // Each entry sets its own ProcessId before its save, so its messages are tagged
                 // with that id. ProcessStatus is overwritten on each pass, so after the loop it
                 // holds only the last entry's return code. An empty list skips the loop and leaves
@@ -94,7 +93,7 @@ namespace Wrench_Gateway
                 oTools.ExitHandler(null, ref processDetails);
                 oProcessResponse.ProcessDetails = processDetails;
 
-                oSecurity = null;
+                oAccessControl = null;
                 oDiag = null;
                 oMeeting = null;
                 processDetails = null;
@@ -104,23 +103,22 @@ namespace Wrench_Gateway
         public DataResponse GetMeetingTypeOperationLinkDetails(DataRequest oGetMeetingTypeOperationLinkDetails)
         {
             moBaton = new CBaton();
-            bool bStatus = false;
+            bool bNewToken = false;
             CDiagnostics oDiag = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
             CMeeting oMeetingTypeBL = new CMeeting(ref moBaton);
             List<string> arrParm = null;
             List<ProcessDetail> processDetails = new List<ProcessDetail>();
-            string beforeSort = string.Empty;
-            CAccessControl oSecurity = new CAccessControl(ref moBaton);
+            CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             try
             {
                 oDiag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.WEBSERVICE_START);
                 oDataResponse.Token = oGetMeetingTypeOperationLinkDetails.Token;
                 // Same login check as the save method. This read path leaves ProcessStatus unset
                 // on failure.
-                if ((int)oSecurity.ManageLogin(oDataResponse.Token, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
+                if (oAccessControl.ManageLogin(oDataResponse.Token, out bNewToken, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == CEnumerator.ReturnCode.IS_NOT_OK)
                 {
-                    if (bStatus)
+                    if (bNewToken)
                         oDataResponse.Token = string.Empty;
                     return oDataResponse;
                 }
@@ -151,7 +149,7 @@ namespace Wrench_Gateway
 
                 oDiag = null;
                 oMeetingTypeBL = null;
-                oSecurity = null;
+                oAccessControl = null;
                 processDetails = null;
             }
 
@@ -162,22 +160,22 @@ namespace Wrench_Gateway
         public DataResponse GetMeetingTypeOperationLinkList(DataRequest oGetMeetingTypeOperationLinkList)
         {
             moBaton = new CBaton();
-            bool bStatus = false;
+            bool bNewToken = false;
             CDiagnostics oDiag = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
             CMeeting oMeetingTypeBL = new CMeeting(ref moBaton);
             List<string> arrParm = null;
             List<ProcessDetail> processDetails = new List<ProcessDetail>();
-            CAccessControl oSecurity = new CAccessControl(ref moBaton);
+            CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             try
             {
                 oDiag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.WEBSERVICE_START);
                 oDataResponse.Token = oGetMeetingTypeOperationLinkList.Token;
-                // Same login rules as the details read: blank the token only when bStatus is true,
+                // Same login rules as the details read: blank the token only when bNewToken is true,
                 // then return through the finally block.
-                if ((int)oSecurity.ManageLogin(oDataResponse.Token, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
+                if (oAccessControl.ManageLogin(oDataResponse.Token, out bNewToken, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == CEnumerator.ReturnCode.IS_NOT_OK)
                 {
-                    if (bStatus)
+                    if (bNewToken)
                         oDataResponse.Token = string.Empty;
                     return oDataResponse;
                 }
@@ -206,7 +204,7 @@ namespace Wrench_Gateway
 
                 oDiag = null;
                 oMeetingTypeBL = null;
-                oSecurity = null;
+                oAccessControl = null;
                 processDetails = null;
             }
 
@@ -222,11 +220,11 @@ namespace Wrench_Gateway
         public ProcessResponse GenerateExternalResourceOTP(WrenchOTP oGenerateOTP)
         {
             moBaton = new CBaton();
-            bool bStatus = false;
-            string sToken = string.Empty; ;
+            bool bNewToken = false;
+            string sToken = string.Empty;
             string sLastLoginDate = string.Empty;
             string sLastLoginTime = string.Empty;
-            CAccessControl oSecurity = new CAccessControl(ref moBaton);
+            CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiag = new CDiagnostics(ref moBaton);
             CMeeting oMeeting = new CMeeting(ref moBaton);
             List<ProcessDetail> processDetails = new List<ProcessDetail>();
@@ -238,7 +236,7 @@ namespace Wrench_Gateway
                 oDiag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.WEBSERVICE_START);
                 //GateWay Login         
 
-                if (oSecurity.ManageGuestLogin(ref sToken, "::1") == ((int)CEnumerator.ReturnCode.IS_NOT_OK))
+                if (oAccessControl.ManageGuestLogin(ref sToken, "::1") == ((int)CEnumerator.ReturnCode.IS_NOT_OK))
                 {
                     moBaton.Messages.ProcessStatus = (Int32)functionReturnCode;
                     return oProcessResponse;
@@ -246,9 +244,9 @@ namespace Wrench_Gateway
 
                 // The guest token just issued is checked through the normal login path before the
                 // passcode is generated.
-                if ((int)oSecurity.ManageLogin(sToken, out bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
+                if (oAccessControl.ManageLogin(sToken, out bNewToken, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY) == CEnumerator.ReturnCode.IS_NOT_OK)
                 {
-                    if (bStatus)
+                    if (bNewToken)
                         oProcessResponse.Token = string.Empty;
 
                     moBaton.Messages.ProcessStatus = (Int32)functionReturnCode;
@@ -275,7 +273,7 @@ namespace Wrench_Gateway
                 oTools.ExitHandler(null, ref processDetails);
                 oProcessResponse.ProcessDetails = processDetails;
 
-                oSecurity = null;
+                oAccessControl = null;
                 oDiag = null;
                 oMeeting = null;
                 processDetails = null;
@@ -288,15 +286,14 @@ namespace Wrench_Gateway
         public DataResponse GetMeetingDetailsForExternalResource(GetMeetingDeatils getMeeting)
         {
             moBaton = new CBaton();
-            bool bStatus = false;
+            bool bNewToken = false;
             CDiagnostics oDiag = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
             CMeeting oMeetingBL = new CMeeting(ref moBaton);
             List<string> arrParm = null;
             List<ProcessDetail> processDetails = new List<ProcessDetail>();
-            CAccessControl oSecurity = new CAccessControl(ref moBaton);
+            CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             string sToken = string.Empty;
-            DataResponse oProcessResponse = new DataResponse();
             CEnumerator.ReturnCode functionReturnCode = CEnumerator.ReturnCode.IS_NOT_SAVED;
             try
             {
@@ -304,9 +301,9 @@ namespace Wrench_Gateway
                 // The extra trailing true separates the external-resource login from the staff
                 // methods above. The token is copied into the response only after the check
                 // passes, not before.
-                if ((int)oSecurity.ManageLogin(getMeeting.Token, ref bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY, true) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
+                if (oAccessControl.ManageLogin(getMeeting.Token, ref bNewToken, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY, true) == CEnumerator.ReturnCode.IS_NOT_OK)
                 {
-                    if (bStatus)
+                    if (bNewToken)
                         oDataResponse.Token = string.Empty;
 
                     // A failed check reports the initial IS_NOT_SAVED status.
@@ -339,7 +336,7 @@ namespace Wrench_Gateway
 
                 oDiag = null;
                 oMeetingBL = null;
-                oSecurity = null;
+                oAccessControl = null;
                 processDetails = null;
             }
             return oDataResponse;
@@ -353,14 +350,14 @@ namespace Wrench_Gateway
         public MeetingReponse ManageMinuteForExternalResource(Minutes oMinutes)
         {
             moBaton = new CBaton();
-            bool bStatus = false;
-            string sToken = string.Empty; ;
+            bool bNewToken = false;
+            string sToken = string.Empty;
             string sLastLoginDate = string.Empty;
             string sLastLoginTime = string.Empty;
-            CAccessControl oSecurity = new CAccessControl(ref moBaton);
+            CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             // oTools is created up front here, unlike the other methods, because DataSetToList
             // needs it inside the try. The finally block reuses this instance for ExitHandler.
-            CTools oTools = new CTools(ref moBaton); ;
+            CTools oTools = new CTools(ref moBaton);
             CDiagnostics oDiag = new CDiagnostics(ref moBaton);
             CMeeting oMeetingBL = new CMeeting(ref moBaton);
             List<ProcessDetail> processDetails = new List<ProcessDetail>();
@@ -372,9 +369,9 @@ namespace Wrench_Gateway
             {
                 oDiag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.WEBSERVICE_START);
                 //GateWay Login         
-                if ((int)oSecurity.ManageLogin(oMinutes.Token, ref bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY, true) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
+                if (oAccessControl.ManageLogin(oMinutes.Token, ref bNewToken, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY, true) == CEnumerator.ReturnCode.IS_NOT_OK)
                 {
-                    if (bStatus)
+                    if (bNewToken)
                         oMeetingReponse.Token = string.Empty;
 
                     moBaton.Messages.ProcessStatus = (Int32)functionReturnCode;
@@ -411,7 +408,7 @@ namespace Wrench_Gateway
                 oTools.ExitHandler(null, ref processDetails);
                 oMeetingReponse.ProcessDetails = processDetails;
 
-                oSecurity = null;
+                oAccessControl = null;
                 oDiag = null;
                 oTools = null;
                 oMeetingBL = null;
@@ -423,22 +420,22 @@ namespace Wrench_Gateway
         public DataResponse GetMinuteDetailsForExternalResource(GetMinute getMinute)
         {
             moBaton = new CBaton();
-            bool bStatus = false;
+            bool bNewToken = false;
             CDiagnostics oDiag = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
             CMeeting oMeetingBL = new CMeeting(ref moBaton);
             List<string> arrParm = null;
             List<ProcessDetail> processDetails = new List<ProcessDetail>();
-            CAccessControl oSecurity = new CAccessControl(ref moBaton);
+            CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CEnumerator.ReturnCode functionReturnCode = CEnumerator.ReturnCode.IS_NOT_SAVED;
             try
             {
                 oDiag.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.WEBSERVICE_START);
                 // Same external-resource login as the other outside-participant methods, with the
                 // trailing true.
-                if ((int)oSecurity.ManageLogin(getMinute.Token, ref bStatus, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY, true) == ((Int32)CEnumerator.ReturnCode.IS_NOT_OK))
+                if (oAccessControl.ManageLogin(getMinute.Token, ref bNewToken, true, CEnumerator.Modules.ANY, CEnumerator.SubModules.ANY, true) == CEnumerator.ReturnCode.IS_NOT_OK)
                 {
-                    if (bStatus)
+                    if (bNewToken)
                         oDataResponse.Token = string.Empty;
 
                     // A failed check reports IS_NOT_SAVED. No ProcessId is set on this path.
@@ -470,7 +467,7 @@ namespace Wrench_Gateway
 
                 oDiag = null;
                 oMeetingBL = null;
-                oSecurity = null;
+                oAccessControl = null;
                 processDetails = null;
             }
             return oDataResponse;

@@ -52,7 +52,7 @@ namespace Wrench_Gateway
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.START);
 
                 oProcessResponse.Token = oCustomUIRequest.Token;
-                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
+                if (oAccessControl.ManageLogin(oProcessResponse.Token, ref bRefreshRequired) == CEnumerator.ReturnCode.FAIL)
                 {
                     // Reset token if the token is to be refreshed
                     if (bRefreshRequired)
@@ -63,8 +63,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-
-                CTools oTools = new CTools(ref moBaton);
 
                 // A null customUIs list throws here and the exception lands in the catch block; an
                 // empty list saves nothing and adds no ObjectInfo.
@@ -82,7 +80,7 @@ namespace Wrench_Gateway
                     {
                         oProcessResponse.ObjectInfo.Add(new Wrench_DataContract.Utilities.ObjectInfo()
                         {
-                            ObjectId = Convert.ToInt32((oCustomUIRequest.customUIs[iIndex].uiHeaderInfo.UI_ID ?? -1)),
+                            ObjectId = Convert.ToInt32(oCustomUIRequest.customUIs[iIndex].uiHeaderInfo.UI_ID ?? -1),
                             ProcessId = Convert.ToInt32(oCustomUIRequest.customUIs[iIndex].PROCESS_ID)
                         });
                     }
@@ -148,7 +146,7 @@ namespace Wrench_Gateway
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.START);
 
                 oProcessResponse.Token = oUIObjectLinkRequest.Token;
-                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
+                if (oAccessControl.ManageLogin(oProcessResponse.Token, ref bRefreshRequired) == CEnumerator.ReturnCode.FAIL)
                 {
                     // Reset token if the token is to be refreshed
                     if (bRefreshRequired)
@@ -157,8 +155,6 @@ namespace Wrench_Gateway
                     moBaton.Messages.ProcessStatus = (int)eReturnCode;
                     return oProcessResponse;
                 }
-
-                CTools oTools = new CTools(ref moBaton);
 
                 // A null uiS list throws into the catch block; an empty list leaves ProcessStatus
                 // unset.
@@ -204,7 +200,7 @@ namespace Wrench_Gateway
             moBaton = new CBaton();
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
-            DataResponse oProcessResponse = new DataResponse();
+            DataResponse oDataResponse = new DataResponse();
 
             CUICustomization oCUICustomization = null;
             List<string> oParamList = null;
@@ -216,14 +212,14 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.START);
 
-                oProcessResponse.Token = oDataRequest.Token;
-                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
+                oDataResponse.Token = oDataRequest.Token;
+                if (oAccessControl.ManageLogin(oDataResponse.Token, ref bRefreshRequired) == CEnumerator.ReturnCode.FAIL)
                 {
                     // Reset token if the token is to be refreshed
                     if (bRefreshRequired)
-                        oProcessResponse.Token = string.Empty;
+                        oDataResponse.Token = string.Empty;
 
-                    return oProcessResponse;
+                    return oDataResponse;
                 }
 
                 oCUICustomization = new CUICustomization(ref moBaton);
@@ -231,7 +227,7 @@ namespace Wrench_Gateway
                 moBaton.Messages.ProcessId = 1;
                 // The business layer's return code becomes the process status, and the result rows
                 // arrive through the ref response.
-                moBaton.Messages.ProcessStatus = (int)oCUICustomization.GetUIList(oDataRequest, ref oProcessResponse);
+                moBaton.Messages.ProcessStatus = (int)oCUICustomization.GetUIList(oDataRequest, ref oDataResponse);
             }
             catch (Exception ex)
             {
@@ -252,7 +248,7 @@ namespace Wrench_Gateway
                 oTools.ExitHandler(null, ref oProcessDetails);
                 // ProcessDetails is set after the business call, so it replaces any value that
                 // call put there.
-                oProcessResponse.ProcessDetails = oProcessDetails;
+                oDataResponse.ProcessDetails = oProcessDetails;
 
                 oDiagnostics = null;
                 oDataRequest = null;
@@ -261,7 +257,7 @@ namespace Wrench_Gateway
                 oCUICustomization = null;
             }
 
-            return oProcessResponse;
+            return oDataResponse;
         }
 
         /// <summary>
@@ -274,7 +270,7 @@ namespace Wrench_Gateway
             moBaton = new CBaton();
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
-            DataResponse oProcessResponse = new DataResponse();
+            DataResponse oDataResponse = new DataResponse();
 
             CUICustomization oCUICustomization = null;
             List<string> oParamList = null;
@@ -286,14 +282,14 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.START);
 
-                oProcessResponse.Token = oDataRequest.Token;
-                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
+                oDataResponse.Token = oDataRequest.Token;
+                if (oAccessControl.ManageLogin(oDataResponse.Token, ref bRefreshRequired) == CEnumerator.ReturnCode.FAIL)
                 {
                     // Reset token if the token is to be refreshed
                     if (bRefreshRequired)
-                        oProcessResponse.Token = string.Empty;
+                        oDataResponse.Token = string.Empty;
 
-                    return oProcessResponse;
+                    return oDataResponse;
                 }
 
                 oCUICustomization = new CUICustomization(ref moBaton);
@@ -301,7 +297,7 @@ namespace Wrench_Gateway
                 moBaton.Messages.ProcessId = 1;
                 // A single process with id 1 covers the whole request, so its status equals the
                 // business layer's return code.
-                moBaton.Messages.ProcessStatus = (int)oCUICustomization.GetUIDetails(oDataRequest, ref oProcessResponse);
+                moBaton.Messages.ProcessStatus = (int)oCUICustomization.GetUIDetails(oDataRequest, ref oDataResponse);
             }
             catch (Exception ex)
             {
@@ -318,7 +314,7 @@ namespace Wrench_Gateway
                 oRoutineUtility.ManageScheduledProcess();
 
                 oTools.ExitHandler(null, ref oProcessDetails);
-                oProcessResponse.ProcessDetails = oProcessDetails;
+                oDataResponse.ProcessDetails = oProcessDetails;
 
                 oDiagnostics = null;
                 oDataRequest = null;
@@ -327,7 +323,7 @@ namespace Wrench_Gateway
                 oCUICustomization = null;
             }
 
-            return oProcessResponse;
+            return oDataResponse;
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Wrench_Gateway
         public DataResponse GetWFCommentLogList(DataRequest oGetWFCommentLogListRequest)
         {
             moBaton = new CBaton();
-            bool lbLoginResult = false;
+            bool lbNewToken = false;
             DataResponse odataResponse = new DataResponse();
             string lcUserName = string.Empty;
             string lcUserNumber = string.Empty;
@@ -48,11 +48,11 @@ namespace Wrench_Gateway
                 odataResponse.Token = oGetWFCommentLogListRequest.Token;
                 // Only a GeneralException result stops the call; any other return code from
                 // ManageLogin lets the request continue to the data fetch.
-                if ((int)oCAccessControl.ManageLogin(odataResponse.Token, ref lbLoginResult, true, Modules.WorkflowManagement, SubModules.Workflow, false) == (int)ReturnCode.GeneralException)
+                if (oCAccessControl.ManageLogin(odataResponse.Token, ref lbNewToken, true, Modules.WorkflowManagement, SubModules.Workflow, false) == ReturnCode.GeneralException)
                 {
                     // When the check fails but the login flag came back set, the token is blanked
                     // in the response so the client does not keep using it.
-                    if (lbLoginResult)
+                    if (lbNewToken)
                     {
                         odataResponse.Token = string.Empty;
                     }
@@ -63,7 +63,6 @@ namespace Wrench_Gateway
                     // exit diagnostics and ProcessDetails, but DataList stays unset.
                     return odataResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 // Only DataList is copied from the business result; any other fields of that
                 // response are dropped here.
@@ -80,13 +79,13 @@ namespace Wrench_Gateway
                 // Exit diagnostics are written before ExitHandler so that they are part of the
                 // baton contents gathered into the process details.
                 oCDiagnostics.WrenchDiagnosis(DiagnosisTrigger.ExitFunction);
-                CTools oCTools2 = new CTools(ref moBaton);
-                CUtility oCut = new CUtility(ref moBaton);
+                CTools oCTools = new CTools(ref moBaton);
+                CUtility oCUtility = new CUtility(ref moBaton);
                 // Runs on every exit path, after the login check or after an exception alike.
-                oCut.ManageScheduledProcess(false);
+                oCUtility.ManageScheduledProcess(false);
                 // ExitHandler fills laProcessDetails from the baton; it must run before the list
                 // is assigned to the response.
-                oCTools2.ExitHandler(null, ref laProcessDetails);
+                oCTools.ExitHandler(null, ref laProcessDetails);
                 odataResponse.ProcessDetails = laProcessDetails;
                 oCAccessControl = null;
                 oCDiagnostics = null;
@@ -105,7 +104,7 @@ namespace Wrench_Gateway
         public DataResponse GetWFCommentLogDetails(DataRequest oGetWFCommentLogDetailsRequest)
         {
             moBaton = new CBaton();
-            bool lbLoginResult = false;
+            bool lbNewToken = false;
             DataResponse odataResponse = new DataResponse();
             string lcUserName = string.Empty;
             string lcUserNumber = string.Empty;
@@ -123,16 +122,15 @@ namespace Wrench_Gateway
                 odataResponse.Token = oGetWFCommentLogDetailsRequest.Token;
                 // Checked against the same module and submodule as the other workflow operations;
                 // only a GeneralException result refuses the call.
-                if ((int)oCAccessControl.ManageLogin(odataResponse.Token, ref lbLoginResult, true, Modules.WorkflowManagement, SubModules.Workflow, false) == (int)ReturnCode.GeneralException)
+                if (oCAccessControl.ManageLogin(odataResponse.Token, ref lbNewToken, true, Modules.WorkflowManagement, SubModules.Workflow, false) == ReturnCode.GeneralException)
                 {
-                    if (lbLoginResult)
+                    if (lbNewToken)
                     {
                         odataResponse.Token = string.Empty;
                     }
                     moBaton.Messages.ProcessStatus = (int)lnProcessStatus;
                     return odataResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 odataResponse.DataList = oCWorkflow.GetWFCommentLogDetails(oGetWFCommentLogDetailsRequest).DataList;
             }
@@ -143,11 +141,11 @@ namespace Wrench_Gateway
             finally
             {
                 oCDiagnostics.WrenchDiagnosis(DiagnosisTrigger.ExitFunction);
-                CTools oCTools2 = new CTools(ref moBaton);
-                CUtility oCut = new CUtility(ref moBaton);
-                oCut.ManageScheduledProcess(false);
+                CTools oCTools = new CTools(ref moBaton);
+                CUtility oCUtility = new CUtility(ref moBaton);
+                oCUtility.ManageScheduledProcess(false);
                 // Must run before the assignment below so the response carries the filled details.
-                oCTools2.ExitHandler(null, ref laProcessDetails);
+                oCTools.ExitHandler(null, ref laProcessDetails);
                 odataResponse.ProcessDetails = laProcessDetails;
                 oCAccessControl = null;
                 oCDiagnostics = null;
@@ -163,7 +161,7 @@ namespace Wrench_Gateway
         public DataResponse GetWFRunStageResourceList(DataRequest oWFRunStageResourceListRequest)
         {
             moBaton = new CBaton();
-            bool lbLoginResult = false;
+            bool lbNewToken = false;
             DataResponse odataResponse = new DataResponse();
             string lcUserName = string.Empty;
             string lcUserNumber = string.Empty;
@@ -181,16 +179,15 @@ namespace Wrench_Gateway
                 odataResponse.Token = oWFRunStageResourceListRequest.Token;
                 // Same access rule as the other operations: only a GeneralException result refuses
                 // the call.
-                if ((int)oCAccessControl.ManageLogin(odataResponse.Token, ref lbLoginResult, true, Modules.WorkflowManagement, SubModules.Workflow, false) == (int)ReturnCode.GeneralException)
+                if (oCAccessControl.ManageLogin(odataResponse.Token, ref lbNewToken, true, Modules.WorkflowManagement, SubModules.Workflow, false) == ReturnCode.GeneralException)
                 {
-                    if (lbLoginResult)
+                    if (lbNewToken)
                     {
                         odataResponse.Token = string.Empty;
                     }
                     moBaton.Messages.ProcessStatus = (int)lnProcessStatus;
                     return odataResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 odataResponse.DataList = oCWorkflow.GetWFRunStageResourceList(oWFRunStageResourceListRequest).DataList;
             }
@@ -201,10 +198,10 @@ namespace Wrench_Gateway
             finally
             {
                 oCDiagnostics.WrenchDiagnosis(DiagnosisTrigger.ExitFunction);
-                CTools oCTools2 = new CTools(ref moBaton);
-                CUtility oCut = new CUtility(ref moBaton);
-                oCut.ManageScheduledProcess(false);
-                oCTools2.ExitHandler(null, ref laProcessDetails);
+                CTools oCTools = new CTools(ref moBaton);
+                CUtility oCUtility = new CUtility(ref moBaton);
+                oCUtility.ManageScheduledProcess(false);
+                oCTools.ExitHandler(null, ref laProcessDetails);
                 odataResponse.ProcessDetails = laProcessDetails;
                 oCAccessControl = null;
                 oCDiagnostics = null;
@@ -220,7 +217,7 @@ namespace Wrench_Gateway
         public DataResponse GetWFForwardedProgress(DataRequest oWFDetailsRequest)
         {
             moBaton = new CBaton();
-            bool lbLoginResult = false;
+            bool lbNewToken = false;
             DataResponse odataResponse = new DataResponse();
             string lcUserName = string.Empty;
             string lcUserNumber = string.Empty;
@@ -238,16 +235,15 @@ namespace Wrench_Gateway
                 odataResponse.Token = oWFDetailsRequest.Token;
                 // Same access rule as the other operations: only a GeneralException result refuses
                 // the call.
-                if ((int)oCAccessControl.ManageLogin(odataResponse.Token, ref lbLoginResult, true, Modules.WorkflowManagement, SubModules.Workflow, false) == (int)ReturnCode.GeneralException)
+                if (oCAccessControl.ManageLogin(odataResponse.Token, ref lbNewToken, true, Modules.WorkflowManagement, SubModules.Workflow, false) == ReturnCode.GeneralException)
                 {
-                    if (lbLoginResult)
+                    if (lbNewToken)
                     {
                         odataResponse.Token = string.Empty;
                     }
                     moBaton.Messages.ProcessStatus = (int)lnProcessStatus;
                     return odataResponse;
                 }
-                CTools oTools = new CTools(ref moBaton);
                 moBaton.Messages.ProcessId = 1;
                 odataResponse.DataList = oCWorkflow.GetWFForwardedProgress(oWFDetailsRequest).DataList;
             }
@@ -260,10 +256,10 @@ namespace Wrench_Gateway
             finally
             {
                 oCDiagnostics.WrenchDiagnosis(DiagnosisTrigger.ExitFunction);
-                CTools oCTools2 = new CTools(ref moBaton);
-                CUtility oCut = new CUtility(ref moBaton);
-                oCut.ManageScheduledProcess(false);
-                oCTools2.ExitHandler(null, ref laProcessDetails);
+                CTools oCTools = new CTools(ref moBaton);
+                CUtility oCUtility = new CUtility(ref moBaton);
+                oCUtility.ManageScheduledProcess(false);
+                oCTools.ExitHandler(null, ref laProcessDetails);
                 odataResponse.ProcessDetails = laProcessDetails;
                 oCAccessControl = null;
                 oCDiagnostics = null;

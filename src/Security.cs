@@ -80,7 +80,7 @@ namespace Wrench_Gateway
 			bool blnExpireToken = false;
 			CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
 			DataResponse oDataResponse = new DataResponse();
-			CSecurity oAccount = new CSecurity(ref moBaton);
+			CSecurity oCSecurity = new CSecurity(ref moBaton);
 			List<string> lstParam = null;
 			List<ProcessDetail> oUIProcessDetails = new List<ProcessDetail>();
 			string tokenMessage = string.Empty;
@@ -102,7 +102,7 @@ namespace Wrench_Gateway
 				moBaton.Messages.ProcessStatus = (int)ReturnCode.Failuer;
                 // Returning early on failure still runs the finally block, so ProcessDetails is
                 // filled whatever the outcome.
-                if (oAccount.GetSecurityList(oDataRequest, ref oDataResponse) != ReturnCode.Success)
+                if (oCSecurity.GetSecurityList(oDataRequest, ref oDataResponse) != ReturnCode.Success)
 				{
 					return oDataResponse;
 				}
@@ -121,7 +121,7 @@ namespace Wrench_Gateway
 				cTools.ExitHandler(null, ref oUIProcessDetails);
 				oDataResponse.ProcessDetails = oUIProcessDetails;
 				oDiagnostics = null;
-				oAccount = null;
+				oCSecurity = null;
 				oCAccessControl = null;
 				oUIProcessDetails = null;
 			}

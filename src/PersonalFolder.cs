@@ -42,7 +42,7 @@ namespace Wrench_Gateway
                 oDataResponse.Token = oDataRequest.Token;
                 // On a failed login the response carries no data, only the token and the
                 // ProcessDetails filled in by the finally block.
-                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref bRefreshRequired) == (int)CEnumerator.ReturnCode.FAIL)
+                if (oAccessControl.ManageLogin(oDataResponse.Token, ref bRefreshRequired) == CEnumerator.ReturnCode.FAIL)
                 {
                     // Reset token if the token is to be refreshed
                     if (bRefreshRequired)
@@ -52,7 +52,6 @@ namespace Wrench_Gateway
                 }
 
                 oPersonalFolder = new CPersonalFolder(ref moBaton);
-                CUtility oUtility = new CUtility(ref moBaton);
 
                 moBaton.Messages.ProcessId = 1;
 

@@ -50,9 +50,9 @@ namespace Wrench_Gateway
                 oProcessResponse.Token = astrToken;
                 // The new guest token is checked against the location-refresh submodule, which is
                 // the submodule every guest-backed call in this class uses for access control.
-                if (((int)objCAccessControl.ManageLogin(oProcessResponse.Token, ref blnNewLogin, true,
-                    CEnumerator.Modules.LOC, CEnumerator.SubModules.LOC_LOCATION_REFRESH, false)) ==
-                    (int)CEnumerator.ReturnCode.NotOkay)
+                if (objCAccessControl.ManageLogin(oProcessResponse.Token, ref blnNewLogin, true,
+                    CEnumerator.Modules.LOC, CEnumerator.SubModules.LOC_LOCATION_REFRESH, false) ==
+                    CEnumerator.ReturnCode.NotOkay)
                 {
                     if (blnNewLogin)
                     {
@@ -164,9 +164,9 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
                 oDataResponse.Token = astrToken;
-                if (((int)objCAccessControl.ManageLogin(oDataResponse.Token, ref blnNewLogin, true,
-                    CEnumerator.Modules.LOC, CEnumerator.SubModules.LOC_LOCATION_REFRESH, false)) ==
-                    (int)CEnumerator.ReturnCode.NotOkay)
+                if (objCAccessControl.ManageLogin(oDataResponse.Token, ref blnNewLogin, true,
+                    CEnumerator.Modules.LOC, CEnumerator.SubModules.LOC_LOCATION_REFRESH, false) ==
+                    CEnumerator.ReturnCode.NotOkay)
                 {
                     if (blnNewLogin)
                     {
@@ -377,9 +377,9 @@ namespace Wrench_Gateway
                 oDataResponse.Token = oDataRequest.Token;
                 // The caller's token is checked against the location-refresh submodule. A refused
                 // newly created login has its token blanked, so no unusable session is returned.
-                if (((int)objCAccessControl.ManageLogin(oDataResponse.Token, ref blnNewLogin, true,
-                    CEnumerator.Modules.LOC, CEnumerator.SubModules.LOC_LOCATION_REFRESH, false)) ==
-                    (int)CEnumerator.ReturnCode.NotOkay)
+                if (objCAccessControl.ManageLogin(oDataResponse.Token, ref blnNewLogin, true,
+                    CEnumerator.Modules.LOC, CEnumerator.SubModules.LOC_LOCATION_REFRESH, false) ==
+                    CEnumerator.ReturnCode.NotOkay)
                 {
                     if (blnNewLogin)
                     {
@@ -438,9 +438,9 @@ namespace Wrench_Gateway
                     return oDataResponse;
                 }
                 oDataResponse.Token = astrToken;
-                if (((int)objCAccessControl.ManageLogin(oDataResponse.Token, ref blnNewLogin, true,
-                    CEnumerator.Modules.LOC, CEnumerator.SubModules.LOC_LOCATION_REFRESH, false)) ==
-                    (int)CEnumerator.ReturnCode.NotOkay)
+                if (objCAccessControl.ManageLogin(oDataResponse.Token, ref blnNewLogin, true,
+                    CEnumerator.Modules.LOC, CEnumerator.SubModules.LOC_LOCATION_REFRESH, false) ==
+                    CEnumerator.ReturnCode.NotOkay)
                 {
                     if (blnNewLogin)
                     {

@@ -44,9 +44,8 @@ namespace Wrench_Gateway
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.ENTRY);
                 oProcessResponse.Token = oDelegationRequest.Token;
 
-                // The casts compare the enum values as ints, so any result other than FAILED
-                // counts as a valid session.
-                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref isNewToken) == (int)CEnumerator.ReturnCode.FAILED)
+                // Any result other than FAILED counts as a valid session.
+                if (oAccessControl.ManageLogin(oProcessResponse.Token, ref isNewToken) == CEnumerator.ReturnCode.FAILED)
                 {
                     // The token is blanked only when the login step reports it was newly issued.
                     // Otherwise the caller's token is echoed back unchanged.
@@ -142,7 +141,7 @@ namespace Wrench_Gateway
 
                 // The same login rule as in ManageDelegation applies: any result other than FAILED
                 // proceeds, and the token is blanked only if newly issued.
-                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref isNewToken) == (int)CEnumerator.ReturnCode.FAILED)
+                if (oAccessControl.ManageLogin(oProcessResponse.Token, ref isNewToken) == CEnumerator.ReturnCode.FAILED)
                 {
                     if (isNewToken)
                         oProcessResponse.Token = string.Empty;
@@ -216,7 +215,7 @@ namespace Wrench_Gateway
 
                 // On a rejected session the Get methods return without setting ProcessId or
                 // ProcessStatus. The finally block still collects the trail.
-                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == (int)CEnumerator.ReturnCode.FAILED)
+                if (oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == CEnumerator.ReturnCode.FAILED)
                 {
                     if (isNewToken)
                         oDataResponse.Token = string.Empty;
@@ -277,7 +276,7 @@ namespace Wrench_Gateway
 
                 // Same session check as GetDelegationItemList: only a FAILED result stops the
                 // call.
-                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == (int)CEnumerator.ReturnCode.FAILED)
+                if (oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == CEnumerator.ReturnCode.FAILED)
                 {
                     if (isNewToken)
                         oDataResponse.Token = string.Empty;
@@ -343,7 +342,7 @@ namespace Wrench_Gateway
 
                 // Same session check as the other Get methods: only a FAILED result stops the
                 // call.
-                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == (int)CEnumerator.ReturnCode.FAILED)
+                if (oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == CEnumerator.ReturnCode.FAILED)
                 {
                     if (isNewToken)
                         oDataResponse.Token = string.Empty;
@@ -409,7 +408,7 @@ namespace Wrench_Gateway
 
                 // Same session check as the other Get methods: only a FAILED result stops the
                 // call.
-                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == (int)CEnumerator.ReturnCode.FAILED)
+                if (oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == CEnumerator.ReturnCode.FAILED)
                 {
                     if (isNewToken)
                         oDataResponse.Token = string.Empty;
@@ -478,7 +477,7 @@ namespace Wrench_Gateway
                 // Here the request token is checked directly and is never copied into the
                 // response. The response Token is therefore left unset, except for being blanked
                 // when a new token is rejected.
-                if ((int)oAccessControl.ManageLogin(oBaseRequest.Token, ref isNewToken) == (int)CEnumerator.ReturnCode.FAILED)
+                if (oAccessControl.ManageLogin(oBaseRequest.Token, ref isNewToken) == CEnumerator.ReturnCode.FAILED)
                 {
                     if (isNewToken)
                         oProcessResponse.Token = string.Empty;

@@ -41,7 +41,7 @@ namespace Wrench_BizLogic
         #region Session check
         /// <summary>
         /// Passes a token that names a live session and puts that session on the baton, extending
-        /// it when bExpireTTL is set. An unknown, ended or expired token is refused, and bNewToken
+        /// it when expirettl is set. An unknown, ended or expired token is refused, and bNewToken
         /// tells the caller to drop it.
         /// </summary>
         public CEnumerator.ReturnCode ManageLogin(string sToken, ref bool bNewToken, bool expirettl = true,

@@ -34,7 +34,7 @@ namespace Wrench_Gateway
             bool isNewToken = false;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
-            CDelegation moDelegation = new CDelegation(ref moBaton);
+            CDelegation oDelegation = new CDelegation(ref moBaton);
             List<ProcessDetail> lstProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode enReturnCode = CEnumerator.ReturnCode.FAILED;
             int iLoop = 0;
@@ -44,9 +44,8 @@ namespace Wrench_Gateway
                 oDiagnostics.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.ENTRY);
                 oProcessResponse.Token = oDelegationRequest.Token;
 
-                // The casts compare the enum values as ints, so any result other than FAILED
-                // counts as a valid session.
-                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref isNewToken) == (int)CEnumerator.ReturnCode.FAILED)
+                // Any result other than FAILED counts as a valid session.
+                if (oAccessControl.ManageLogin(oProcessResponse.Token, ref isNewToken) == CEnumerator.ReturnCode.FAILED)
                 {
                     // The token is blanked only when the login step reports it was newly issued.
                     // Otherwise the caller's token is echoed back unchanged.
@@ -58,8 +57,6 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
-
                 // An empty delegation list skips the loop. ProcessStatus is then never set here
                 // and ObjectInfo stays null. A null list throws, and the catch below records the
                 // message.
@@ -69,7 +66,7 @@ namespace Wrench_Gateway
                     // are filed under its own process. PROCESS_ID.Value throws when PROCESS_ID is
                     // null, which ends the loop for the remaining items.
                     moBaton.Messages.ProcessId = oDelegationRequest.delegation[iLoop].PROCESS_ID.Value;
-                    enReturnCode = moDelegation.ManageDelegation(oDelegationRequest.delegation[iLoop]);
+                    enReturnCode = oDelegation.ManageDelegation(oDelegationRequest.delegation[iLoop]);
                     // ObjectInfo is created lazily, so it stays null unless at least one item
                     // reaches this point.
                     if (oProcessResponse.ObjectInfo == null)
@@ -108,7 +105,7 @@ namespace Wrench_Gateway
                 //Clear Objects
                 oAccessControl = null;
                 oDiagnostics = null;
-                moDelegation = null;
+                oDelegation = null;
                 lstProcessDetail = null;
             }
 
@@ -132,7 +129,7 @@ namespace Wrench_Gateway
             bool isNewToken = false;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
-            CDelegation moDelegation = new CDelegation(ref moBaton);
+            CDelegation oDelegation = new CDelegation(ref moBaton);
             List<ProcessDetail> lstProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode enReturnCode = CEnumerator.ReturnCode.FAILED;
             int iLoop = 0;
@@ -144,15 +141,13 @@ namespace Wrench_Gateway
 
                 // The same login rule as in ManageDelegation applies: any result other than FAILED
                 // proceeds, and the token is blanked only if newly issued.
-                if ((int)oAccessControl.ManageLogin(oProcessResponse.Token, ref isNewToken) == (int)CEnumerator.ReturnCode.FAILED)
+                if (oAccessControl.ManageLogin(oProcessResponse.Token, ref isNewToken) == CEnumerator.ReturnCode.FAILED)
                 {
                     if (isNewToken)
                         oProcessResponse.Token = string.Empty;
                     moBaton.Messages.ProcessStatus = (int)enReturnCode;
                     return oProcessResponse;
                 }
-
-                CTools oTools = new CTools(ref moBaton);
 
                 // Items are cancelled in request order. ProcessStatus reflects only the last item,
                 // and an exception stops the remaining items.
@@ -161,7 +156,7 @@ namespace Wrench_Gateway
                     // The ProcessId must be set before the cancel call so that that item's
                     // messages land under its process.
                     moBaton.Messages.ProcessId = oDelegationRequest.delegation[iLoop].PROCESS_ID.Value;
-                    enReturnCode = moDelegation.CancelDelegation(oDelegationRequest.delegation[iLoop]);
+                    enReturnCode = oDelegation.CancelDelegation(oDelegationRequest.delegation[iLoop]);
                     moBaton.Messages.ProcessStatus = (int)enReturnCode;
                 }
             }
@@ -183,7 +178,7 @@ namespace Wrench_Gateway
                 //Clear Objects
                 oAccessControl = null;
                 oDiagnostics = null;
-                moDelegation = null;
+                oDelegation = null;
                 lstProcessDetail = null;
             }
 
@@ -209,7 +204,7 @@ namespace Wrench_Gateway
             bool isNewToken = false;
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
-            CDelegation objOrder = new CDelegation(ref moBaton);
+            CDelegation oDelegation = new CDelegation(ref moBaton);
             List<string> args = null;
             List<ProcessDetail> lstProcessDetail = new List<ProcessDetail>();
             CAccessControl oAccessControl = new CAccessControl(ref moBaton); //AccessControler obj
@@ -220,7 +215,7 @@ namespace Wrench_Gateway
 
                 // On a rejected session the Get methods return without setting ProcessId or
                 // ProcessStatus. The finally block still collects the trail.
-                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == (int)CEnumerator.ReturnCode.FAILED)
+                if (oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == CEnumerator.ReturnCode.FAILED)
                 {
                     if (isNewToken)
                         oDataResponse.Token = string.Empty;
@@ -232,7 +227,7 @@ namespace Wrench_Gateway
 
                 // The early return on failure and normal completion both fall through the finally
                 // block, so the response always carries process details.
-                if (objOrder.GetDelegationItemList(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
+                if (oDelegation.GetDelegationItemList(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
                     return oDataResponse;
 
             }
@@ -256,7 +251,7 @@ namespace Wrench_Gateway
 
                 //Clear objects
                 oDiagnostics = null;
-                objOrder = null;
+                oDelegation = null;
                 oAccessControl = null;
                 lstProcessDetail = null;
 
@@ -270,7 +265,7 @@ namespace Wrench_Gateway
             bool isNewToken = false;
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
-            CDelegation objOrder = new CDelegation(ref moBaton);
+            CDelegation oDelegation = new CDelegation(ref moBaton);
             List<string> args = null;
             List<ProcessDetail> lstProcessDetail = new List<ProcessDetail>();
             CAccessControl oAccessControl = new CAccessControl(ref moBaton); //AccessControler obj
@@ -281,7 +276,7 @@ namespace Wrench_Gateway
 
                 // Same session check as GetDelegationItemList: only a FAILED result stops the
                 // call.
-                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == (int)CEnumerator.ReturnCode.FAILED)
+                if (oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == CEnumerator.ReturnCode.FAILED)
                 {
                     if (isNewToken)
                         oDataResponse.Token = string.Empty;
@@ -291,7 +286,7 @@ namespace Wrench_Gateway
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILED;
 
-                if (objOrder.GetDelegationList(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
+                if (oDelegation.GetDelegationList(oDataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
                     return oDataResponse;
 
             }
@@ -313,7 +308,7 @@ namespace Wrench_Gateway
 
                 //Clear objects
                 oDiagnostics = null;
-                objOrder = null;
+                oDelegation = null;
                 oAccessControl = null;
                 lstProcessDetail = null;
 
@@ -336,7 +331,7 @@ namespace Wrench_Gateway
             bool isNewToken = false;
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
-            CDelegation objOrder = new CDelegation(ref moBaton);
+            CDelegation oDelegation = new CDelegation(ref moBaton);
             List<string> args = null;
             List<ProcessDetail> lstProcessDetail = new List<ProcessDetail>();
             CAccessControl oAccessControl = new CAccessControl(ref moBaton); //AccessControler obj
@@ -347,7 +342,7 @@ namespace Wrench_Gateway
 
                 // Same session check as the other Get methods: only a FAILED result stops the
                 // call.
-                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == (int)CEnumerator.ReturnCode.FAILED)
+                if (oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == CEnumerator.ReturnCode.FAILED)
                 {
                     if (isNewToken)
                         oDataResponse.Token = string.Empty;
@@ -357,7 +352,7 @@ namespace Wrench_Gateway
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILED;
 
-                if (objOrder.GetDelegationDetails(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
+                if (oDelegation.GetDelegationDetails(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
                     return oDataResponse;
 
             }
@@ -379,7 +374,7 @@ namespace Wrench_Gateway
 
                 //Clear objects
                 oDiagnostics = null;
-                objOrder = null;
+                oDelegation = null;
                 oAccessControl = null;
                 lstProcessDetail = null;
 
@@ -402,7 +397,7 @@ namespace Wrench_Gateway
             bool isNewToken = false;
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             DataResponse oDataResponse = new DataResponse();
-            CDelegation objOrder = new CDelegation(ref moBaton);
+            CDelegation oDelegation = new CDelegation(ref moBaton);
             List<string> args = null;
             List<ProcessDetail> lstProcessDetail = new List<ProcessDetail>();
             CAccessControl oAccessControl = new CAccessControl(ref moBaton); //AccessControler obj
@@ -413,7 +408,7 @@ namespace Wrench_Gateway
 
                 // Same session check as the other Get methods: only a FAILED result stops the
                 // call.
-                if ((int)oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == (int)CEnumerator.ReturnCode.FAILED)
+                if (oAccessControl.ManageLogin(oDataResponse.Token, ref isNewToken) == CEnumerator.ReturnCode.FAILED)
                 {
                     if (isNewToken)
                         oDataResponse.Token = string.Empty;
@@ -423,7 +418,7 @@ namespace Wrench_Gateway
                 moBaton.Messages.ProcessId = 1;
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.FAILED;
 
-                if (objOrder.GetDelegationHistory(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
+                if (oDelegation.GetDelegationHistory(odataRequest, ref oDataResponse) != CEnumerator.ReturnCode.SUCCESS)
                     return oDataResponse;
 
             }
@@ -445,7 +440,7 @@ namespace Wrench_Gateway
 
                 //Clear objects
                 oDiagnostics = null;
-                objOrder = null;
+                oDelegation = null;
                 oAccessControl = null;
                 lstProcessDetail = null;
 
@@ -470,7 +465,7 @@ namespace Wrench_Gateway
             bool isNewToken = false;
             CAccessControl oAccessControl = new CAccessControl(ref moBaton);
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
-            CDelegation moDelegation = new CDelegation(ref moBaton);
+            CDelegation oDelegation = new CDelegation(ref moBaton);
             List<ProcessDetail> lstProcessDetail = new List<ProcessDetail>();
             CEnumerator.ReturnCode enReturnCode = CEnumerator.ReturnCode.FAILED;
 
@@ -482,7 +477,7 @@ namespace Wrench_Gateway
                 // Here the request token is checked directly and is never copied into the
                 // response. The response Token is therefore left unset, except for being blanked
                 // when a new token is rejected.
-                if ((int)oAccessControl.ManageLogin(oBaseRequest.Token, ref isNewToken) == (int)CEnumerator.ReturnCode.FAILED)
+                if (oAccessControl.ManageLogin(oBaseRequest.Token, ref isNewToken) == CEnumerator.ReturnCode.FAILED)
                 {
                     if (isNewToken)
                         oProcessResponse.Token = string.Empty;
@@ -490,14 +485,13 @@ namespace Wrench_Gateway
                     return oProcessResponse;
                 }
 
-                CTools oTools = new CTools(ref moBaton);
                 // The close-out runs as a single process with id 1, and the business call takes no
                 // input from the request.
                 moBaton.Messages.ProcessId = 1;
 
                 // The returned code becomes the process status. An exception leaves the status as
                 // set before this point and records only the raw message.
-                enReturnCode = moDelegation.CompleteDelegation();
+                enReturnCode = oDelegation.CompleteDelegation();
                 moBaton.Messages.ProcessStatus = (int)enReturnCode;
             }
             catch (Exception ex)
@@ -518,7 +512,7 @@ namespace Wrench_Gateway
                 //Clear Objects
                 oAccessControl = null;
                 oDiagnostics = null;
-                moDelegation = null;
+                oDelegation = null;
                 lstProcessDetail = null;
             }
 

@@ -71,11 +71,11 @@ namespace Wrench_Gateway
       }
       catch (Exception ex)
       {
-        // An unexpected exception becomes the general UNEXCEPTED_ERR message with the exception
+        // An unexpected exception becomes the general UNEXPECTED_ERR message with the exception
         // text as its only parameter. Nothing is rethrown, so the caller always gets a response.
         lstCommonParams = new List<string> { };
         lstCommonParams.Add(ex.Message);
-        oBaton.Messages.Add(CMsgManager.GetMessage(Modules.GENERAL, (int)MsgCode.UNEXCEPTED_ERR, lstCommonParams));
+        oBaton.Messages.Add(CMsgManager.GetMessage(Modules.GENERAL, (int)MsgCode.UNEXPECTED_ERR, lstCommonParams));
       }
       finally
       {
@@ -135,7 +135,7 @@ namespace Wrench_Gateway
       {
         lstCommonParams = new List<string> { };
         lstCommonParams.Add(ex.Message);
-        oBaton.Messages.Add(CMsgManager.GetMessage(Modules.GENERAL, (int)MsgCode.UNEXCEPTED_ERR, lstCommonParams));
+        oBaton.Messages.Add(CMsgManager.GetMessage(Modules.GENERAL, (int)MsgCode.UNEXPECTED_ERR, lstCommonParams));
       }
       finally
       {
@@ -192,7 +192,7 @@ namespace Wrench_Gateway
       {
         lstCommonParams = new List<string> { };
         lstCommonParams.Add(ex.Message);
-        oBaton.Messages.Add(CMsgManager.GetMessage(Modules.GENERAL, (int)MsgCode.UNEXCEPTED_ERR, lstCommonParams));
+        oBaton.Messages.Add(CMsgManager.GetMessage(Modules.GENERAL, (int)MsgCode.UNEXPECTED_ERR, lstCommonParams));
       }
       finally
       {
@@ -249,7 +249,7 @@ namespace Wrench_Gateway
       {
         lstCommonParams = new List<string> { };
         lstCommonParams.Add(ex.Message);
-        oBaton.Messages.Add(CMsgManager.GetMessage(Modules.GENERAL, (int)MsgCode.UNEXCEPTED_ERR, lstCommonParams));
+        oBaton.Messages.Add(CMsgManager.GetMessage(Modules.GENERAL, (int)MsgCode.UNEXPECTED_ERR, lstCommonParams));
       }
       finally
       {

@@ -797,7 +797,7 @@ public class RequestForInformation
             // dataResponse is passed by ref, so GetRFIList may put another object in its place.
             // The Token copied above survives only if the same instance is filled in. On a
             // non-success result the early return still runs the finally block.
-            if (rfiManagement.GetRFIList(oDataRequest, ref dataResponse) != ReturnCode.Successfull)
+            if (rfiManagement.GetRFIList(oDataRequest, ref dataResponse) != ReturnCode.Success)
                 return dataResponse;
         }
         catch (Exception oException)
@@ -856,7 +856,7 @@ public class RequestForInformation
             moBaton.Messages.ProcessStatus = (int)ReturnCode.Default;
             // dataResponse is passed by ref. If the call replaces the object, the Token set above
             // is not carried over.
-            if (rfiManagement.GetRFIDetails(oDataRequest, ref dataResponse) != ReturnCode.Successfull)
+            if (rfiManagement.GetRFIDetails(oDataRequest, ref dataResponse) != ReturnCode.Success)
                 return dataResponse;
 
         }
@@ -912,7 +912,7 @@ public class RequestForInformation
             moBaton.Messages.ProcessStatus = (int)ReturnCode.Default;
             // dataResponse is passed by ref. If the call replaces the object, the Token set above
             // is not carried over.
-            if (rfiManagement.GetRFIConversations(oDataRequest, ref dataResponse) != ReturnCode.Successfull)
+            if (rfiManagement.GetRFIConversations(oDataRequest, ref dataResponse) != ReturnCode.Success)
                 return dataResponse;
 
         }

@@ -41,7 +41,7 @@ namespace Wrench_Gateway
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CRiskManagement oRiskManagement = new CRiskManagement(ref moBaton);
             List<ProcessDetail> oUIProcessDetails = new List<ProcessDetail>();
-            ReturnCode returnCode = ReturnCode.Failuer;
+            ReturnCode returnCode = ReturnCode.Failure;
             int i = 0;
             int iBulkOperationId = -1;
             DataSet dataSet = null;
@@ -57,7 +57,7 @@ namespace Wrench_Gateway
                 // If the token is rejected, the method returns early, but the finally block still
                 // runs and fills ProcessDetails. An expired token is cleared in the response so
                 // the caller must sign in again.
-                if (oCAccessControl.ManageLogin(processResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failuer)
+                if (oCAccessControl.ManageLogin(processResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failure)
                 {
                     if (blnExpireToken)
                     {
@@ -200,7 +200,7 @@ namespace Wrench_Gateway
             CDiagnostics oDiagnostics = new CDiagnostics(ref moBaton);
             CRiskManagement oRiskManagement = new CRiskManagement(ref moBaton);
             List<ProcessDetail> oUIProcessDetails = new List<ProcessDetail>();
-            ReturnCode returnCode = ReturnCode.Failuer;
+            ReturnCode returnCode = ReturnCode.Failure;
             int i = 0;
             ProcessResponse processResponse = new ProcessResponse();
             int iBulkOperationId = -1;
@@ -213,7 +213,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(DiagnosisTrigger.Start);
                 processResponse.Token = oUpdateRiskRequest.Token;
-                if (oCAccessControl.ManageLogin(processResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failuer)
+                if (oCAccessControl.ManageLogin(processResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failure)
                 {
                     if (blnExpireToken)
                     {
@@ -323,7 +323,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(DiagnosisTrigger.Start);
                 oGetRiskDetailsResponse.Token = oGetRiskDetails.Token;
-                if (oCAccessControl.ManageLogin(oGetRiskDetailsResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failuer)
+                if (oCAccessControl.ManageLogin(oGetRiskDetailsResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failure)
                 {
                     if (blnExpireToken == true)
                     {
@@ -380,7 +380,7 @@ namespace Wrench_Gateway
             {
                 oDiagnostics.WrenchDiagnosis(DiagnosisTrigger.Start);
                 oGetRiskDetailsResponse.Token = oRequest.Token;
-                if (oCAccessControl.ManageLogin(oGetRiskDetailsResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failuer)
+                if (oCAccessControl.ManageLogin(oGetRiskDetailsResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failure)
                 {
                     if (blnExpireToken == true)
                     {

@@ -38,7 +38,7 @@ namespace Wrench_Gateway
 			{
 				oDiagnostics.WrenchDiagnosis(DiagnosisTrigger.Start);
 				oDataResponse.Token = oDataRequest.Token;
-				if (oCAccessControl.ManageLogin(oDataResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failuer)
+				if (oCAccessControl.ManageLogin(oDataResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failure)
 				{
 					if (blnExpireToken == true)
 					{
@@ -89,7 +89,7 @@ namespace Wrench_Gateway
 			{
 				oDiagnostics.WrenchDiagnosis(DiagnosisTrigger.Start);
 				oDataResponse.Token = oDataRequest.Token;
-				if (oCAccessControl.ManageLogin(oDataResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failuer)
+				if (oCAccessControl.ManageLogin(oDataResponse.Token, out blnExpireToken, expirettl: true, Modules.All, SubModules.All) == ReturnCode.Failure)
 				{
 					if (blnExpireToken == true)
 					{
@@ -99,7 +99,7 @@ namespace Wrench_Gateway
 				}
 
 				moBaton.Messages.ProcessId = 1;
-				moBaton.Messages.ProcessStatus = (int)ReturnCode.Failuer;
+				moBaton.Messages.ProcessStatus = (int)ReturnCode.Failure;
                 // Returning early on failure still runs the finally block, so ProcessDetails is
                 // filled whatever the outcome.
                 if (oCSecurity.GetSecurityList(oDataRequest, ref oDataResponse) != ReturnCode.Success)

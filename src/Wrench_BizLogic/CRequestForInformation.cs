@@ -289,7 +289,7 @@ namespace Wrench_BizLogic
         public CEnumerator.ReturnCode GetRFIList(DataRequest oDataRequest, ref DataResponse oDataResponse)
         {
             oDataResponse.DataList = moTools.Read(RFI_SQL, "RFI", oDataRequest).DataList;
-            return oDataResponse.DataList == null ? CEnumerator.ReturnCode.Failure : CEnumerator.ReturnCode.Successfull;
+            return oDataResponse.DataList == null ? CEnumerator.ReturnCode.Failure : CEnumerator.ReturnCode.Success;
         }
 
         /// <summary>The one RFI that the request's filters name (RFI_ID).</summary>
@@ -317,7 +317,7 @@ namespace Wrench_BizLogic
                     "LEFT JOIN USERS U ON U.USER_ID = C.USER_ID WHERE R.OBJECT_TYPE = 'RFI' AND R.OBJECT_ID = @ID ORDER BY C.WF_COMMENT_ID",
                     Id(oResponse.DataList["RFI"][0].First(x => x.FieldName == "RFI_ID").Value))).Values.Single();
             }
-            return CEnumerator.ReturnCode.Successfull;
+            return CEnumerator.ReturnCode.Success;
         }
         #endregion
     }

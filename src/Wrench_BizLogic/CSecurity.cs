@@ -22,7 +22,7 @@ namespace Wrench_BizLogic
         public CEnumerator.ReturnCode GetSecurityList(DataRequest oRequest, ref DataResponse oResponse)
         {
             oResponse.DataList = moTools.Read("SELECT SECURITY_ID, SECURITY_NAME, SECURITY_LEVEL, DESCRIPTION FROM SECURITY", "SECURITY", oRequest).DataList;
-            return oResponse.DataList == null ? CEnumerator.ReturnCode.Failuer : CEnumerator.ReturnCode.Success;
+            return oResponse.DataList == null ? CEnumerator.ReturnCode.Failure : CEnumerator.ReturnCode.Success;
         }
 
         /// <summary>The logged security operations, with their definition and user, by the request's filters, oldest first.</summary>

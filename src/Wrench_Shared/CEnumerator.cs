@@ -17,8 +17,8 @@ namespace Wrench_Shared
         public enum ReturnCode
         {
             Default = 0, Undefined = 0,
-            Success = 1, SUCCESS = 1, Successfull = 1, Okay = 1, OK = 1, ProcessSuccess = 1, Completed = 1,
-            Failure = -1, FAILURE = -1, Failuer = -1, Fail = -1, FAIL = -1, Failed = -1, FAILED = -1, Error = -1, ERROR = -1,
+            Success = 1, SUCCESS = 1, Okay = 1, OK = 1, ProcessSuccess = 1, Completed = 1,
+            Failure = -1, FAILURE = -1, Fail = -1, FAIL = -1, Failed = -1, FAILED = -1, Error = -1, ERROR = -1,
             NotOkay = -1, IS_NOT_OK = -1, GeneralFailure = -1, GeneralException = -1, OperationFailed = -1, AccessDenied = -1,
             ProcessFailure = -1, IS_NOT_SAVED = -1, UnHandledException = -1,
             ValidationFault = -2, ValidationFailed = -2,
@@ -70,7 +70,7 @@ namespace Wrench_Shared
         public enum GatewayMsgCode { GatewayException = 1 }
         public enum MessageID { G_UNEXPECTED_ERROR = 1 }
         public enum MSG { MSG_SYSTEM_ERROR = 1 }
-        public enum MsgCode { UNEXCEPTED_ERR = 1 }
+        public enum MsgCode { UNEXPECTED_ERR = 1 }
         public enum Message { SystemError = 1 }
         public static class UtilityErrors { public const int UNHANDLED = 1; }
         public static class FunctionName { public const int MAIL_GATEWAY = 1, SEMANTIC_QUERY_GATEWAY = 1, UTILITY_GATEWAY = 1; }

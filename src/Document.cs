@@ -118,11 +118,11 @@ namespace Wrench_Gateway
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
                 // procDetails is passed by ref, so ExitHandler may replace the list. That is why
                 // it is assigned to the response only after this call.
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -192,12 +192,12 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                objCAccessControl = (CAccessControl)null;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                objCAccessControl = null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -252,11 +252,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 dataResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                c = (CAccessControl)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                c = null;
+                procDetails = null;
             }
             return dataResponse;
         }
@@ -312,11 +312,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 dataResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                objCAccessControl = (CAccessControl)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                objCAccessControl = null;
+                procDetails = null;
             }
             return dataResponse;
         }
@@ -370,11 +370,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -425,11 +425,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -480,11 +480,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -535,11 +535,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -590,11 +590,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -638,12 +638,12 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools(ref moBaton);
                 new CUtility(ref moBaton).ManageScheduledProcess(false);
-                cTools.ExitHandler((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler(null, ref procDetails);
                 dataResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics) null;
-                cdocument = (CDocument) null;
-                c = (CAccessControl) null;
-                procDetails = (List<ProcessDetail>) null;
+                diag = null;
+                cdocument = null;
+                c = null;
+                procDetails = null;
             }
             return dataResponse;
         }
@@ -685,12 +685,12 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 dataResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                cdocument = (CDocument)null;
-                c = (CAccessControl)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                cdocument = null;
+                c = null;
+                procDetails = null;
             }
             return dataResponse;
         }
@@ -741,11 +741,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -796,11 +796,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -851,11 +851,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -897,12 +897,12 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 dataResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                cdocument = (CDocument)null;
-                c = (CAccessControl)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                cdocument = null;
+                c = null;
+                procDetails = null;
             }
             return dataResponse;
         }
@@ -944,12 +944,12 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 dataResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                cdocument = (CDocument)null;
-                c = (CAccessControl)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                cdocument = null;
+                c = null;
+                procDetails = null;
             }
             return dataResponse;
         }
@@ -991,12 +991,12 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 dataResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                cdocument = (CDocument)null;
-                c = (CAccessControl)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                cdocument = null;
+                c = null;
+                procDetails = null;
             }
             return dataResponse;
         }
@@ -1044,11 +1044,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -1099,11 +1099,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -1151,11 +1151,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -1206,11 +1206,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -1287,11 +1287,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -1335,12 +1335,12 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools(ref moBaton);
                 new CUtility(ref moBaton).ManageScheduledProcess(false);
-                cTools.ExitHandler((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler(null, ref procDetails);
                 dataResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                cdocument = (CDocument)null;
-                c = (CAccessControl)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                cdocument = null;
+                c = null;
+                procDetails = null;
             }
             return dataResponse;
         }
@@ -1401,12 +1401,12 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                c = (CAccessControl)null;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                c = null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -1524,11 +1524,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -1633,11 +1633,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -1709,12 +1709,12 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                c = (CAccessControl)null;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                c = null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -1756,12 +1756,12 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 dataResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                cdocument = (CDocument)null;
-                c = (CAccessControl)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                cdocument = null;
+                c = null;
+                procDetails = null;
             }
             return dataResponse;
         }
@@ -1803,12 +1803,12 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 dataResponse.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                cdocument = (CDocument)null;
-                c = (CAccessControl)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                cdocument = null;
+                c = null;
+                procDetails = null;
             }
             return dataResponse;
         }
@@ -1868,12 +1868,12 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 processResponse.ProcessDetails = procDetails;
-                c = (CAccessControl)null;
-                diag = (CDiagnostics)null;
-                oDocument = (CDocument)null;
-                procDetails = (List<ProcessDetail>)null;
+                c = null;
+                diag = null;
+                oDocument = null;
+                procDetails = null;
             }
             return processResponse;
         }
@@ -1995,11 +1995,11 @@ namespace Wrench_Gateway
                 diag.WrenchDiagnosis (CEnumerator.DiagnosisTrigger.Exit);
                 CTools cTools = new CTools (ref moBaton);
                 new CUtility (ref moBaton).ManageScheduledProcess (false);
-                cTools.ExitHandler ((ManageWEI)null, ref procDetails);
+                cTools.ExitHandler (null, ref procDetails);
                 dataResponse1.ProcessDetails = procDetails;
-                diag = (CDiagnostics)null;
-                objCAccessControl = (CAccessControl)null;
-                procDetails = (List<ProcessDetail>)null;
+                diag = null;
+                objCAccessControl = null;
+                procDetails = null;
             }
             return dataResponse1;
         }

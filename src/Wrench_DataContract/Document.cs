@@ -80,9 +80,6 @@ namespace Wrench_DataContract.Document
         public int? BULK_OPERATION_ID { get; set; }
         public List<DocumentFile> bulkFileRegister { get; set; }
     }
-
-    /// <summary>The request type of exit handlers that take one; the document gateway passes none.</summary>
-    public class ManageWEI { }
     #endregion
 
     #region Revisions

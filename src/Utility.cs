@@ -38,7 +38,7 @@ namespace Wrench_Gateway
             // Create the new baton before CAccessControl, CDiagnostics and CUtility below, since
             // each of them binds to it by ref.
             this.moBaton = new CBaton();
-            bool boIsFirstLogin = false;
+            bool boNewToken = false;
             string lsGuestToken = string.Empty;
             string lsToken = string.Empty;
             string lsUserPool = string.Empty;
@@ -70,11 +70,11 @@ namespace Wrench_Gateway
 
                 // The guest token obtained just above is checked the same way a caller-supplied
                 // token is checked in the other methods.
-                if (ACCESS_CONTROL.ManageLogin(oProcessResponse.Token, ref boIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageLogin(oProcessResponse.Token, ref boNewToken, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
-                    // A first-login failure blanks the token so the caller cannot reuse it. Other
+                    // A dead token is blanked so the caller cannot reuse it. Other
                     // failures hand the token back unchanged.
-                    if (boIsFirstLogin)
+                    if (boNewToken)
                     {
                         oProcessResponse.Token = string.Empty;
                     }
@@ -131,17 +131,16 @@ namespace Wrench_Gateway
             List<string> loObject = null;
             List<ProcessDetail> loProcessDetails = new List<ProcessDetail>();
             string lsToken = string.Empty;
-            bool lbIsFirstLogin = false;
+            bool lbNewToken = false;
             try
             {
                 MY_DIAGNOSTICS.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Enter);
-                // The request token is echoed back, and it is blanked only on a first-login
-                // failure.
+                // The request token is echoed back, and it is blanked only when it is dead.
                 oDataResponse.Token =oDataRequest.Token;
 
-                if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref lbIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref lbNewToken, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
-                    if (lbIsFirstLogin)
+                    if (lbNewToken)
                     {
                         oDataResponse.Token = string.Empty;
                     }
@@ -193,7 +192,7 @@ namespace Wrench_Gateway
         public ProcessResponse RegisterDevice(DeviceRegistrationRequest oDeviceRegistrationRequest)
         {
             this.moBaton = new CBaton();
-            bool boIsFirstLogin = false;
+            bool boNewToken = false;
             string lsGuestToken = string.Empty;
             string lsToken = string.Empty;
             string lsUserPool = string.Empty;
@@ -211,9 +210,9 @@ namespace Wrench_Gateway
                 MY_DIAGNOSTICS.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Enter);
                 oProcessResponse.Token = oDeviceRegistrationRequest.Token;
 
-                if (ACCESS_CONTROL.ManageLogin(oProcessResponse.Token, ref boIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageLogin(oProcessResponse.Token, ref boNewToken, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
-                    if (boIsFirstLogin)
+                    if (boNewToken)
                     {
                         oProcessResponse.Token = string.Empty;
                     }
@@ -280,7 +279,7 @@ namespace Wrench_Gateway
         public ProcessResponse RemoveDevice(DeviceRegistrationRequest oDeviceRegistrationRequest)
         {
             this.moBaton = new CBaton();
-            bool boIsFirstLogin = false;
+            bool boNewToken = false;
             string lsGuestToken = string.Empty;
             string lsToken = string.Empty;
             string lsUserPool = string.Empty;
@@ -298,9 +297,9 @@ namespace Wrench_Gateway
                 MY_DIAGNOSTICS.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Enter);
                 oProcessResponse.Token = oDeviceRegistrationRequest.Token;
 
-                if (ACCESS_CONTROL.ManageLogin(oProcessResponse.Token, ref boIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageLogin(oProcessResponse.Token, ref boNewToken, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
-                    if (boIsFirstLogin)
+                    if (boNewToken)
                     {
                         oProcessResponse.Token = string.Empty;
                     }
@@ -351,15 +350,15 @@ namespace Wrench_Gateway
             List<string> loObject = null;
             List<ProcessDetail> loProcessDetails = new List<ProcessDetail>();
             string lsToken = string.Empty;
-            bool lbIsFirstLogin = false;
+            bool lbNewToken = false;
             try
             {
                 MY_DIAGNOSTICS.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Enter);
                 oDataResponse.Token = oDataRequest.Token;
 
-                if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref lbIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref lbNewToken, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
-                    if (lbIsFirstLogin)
+                    if (lbNewToken)
                     {
                         oDataResponse.Token = string.Empty;
                     }
@@ -402,7 +401,7 @@ namespace Wrench_Gateway
         public ProcessResponse ManageTemplateObjectLink(TemplateObjectLinkRequest oTemplateObjectLinkRequest)
         {
             this.moBaton = new CBaton();
-            bool boIsFirstLogin = false;
+            bool boNewToken = false;
             string lsGuestToken = string.Empty;
             string lsToken = string.Empty;
             string lsUserPool = string.Empty;
@@ -420,9 +419,9 @@ namespace Wrench_Gateway
                 MY_DIAGNOSTICS.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Enter);
                 oProcessResponse.Token = oTemplateObjectLinkRequest.Token;
 
-                if (ACCESS_CONTROL.ManageLogin(oProcessResponse.Token, ref boIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageLogin(oProcessResponse.Token, ref boNewToken, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
-                    if (boIsFirstLogin)
+                    if (boNewToken)
                     {
                         oProcessResponse.Token = string.Empty;
                     }
@@ -472,15 +471,15 @@ namespace Wrench_Gateway
             List<string> loObject = null;
             List<ProcessDetail> loProcessDetails = new List<ProcessDetail>();
             string lsToken = string.Empty;
-            bool lbIsFirstLogin = false;
+            bool lbNewToken = false;
             try
             {
                 MY_DIAGNOSTICS.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Enter);
                 oDataResponse.Token = oDataRequest.Token;
 
-                if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref lbIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref lbNewToken, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
-                    if (lbIsFirstLogin)
+                    if (lbNewToken)
                     {
                         oDataResponse.Token = string.Empty;
                     }
@@ -524,7 +523,7 @@ namespace Wrench_Gateway
         public DataResponse InvokeCustomAPI(CustomAPIRequest oCustomAPIRequest)
         {
             moBaton = new CBaton();
-            bool boIsFirstLogin = false;
+            bool boNewToken = false;
             string lsGuestToken = string.Empty;
             string lsToken = string.Empty;
             string lsUserPool = string.Empty;
@@ -540,9 +539,9 @@ namespace Wrench_Gateway
                 MY_DIAGNOSTICS.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Enter);
                 oDataResponse.Token = oCustomAPIRequest.Token;
 
-                if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref boIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref boNewToken, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
-                    if (boIsFirstLogin)
+                    if (boNewToken)
                     {
                         oDataResponse.Token = string.Empty;
                     }
@@ -595,7 +594,7 @@ namespace Wrench_Gateway
             List<string> loObject = null;
             List<ProcessDetail> loProcessDetails = new List<ProcessDetail>();
             string lsToken = string.Empty;
-            bool lbIsFirstLogin = false;
+            bool lbNewToken = false;
             DataResponse oDataResponse = new DataResponse();
             try
             {
@@ -604,9 +603,9 @@ namespace Wrench_Gateway
                 // Failure is set before the login check so that an early return from that check
                 // reports failure, since that branch sets no status itself.
                 moBaton.Messages.ProcessStatus = (int)CEnumerator.ReturnCode.Failure;
-                if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref lbIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref lbNewToken, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
-                    if (lbIsFirstLogin)
+                    if (lbNewToken)
                     {
                         oDataResponse.Token = string.Empty;
                     }
@@ -657,16 +656,16 @@ namespace Wrench_Gateway
             List<ProcessDetail> loProcessDetails = new List<ProcessDetail>();
             ProcessResponse oProcessResponse = new ProcessResponse();
             List<string> loObject = new List<string>();
-            bool boIsFirstLogin = false;
+            bool boNewToken = false;
             string lsSystemID = string.Empty;
             try
             {
                 MY_DIAGNOSTICS.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Enter);
                 oProcessResponse.Token = oBaseRequest.Token;
 
-                if (ACCESS_CONTROL.ManageLogin(oProcessResponse.Token, ref boIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageLogin(oProcessResponse.Token, ref boNewToken, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
-                    if (boIsFirstLogin)
+                    if (boNewToken)
                     {
                         oProcessResponse.Token = string.Empty;
                     }
@@ -719,15 +718,15 @@ namespace Wrench_Gateway
             List<string> loObject = null;
             List<ProcessDetail> loProcessDetails = new List<ProcessDetail>();
             string lsToken = string.Empty;
-            bool lbIsFirstLogin = false;
+            bool lbNewToken = false;
             try
             {
                 MY_DIAGNOSTICS.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Enter);
                 oDataResponse.Token = oDataRequest.Token;
 
-                if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref lbIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref lbNewToken, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
-                    if (lbIsFirstLogin)
+                    if (lbNewToken)
                     {
                         oDataResponse.Token = string.Empty;
                     }
@@ -774,7 +773,7 @@ namespace Wrench_Gateway
         public ProcessResponse GenerateQRCode(QRCodeRequest oQRCodeRequest)
         {
             moBaton = new CBaton();
-            bool boIsFirstLogin = false;
+            bool boNewToken = false;
             string lsGuestToken = string.Empty;
             string lsToken = string.Empty;
             string lsUserPool = string.Empty;
@@ -793,9 +792,9 @@ namespace Wrench_Gateway
                 MY_DIAGNOSTICS.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Enter);
                 oProcessResponse.Token = oQRCodeRequest.Token;
 
-                if (ACCESS_CONTROL.ManageLogin(oProcessResponse.Token, ref boIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageLogin(oProcessResponse.Token, ref boNewToken, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
-                    if (boIsFirstLogin)
+                    if (boNewToken)
                     {
                         oProcessResponse.Token = string.Empty;
                     }
@@ -857,15 +856,15 @@ namespace Wrench_Gateway
             List<string> loObject = null;
             List<ProcessDetail> loProcessDetails = new List<ProcessDetail>();
             string lsToken = string.Empty;
-            bool lbIsFirstLogin = false;
+            bool lbNewToken = false;
             try
             {
                 MY_DIAGNOSTICS.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Enter);
                 oDataResponse.Token = oDataRequest.Token;
 
-                if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref lbIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageLogin(oDataResponse.Token, ref lbNewToken, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
-                    if (lbIsFirstLogin)
+                    if (lbNewToken)
                     {
                         oDataResponse.Token = string.Empty;
                     }
@@ -909,7 +908,7 @@ namespace Wrench_Gateway
         public ProcessResponse ConvertDateToProjectTimeZone(ConvertToProjectTimeZoneRequest oConvertToProjectTimeZoneRequest)
         {
             moBaton = new CBaton();
-            bool boIsFirstLogin = false;
+            bool boNewToken = false;
             string lsGuestToken = string.Empty;
             string lsToken = string.Empty;
             string lsUserPool = string.Empty;
@@ -928,9 +927,9 @@ namespace Wrench_Gateway
                 MY_DIAGNOSTICS.WrenchDiagnosis(CEnumerator.DiagnosisTrigger.Enter);
                 oProcessResponse.Token = oConvertToProjectTimeZoneRequest.Token;
 
-                if (ACCESS_CONTROL.ManageLogin(oProcessResponse.Token, ref boIsFirstLogin, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
+                if (ACCESS_CONTROL.ManageLogin(oProcessResponse.Token, ref boNewToken, true, CEnumerator.Modules.BASE, CEnumerator.SubModules.NONE) == CEnumerator.ReturnCode.Failure)
                 {
-                    if (boIsFirstLogin)
+                    if (boNewToken)
                     {
                         oProcessResponse.Token = string.Empty;
                     }
